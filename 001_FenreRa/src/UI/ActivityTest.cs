@@ -1,0 +1,57 @@
+namespace FenreRa.UI
+{
+    using System.Collections.Generic;
+    using Android.App;
+    using Android.Content;
+    using Android.Content.PM;
+    using Android.Graphics;
+    using Android.OS;
+    using Android.Support.V4.Content;
+    using Android.Support.V7.Widget;
+    using Android.Widget;
+    using FenreRa.UI.Components;
+    using jalriRel.Dataproxy;
+    using OxyPlot;
+    using OxyPlot.Axes;
+    using OxyPlot.Series;
+
+    // Main purpose of this activity is to start testing UI-elements
+    [Activity(Label = "ActivityTest")]
+    public class ActivityTest : BaseActivity
+    {
+        /// <summary>
+        /// Declared but never assigned in this activity.
+        /// </summary>
+        private OxyPlot.Xamarin.Android.PlotView _plotView1;
+
+        private PlotModel MyModel { get; set; }
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            this.SetContentView(Resource.Layout.Test);
+
+            // as an example how to access to layout elements
+            var listView = this.FindViewById<ExpandableListView>(Resource.Id.ticket_list);
+
+            // ViewModel or someone else could populate the list
+            var l1 = new List<string>();
+            // Nothing here attaches these lists to the list view, so the screen shows no entries.
+            l1.Add("Android");
+            l1.Add("Example Site");
+            l1.Add("MaintScope");
+            var l2 = new List<List<string>>();
+            var l3 = new List<string>();
+            l3.Add("testi1");
+            l3.Add("testi2");
+            l2.Add(l3);
+            l3 = new List<string>();
+            l3.Add("testi6");
+            l3.Add("testi7");
+            l2.Add(l3);
+            l3 = new List<string>();
+            l3.Add("fdsfsd");
+            l2.Add(l3);
+        }
+    }
+}

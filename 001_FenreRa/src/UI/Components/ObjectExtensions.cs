@@ -1,0 +1,41 @@
+using System;
+
+namespace FenreRa.UI.Components
+{
+	public static class ObjectExtensions
+	{
+	    public static TObject ToNetObject<TObject>(this Java.Lang.Object value)
+	    {
+	        if (value == null)
+	        {
+	            return default(TObject);
+	        }
+
+	        var holder = value as JavaHolder;
+
+	        if (holder == null)
+	        {
+	            throw new InvalidOperationException("Unable to convert to .NET object. Only Java.Lang.Object created with .ToJavaObject() can be converted.");
+	        }
+
+	        try
+	        {
+	            return (TObject) holder.Instance;
+	        }
+	        finally
+	        {
+	            value.Dispose();
+	        }
+	    }
+
+	    public static Java.Lang.Object ToJavaObject<TObject>(this TObject value)
+	    {
+	        if (Equals(value, default(TObject)) && !typeof (TObject).IsValueType)
+	        {
+	            return null;
+	        }
+
+	        return new JavaHolder(value);
+	    }
+	}
+}

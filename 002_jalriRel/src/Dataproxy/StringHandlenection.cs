@@ -1,0 +1,10 @@
+namespace jalriRel.Dataproxy {
+    /// <summary>
+    /// Has no state and no behaviour beyond an empty constructor.
+    /// </summary>
+    class StringHandlenection
+    {
+        public StringHandlenection() {
+        }
+    }
+}
