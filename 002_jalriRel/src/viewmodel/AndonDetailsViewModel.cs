@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using jalriRel.Annotations;
+using JetBrains.Annotations;
 using jalriRel.Controller.view;
 using jalriRel.dataproxy;
 using jalriRel.datamodel;

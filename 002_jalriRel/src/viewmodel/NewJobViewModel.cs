@@ -209,7 +209,7 @@ namespace jalriRel.viewmodel
             JobTypes =
                 DataStorage.Storage.Types.Where(
                     type =>
-                        type.CategoryType == GaltaZoType.TypeCategory.JobType &&
+                        type.CategoryType == GaltaZoType.TypeCategory.TaskType &&
                         type.DomainId == DataStorage.Storage.CurrentUser.UserDomain).ToList();
 
             PriorityTypes =

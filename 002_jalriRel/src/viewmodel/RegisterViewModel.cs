@@ -1,4 +1,4 @@
-using jalriRel.Annotations;
+using JetBrains.Annotations;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

@@ -100,8 +100,8 @@ namespace jalriRel.controller.view
 
                 // The two requests differ only in the status filter, OpenJobStatusId for one and
                 // NewJobStatusId for the other. They run one after the other on the worker thread.
-                var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams);
-                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams);
+                var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
+                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams, true, true, true);
                 var jobsToList = new List<GaltaZoJob>();
 
                 try
@@ -176,8 +176,8 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("src", "mob")
                 };
 
-                var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams);
-                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams);
+                var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
+                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams, true, true, true);
                 var jobsToList = new List<GaltaZoJob>();
 
                 try
@@ -256,8 +256,8 @@ namespace jalriRel.controller.view
                         new KeyValuePair<string, string>("src", "mob")
                     };
 
-                    var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams);
-                    var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stArted);
+                    var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
+                    var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stArted, true, true, true);
                     var jobsToList = new List<GaltaZoJob>();
 
                     try
@@ -303,7 +303,7 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("page", "1")
                 };
 
-                var queryResponse = BackendManager.DoRequest(_credentialsHandler.GetUrl() + @"/tp/get_jobs", parameters);
+                var queryResponse = BackendManager.DoRequest(_credentialsHandler.GetUrl() + @"/tp/get_jobs", parameters, true, true, true);
                 var jobsData = new ObservableCollection<GaltaZoJob>();
                 var parser = new GaltaZoDataParser();
 
@@ -340,7 +340,7 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("so_id", jobId),
                 };
 
-                var queryResponse = BackendManager.DoRequest(_credentialsHandler.GetUrl() + GetJobByIdUrl, parameters);
+                var queryResponse = BackendManager.DoRequest(_credentialsHandler.GetUrl() + GetJobByIdUrl, parameters, true, true, true);
                 var currentJob = new GaltaZoJob();
                 var parser = new GaltaZoDataParser();
 
@@ -387,7 +387,7 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("chart_type", "pie"),
                 };
 
-                var queryResponse = BackendManager.DoRequest(_credentialsHandler.GetUrl() + GetRptOpenJobs, parameters);
+                var queryResponse = BackendManager.DoRequest(_credentialsHandler.GetUrl() + GetRptOpenJobs, parameters, true, true, true);
                 var jobData = new GaltaZoJob.ChartData();
                 var parser = new GaltaZoDataParser();
 

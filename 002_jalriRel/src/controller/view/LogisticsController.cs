@@ -225,7 +225,7 @@ namespace jalriRel.controller.view
 
                 try
                 {
-                    String response = BackendManager.DoPostMessage(_credentialsHandler.GetUrl() + Url + RespondToLogisticsReqUrl, parameters);
+                    BackendManager.DoPostMessage(_credentialsHandler.GetUrl() + Url + RespondToLogisticsReqUrl, parameters);
 
                 }
                 catch (Exception e)

@@ -10,7 +10,7 @@ using jalriRel.datamodel;
 using jalriRel.dataproxy;
 using jalriRel.Dataproxy;
 using jalriRel.Datamodel;
-using jalriRel.dataproxy.DataStorage;
+using static jalriRel.dataproxy.DataStorage;
 using jalriRel.Resources;
 
 namespace jalriRel.Viewmodel.FragmentViewmodels

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using jalriRel.controller.view;
+using jalriRel.datamodel;
 using jalriRel.dataproxy;
 using jalriRel.Dataproxy;
 using jalriRel.navigation;

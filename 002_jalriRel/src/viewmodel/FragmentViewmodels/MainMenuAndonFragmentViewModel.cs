@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using jalriRel.controller.view;
 using jalriRel.dataproxy;
 using jalriRel.Dataproxy;
-using jalriRel.dataproxy.DataStorage;
+using static jalriRel.dataproxy.DataStorage;
 using jalriRel.datamodel;
 using jalriRel.navigation;
 using jalriRel.Resources;

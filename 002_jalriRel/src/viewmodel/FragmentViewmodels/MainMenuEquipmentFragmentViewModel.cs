@@ -8,7 +8,7 @@ using jalriRel.datamodel;
 using jalriRel.dataproxy;
 using jalriRel.Dataproxy;
 using jalriRel.Datamodel;
-using jalriRel.dataproxy.DataStorage;
+using static jalriRel.dataproxy.DataStorage;
 using jalriRel.navigation;
 using jalriRel.Resources;
 

@@ -12,7 +12,7 @@ using jalriRel.Datamodel;
 using jalriRel.Dataproxy;
 using jalriRel.Resources;
 using Newtonsoft.Json;
-using jalriRel.dataproxy.DataStorage;
+using static jalriRel.dataproxy.DataStorage;
 using GalaSoft.MvvmLight.Command;
 
 namespace jalriRel.Viewmodel.FragmentViewmodels

@@ -1,0 +1,33 @@
+using jalriRel.dataproxy;
+using jalriRel.Resources;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FenreRa.Tests
+{
+    public class CoreTests
+    {
+        [Fact]
+        public void LoginAnswerFillsCurrentUserAndModuleRights()
+        {
+            new GaltaZoDataParser().ParseLoginData(
+                "{\"userId\":\"7\",\"userName\":\"mike\",\"organisationId\":\"2\",\"userDomain\":\"1\"," +
+                "\"Acl_mod\":[{\"module\":\"67\",\"active\":\"1\"},{\"module\":\"68\",\"active\":\"0\"}]}");
+
+            var user = DataStorage.Storage.CurrentUser;
+            Assert.Equal("7", user.UserId);
+            Assert.Equal("mike", user.UserName);
+            Assert.Equal("1", user.UserDomain);
+            Assert.True(user.GetModuleActiveByParam("67"));
+            Assert.False(user.GetModuleActiveByParam("68"));
+            Assert.False(user.GetModuleActiveByParam("69"));
+        }
+
+        [Fact]
+        public void ResourceTextComesFromTheEmbeddedResx()
+        {
+            Assert.Equal("Add Worktime", AppResources.AddWorktime);
+        }
+    }
+}
