@@ -24,7 +24,7 @@ namespace jalriRel.Viewmodel
     /// </summary>
     public class RegisterViewModel : IRegisterViewModel, INotifyPropertyChanged
     {
-        private const string Host = "https://prod.backend.example/index.php";
+        private static string Host => (Environment.GetEnvironmentVariable("FENRERA_SIGNUP_HOST") ?? "https://prod.backend.example") + "/index.php";
 
         private const string Url = "/auth/";
         private const string SignUpCheckUrl = "signup_check";
