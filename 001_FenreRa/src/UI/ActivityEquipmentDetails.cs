@@ -18,7 +18,6 @@ namespace FenreRa.UI
     using Android.Content;
     using System;
     using Timer = System.Timers.Timer;
-    using jalriRel.datamodel.labelling;
 
     [Activity(ScreenOrientation = ScreenOrientation.Portrait, Theme = "@style/Theme.AppCompat.Light.DarkActionBar")]
     public class ActivityEquipmentDetails : BaseActivity, IEquipmentDetails

@@ -18,7 +18,7 @@ namespace FenreRa.UI
     using jalriRel.Controller.view;
     using jalriRel.dataproxy;
     using jalriRel.Dataproxy;
-    using jalriRel.dataproxy.GaltaZoFileTransfer;
+    using static jalriRel.dataproxy.GaltaZoFileTransfer;
     using jalriRel.viewmodel;
     using Debug = System.Diagnostics.Debug;
     using File = Java.IO.File;
@@ -349,7 +349,7 @@ namespace FenreRa.UI
             }
             _imageView.SetImageBitmap(null);
             Intent intent = new Intent(Intent.ActionPick, MediaStore.Images.Media.ExternalContentUri);
-            SetResult(unchecked((Result)-1), intent);
+            SetResult(unchecked((Result)(-1)), intent);
             StartActivityForResult(Intent.CreateChooser(intent, ""), ResultAlbum);
         }
 
@@ -366,7 +366,7 @@ namespace FenreRa.UI
             // The camera app writes the full picture to this URI instead of returning a thumbnail
             // in the result intent.
             intent.PutExtra(MediaStore.ExtraOutput, global::Android.Net.Uri.FromFile(App.File));
-            SetResult(unchecked((Result)-1), intent);
+            SetResult(unchecked((Result)(-1)), intent);
             StartActivityForResult(intent, ResultPhoto);
         }
 

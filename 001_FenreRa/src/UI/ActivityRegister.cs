@@ -7,7 +7,6 @@ namespace FenreRa.UI
     using Android.Content.PM;
     using Android.OS;
     using Android.Text;
-    using Android.Text.Method;
     using Android.Views;
     using Android.Webkit;
     using Android.Widget;

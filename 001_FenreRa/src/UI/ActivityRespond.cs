@@ -5,10 +5,10 @@ namespace FenreRa.UI
     using Android.Graphics;
     using Android.OS;
     using Android.Text;
-    using Android.Text.Method;
     using Android.Views;
     using Android.Widget;
     using Components;
+    using FenreRa.dataproxy;
     using jalriRel.Controller.view;
     using jalriRel.dataproxy;
     using jalriRel.Dataproxy;

@@ -6,10 +6,8 @@ namespace FenreRa.UI
     using Android.Content;
     using Android.Content.PM;
     using Android.OS;
-    using Android.Support.V7.App;
     using Android.Util;
     using Android.Views;
-    using jalriRel.datamodel.labelling;
     using jalriRel.Dataproxy;
     using jalriRel.viewmodel;
 

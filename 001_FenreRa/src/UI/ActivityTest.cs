@@ -6,7 +6,6 @@ namespace FenreRa.UI
     using Android.Content.PM;
     using Android.Graphics;
     using Android.OS;
-    using Android.Support.V4.Content;
     using Android.Support.V7.Widget;
     using Android.Widget;
     using FenreRa.UI.Components;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Android.Content;
 using Android.Graphics;
-using Android.Support.V4.Content;
 using Android.Views;
 using Android.Widget;
 using jalriRel.datamodel;

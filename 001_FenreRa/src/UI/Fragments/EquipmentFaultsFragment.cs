@@ -6,7 +6,6 @@ using Android.Widget;
 using jalriRel.datamodel;
 using jalriRel.Viewmodel.FragmentViewmodels;
 using FenreRa.UI.Components;
-using FenreRa.UI.DialogFragments;
 using FenreRa.dataproxy;
 
 namespace FenreRa.UI.Fragments

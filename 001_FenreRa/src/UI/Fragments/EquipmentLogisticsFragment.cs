@@ -5,7 +5,6 @@ using Android.Widget;
 using jalriRel.Viewmodel.FragmentViewmodels;
 using FenreRa.UI.Components;
 using FenreRa.dataproxy;
-using FenreRa.UI.DialogFragments;
 
 namespace FenreRa.UI.Fragments
 {

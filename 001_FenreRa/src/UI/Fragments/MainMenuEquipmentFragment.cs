@@ -3,7 +3,7 @@ using Android.Content.Res;
 using FenreRa.controller.view;
 using FenreRa.dataproxy;
 using FenreRa.UI.Components;
-using jalriRel.dataproxy.DataStorage;
+using jalriRel.dataproxy;
 using jalriRel.Datamodel;
 using jalriRel.Viewmodel.FragmentViewmodels;
 using Android.Widget;

@@ -7,7 +7,7 @@ using jalriRel.Viewmodel.FragmentViewmodels;
 using FenreRa.controller.view;
 using FenreRa.dataproxy;
 using FenreRa.UI.Components;
-using jalriRel.dataproxy.DataStorage;
+using jalriRel.dataproxy;
 using jalriRel.navigation;
 using Android.Widget;
 using Android.Text;
