@@ -10,6 +10,7 @@ namespace FenreRa
 {	
 	[BroadcastReceiver]
 	[IntentFilter(new [] { "android.intent.action.BOOT_COMPLETED" })]
+	[IntentFilter(new [] { "com.google.android.c2dm.intent.RECEIVE", "com.google.android.c2dm.intent.REGISTRATION" })]
 	public class MyGCMBootReceiver :  BroadcastReceiver
 	{
 		public override void OnReceive(Context context, Intent intent)
