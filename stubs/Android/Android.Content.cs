@@ -359,11 +359,12 @@ namespace Android.Content.Res
     {
         public Util.DisplayMetrics DisplayMetrics => new Util.DisplayMetrics();
 
-        public Configuration Configuration { get; private set; } = new Configuration();
-
         public Graphics.Drawables.Drawable GetDrawable(int id) => new Graphics.Drawables.Drawable();
 
-        public void UpdateConfiguration(Configuration config, Util.DisplayMetrics metrics) => Configuration = config;
+        /// <summary>Nothing on the stand-in device follows the configuration's locale.</summary>
+        public void UpdateConfiguration(Configuration config, Util.DisplayMetrics metrics)
+        {
+        }
     }
 }
 

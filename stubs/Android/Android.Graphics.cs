@@ -79,7 +79,7 @@ namespace Android.Graphics
             {
                 canvas.Translate(-bounds.Left, -bounds.Top);
                 canvas.Concat(m.Value);
-                canvas.DrawBitmap(source.Skia, new SKRect(x, y, x + width, y + height), new SKRect(0, 0, width, height));
+                canvas.DrawBitmap(source.Skia, new SKRect(x, y, x + width, y + height), new SKRect(0, 0, width, height), SKSamplingOptions.Default);
             }
 
             return new Bitmap(result);
@@ -193,7 +193,7 @@ namespace Android.Media
             var result = new SKBitmap(width, height);
             using (var canvas = new SKCanvas(result))
             {
-                canvas.DrawBitmap(source.Skia, SKRect.Create((width - w) / 2, (height - h) / 2, w, h));
+                canvas.DrawBitmap(source.Skia, SKRect.Create(0, 0, source.Width, source.Height), SKRect.Create((width - w) / 2, (height - h) / 2, w, h), SKSamplingOptions.Default);
             }
 
             if (options == ThumnailExtractOptions.RecycleInput)

@@ -123,8 +123,6 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; set; }
-
-        public int HeightPixels { get; set; }
     }
 
     /// <summary>The app's log goes to standard error.</summary>

@@ -31,9 +31,17 @@ namespace Android.Views
         public event EventHandler Click;
 
         /// <summary>Never raised: the stand-in device has no focus moves and no keys.</summary>
-        public event EventHandler FocusChange;
+        public event EventHandler FocusChange
+        {
+            add { }
+            remove { }
+        }
 
-        public event EventHandler KeyPress;
+        public event EventHandler KeyPress
+        {
+            add { }
+            remove { }
+        }
 
         public interface IOnTouchListener
         {
@@ -311,13 +319,12 @@ namespace Android.Views
         Display DefaultDisplay { get; }
     }
 
-    /// <summary>The stand-in device's screen: 1080 by 1920 pixels at 480 dpi.</summary>
+    /// <summary>The stand-in device's screen, 1080 pixels wide.</summary>
     public class Display : Java.Lang.Object
     {
         public void GetMetrics(Util.DisplayMetrics outMetrics)
         {
             outMetrics.WidthPixels = 1080;
-            outMetrics.HeightPixels = 1920;
         }
     }
 

@@ -408,7 +408,11 @@ namespace Android.Widget
         }
 
         /// <summary>Never raised: the stand-in device's lists do not scroll, every row shows.</summary>
-        public event EventHandler Scroll;
+        public event EventHandler Scroll
+        {
+            add { }
+            remove { }
+        }
 
         public int LastVisiblePosition => (Adapter?.Count ?? 0) - 1;
 
