@@ -10,7 +10,7 @@ namespace FenreRa
 {	
 	[BroadcastReceiver]
 	[IntentFilter(new [] { "android.intent.action.BOOT_COMPLETED" })]
-	[IntentFilter(new [] { "com.google.android.c2dm.intent.RECEIVE", "com.google.android.c2dm.intent.REGISTRATION" })]
+	[IntentFilter(new [] { "com.google.android.c2dm.intent.RECEIVE", "com.google.android.c2dm.intent.REGISTRATION" }, Categories = new [] { "fenrera.fenrera" })]
 	public class MyGCMBootReceiver :  BroadcastReceiver
 	{
 		public override void OnReceive(Context context, Intent intent)

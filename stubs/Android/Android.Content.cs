@@ -191,6 +191,7 @@ namespace Android.Content
         }
 
         public string[] Actions { get; }
+        public string[] Categories { get; set; }
     }
 
     public interface ISharedPreferences
