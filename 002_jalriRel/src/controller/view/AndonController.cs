@@ -113,6 +113,7 @@ namespace jalriRel.controller.view
                 allAndons.Add(call);
             }
 
+            _mViewModel.Items = allAndons;
             if (allAndons.Count > 0)
             {
 
@@ -132,7 +133,6 @@ namespace jalriRel.controller.view
                 DataStorage.Storage.Andons.Add(call);
             }
 
-            _mViewModel.Items = allAndons;
             _mViewModel.IsLoading = false;
         }
 
@@ -167,6 +167,7 @@ namespace jalriRel.controller.view
                 }
             }
 
+            _mViewModel.Items = queuedAndons;
             if (queuedAndons.Count > 0)
             {
 
@@ -175,7 +176,6 @@ namespace jalriRel.controller.view
                 ProcessTick(false);
             }
 
-            _mViewModel.Items = queuedAndons;
             _mViewModel.IsLoading = false;
         }
 
