@@ -396,7 +396,8 @@ namespace FenreRa.UI.Fragments
         //open or close job on click
         private void ChildItemClick(object sender, ExpandableListView.ChildClickEventArgs e)
         {
-            _viewModel.ChildItemClick(e.GroupPosition, e.ChildPosition);
+            var job = _adapter.GetChild(e.GroupPosition, e.ChildPosition).ToNetObject<GaltaZoJob>();
+            _viewModel.ChildItemClick(e.GroupPosition, _viewModel.ExpandableItems[e.GroupPosition].Jobs.IndexOf(job));
         }
 
         //collapse all try recursively
@@ -419,9 +420,9 @@ namespace FenreRa.UI.Fragments
         //queued list item clicked
         private void ListItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            // The position refers to the list row; with a filter active, the view model must map
-            // it against the same item order.
-            _viewModel.ListItemClick(e.Position);
+            // The row's job is looked up in the view model's list, so a filtered row opens the job
+            // it shows.
+            _viewModel.ListItemClick(_viewModel.Items.IndexOf(_myJobAdapter[e.Position]));
         }
     }
 }
