@@ -1554,9 +1554,9 @@ namespace jalriRel.controller.view
                     {
                         // Each tree property gets its own parse of the same text, so the three
                         // trees are separate objects and can be changed independently.
-                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
                         DataStorage.Storage.LeveledAssetOrganisations = _dataParser.ParseTreeData(temp);
                         DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(temp);
+                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
                     }
 
                     return temp;
@@ -1584,8 +1584,8 @@ namespace jalriRel.controller.view
                     {
                         // Only the job and new-job trees are refreshed here; the asset tree keeps
                         // whatever was stored before.
-                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
                         DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(temp);
+                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
                     }
 
                     return temp;
