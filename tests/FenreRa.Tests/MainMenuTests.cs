@@ -128,13 +128,17 @@ namespace FenreRa.Tests
         }
 
         [Fact]
-        public void PlusStartsANewJobOnTheEquipmentList()
+        public void PlusStartsANewJobOnTheEquipmentListWhoseTreeIsNotTheJobTabs()
         {
             using var app = new AppSession();
             app.LogIn();
             app.Do(p => p.Tap("pager", 1));
+            app.Do(p => p.Tap("buttonOpenJobs"));
+            Assert.DoesNotContain("Customer Oy", app.Do(p => p.Tap("jobListView", 3)));
 
-            Assert.StartsWith("== ActivityNewJobEquipmentList", app.Do(p => p.Tap("buttonNewJob")));
+            var screen = app.Do(p => p.Tap("buttonNewJob"));
+            Assert.StartsWith("== ActivityNewJobEquipmentList", screen);
+            Assert.Contains("[4]           Customer Oy", screen);
             Assert.Contains("[1.0] Press 1 | Organisation: Tampere plant", app.Do(p => p.Tap("newJobAssetListView", 1)));
         }
 
