@@ -84,9 +84,7 @@ namespace FenreRa.UI
                 }
                 else
                 {
-                    // Start the next activity
-                    var activity = new Intent(this, typeof(ActivityMainMenu));
-                    this.StartActivity(activity);
+                    // Login has already started the main menu
                     this.Finish();
                 }
             }
