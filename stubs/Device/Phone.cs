@@ -156,8 +156,9 @@ namespace Device
         }
 
         /// <summary>
-        /// The screen: the top activity, each visible view with its id, type and text, list rows as
-        /// their item views' texts, then open dialogs and new toasts, notifications and crashes.
+        /// The screen: the top activity (over those under it, nearest first), each visible view with
+        /// its id, type and text, list rows as their item views' texts, then open dialogs and new
+        /// toasts, notifications and crashes.
         /// </summary>
         public string Screen()
         {
@@ -168,7 +169,8 @@ namespace Device
                 {
                     _rows.Clear();
                     var top = AndroidHost.Top;
-                    screen.AppendLine("== " + (top?.GetType().Name ?? "(no screen)"));
+                    var under = AndroidHost.Activities.Reverse().Skip(1).Select(a => a.GetType().Name).ToList();
+                    screen.AppendLine("== " + (top?.GetType().Name ?? "(no screen)") + (under.Count > 0 ? " (over " + string.Join(", ", under) + ")" : ""));
                     if (top != null)
                     {
                         Print(screen, top.Window.DecorView, 1);
