@@ -21,7 +21,7 @@ namespace FenreRa.UI
     public class ActivityLogin : BaseActivity, View.IOnTouchListener
     {
         /// <summary>
-        /// Default server address; written into the address field on every create.
+        /// Default server address; written into the address field when none is stored.
         /// </summary>
         private const string Url = "https://prod.example";
         EditText UsernameEditText => FindViewById<EditText>(Resource.Id.activity_login_username_edittext);
@@ -49,6 +49,7 @@ namespace FenreRa.UI
 
             RegisterButton.Text = _viewModel.RegisterButtonString;
             LoginButton.Text = _viewModel.LoginButtonString;
+            ResetAddressButton.Text = _viewModel.ClearAddressButtonString;
             FindViewById<TextInputLayout>(Resource.Id.activity_login_username_wrapper).Hint = _viewModel.UsernameString;
             FindViewById<TextInputLayout>(Resource.Id.activity_login_password_wrapper).Hint = _viewModel.PasswordString;
             FindViewById<TextInputLayout>(Resource.Id.activity_login_address_wrapper).Hint = _viewModel.AddressString;
@@ -66,9 +67,8 @@ namespace FenreRa.UI
             SetHomeButtonVisibility(false);
 
             Title = _viewModel.TitleString;
-            // Runs after the stored-address branch, so the field shows this constant whether or
-            // not an address was stored.
-            AddressEditText.Text = Url;
+            // The constant is the default address when none was stored.
+            AddressEditText.Text = _viewModel.Url ?? Url;
             SetProgressBarVisibility(false);
 
             // Reset clears the field and shows it again so a new address can be typed.

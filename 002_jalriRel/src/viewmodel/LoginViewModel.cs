@@ -36,6 +36,7 @@ namespace jalriRel.viewmodel
             if (!string.IsNullOrEmpty(_credentialsHandler.GetUrl()))
             {
                 IsUrlStored = true;
+                Url = _credentialsHandler.GetUrl();
             }
         }
 
