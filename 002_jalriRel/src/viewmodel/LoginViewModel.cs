@@ -95,7 +95,7 @@ namespace jalriRel.viewmodel
             }
 
             // Adds the /index.php entry point if it is not already there.
-            if (url != null && !url.Contains("/index.php")) url = url + "/index.php";
+            if (!string.IsNullOrEmpty(url) && !url.Contains("/index.php")) url = url + "/index.php";
             // This one host is given https; other addresses keep the scheme they were typed with.
             if (url == "prod.example/index.php") url = "https://" + url;
 
