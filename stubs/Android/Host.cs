@@ -59,6 +59,7 @@ namespace Android.App
         private static UiLoop _ui;
         private static int _http;
         private static int _serviceCount;
+        private static readonly LongTasks LongRunning = new LongTasks();
 
         static AndroidHost()
         {
@@ -192,7 +193,7 @@ namespace Android.App
             var quietSince = 0L;
             while (clock.ElapsedMilliseconds < timeoutMs)
             {
-                if (Running && (!_ui.Idle || _http > 0 || _serviceCount > 0 || ThreadPool.PendingWorkItemCount > 0))
+                if (Running && (!_ui.Idle || _http > 0 || _serviceCount > 0 || ThreadPool.PendingWorkItemCount > 0 || LongRunning.Count > 0))
                 {
                     quietSince = clock.ElapsedMilliseconds;
                 }
@@ -656,6 +657,38 @@ namespace Android.App
                     {
                         Interlocked.Decrement(ref _pending);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Counts the tasks started with TaskCreationOptions.LongRunning that still run (the core
+        /// makes its backend calls in them, on threads of their own), from the runtime's task events.
+        /// </summary>
+        private sealed class LongTasks : System.Diagnostics.Tracing.EventListener
+        {
+            private readonly ConcurrentDictionary<int, bool> _running = new ConcurrentDictionary<int, bool>();
+
+            public int Count => _running.Count;
+
+            protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
+            {
+                if (source.Name == "System.Threading.Tasks.TplEventSource")
+                {
+                    // TaskTransfer | Tasks (TaskScheduled) and TaskStops (TaskCompleted).
+                    EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational, (System.Diagnostics.Tracing.EventKeywords)0x43);
+                }
+            }
+
+            protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
+            {
+                if (e.EventName == "TaskScheduled" && ((int)e.Payload[4] & (int)TaskCreationOptions.LongRunning) != 0)
+                {
+                    _running[(int)e.Payload[2]] = true;
+                }
+                else if (e.EventName == "TaskCompleted")
+                {
+                    _running.TryRemove((int)e.Payload[2], out _);
                 }
             }
         }
