@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -531,7 +532,15 @@ namespace Android.App
                     field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
                 }
 
-                type.TypeInitializer?.Invoke(null, null);
+                // Invoke would not run a type initializer that has run once: a call from new code does.
+                if (type.TypeInitializer != null)
+                {
+                    var initializer = new DynamicMethod("init", null, Type.EmptyTypes, type.Module, true);
+                    var code = initializer.GetILGenerator();
+                    code.Emit(OpCodes.Call, type.TypeInitializer);
+                    code.Emit(OpCodes.Ret);
+                    initializer.Invoke(null, null);
+                }
             }
 
             foreach (var reference in assembly.GetReferencedAssemblies())
