@@ -222,7 +222,9 @@ namespace FenreRa.UI
             _options.ChunkedMode = true;
             _options.Id = "1";
 
-            await _viewModel.SaveButtonClick(
+            // Finishes only after SaveButtonClick has saved, so the activity stays alive while
+            // saving, and a form with a required field left empty stays under its error dialog.
+            if (await _viewModel.SaveButtonClick(
                 JobTypes.SelectedItemPosition,
                 Priorities.SelectedItemPosition,
                 NameEditText.Text,
@@ -230,11 +232,10 @@ namespace FenreRa.UI
                 RefNoEditText.Text,
                 _plannedStart,
                 _plannedEnd,
-                _options);
-
-            // Runs only after SaveButtonClick has completed, so the activity stays alive while
-            // saving.
-            Finish();
+                _options))
+            {
+                Finish();
+            }
         }
 
         /// <summary>

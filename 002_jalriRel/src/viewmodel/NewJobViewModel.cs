@@ -136,7 +136,7 @@ namespace jalriRel.viewmodel
 
         #region Commands
 
-        public async Task SaveButtonClick(int selectedJobTypePosition, int selectedPriorityTypePosition, string name, string description, string refNo, string plannedStart, string plannedEnd, GaltaZoFileTransfer.TransferOptions options)
+        public async Task<bool> SaveButtonClick(int selectedJobTypePosition, int selectedPriorityTypePosition, string name, string description, string refNo, string plannedStart, string plannedEnd, GaltaZoFileTransfer.TransferOptions options)
         {
             // Each missing field appends its message and a newline, so both problems show in one
             // dialog.
@@ -183,6 +183,8 @@ namespace jalriRel.viewmodel
                         return 0;
                     });
             }
+
+            return string.IsNullOrEmpty(error);
         }
 
         #endregion
