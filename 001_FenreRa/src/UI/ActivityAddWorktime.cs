@@ -118,8 +118,8 @@ namespace FenreRa.UI
         private void InitializeEditableFields(GaltaZoWorkTime worktime)
         {
             var date = _viewModel.GetCreatedDate();
-            // UpdateDate is given date.Month unchanged; Android's DatePicker counts months from 0.
-            MyDatePicker.UpdateDate(date.Year, date.Month, date.Day);
+            // Android's DatePicker counts months from 0.
+            MyDatePicker.UpdateDate(date.Year, date.Month - 1, date.Day);
             TimeTypeSpinner.SetSelection(_viewModel.GetTypeIndex());
 
             Dictionary<string, string> HourAndMinute = _viewModel.SeparateHoursAndMinutesFromString(worktime.Duration);
