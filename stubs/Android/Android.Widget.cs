@@ -105,8 +105,12 @@ namespace Android.Widget
             CenterCrop,
         }
 
+        /// <summary>The bitmap shown, which the screen reads back as a picture of its size.</summary>
+        public Bitmap ImageBitmap { get; private set; }
+
         public void SetImageBitmap(Bitmap bm)
         {
+            ImageBitmap = bm;
         }
 
         public void SetImageResource(int resId)

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using Android.App;
 using Android.Content;
+using Android.Graphics;
 using Android.Support.V4.View;
 using Android.Support.V4.Widget;
 using Android.Support.V7.Widget;
@@ -337,13 +338,17 @@ namespace Device
         private void PrintRow(StringBuilder screen, string label, View row, int depth)
         {
             _rows.Add(row);
-            var texts = Visible(row).OfType<TextView>().Select(t => t.Text).Where(t => t.Length > 0);
+            var texts = Visible(row).Select(v => (v as TextView)?.Text ?? Picture(v)).Where(t => t.Length > 0);
             screen.Append(' ', depth * 2).AppendLine(label + " " + string.Join(" | ", texts));
             foreach (var inner in Visible(row).Where(v => v != row && v.Id != 0 && v is Button))
             {
                 screen.Append(' ', depth * 2 + 4).AppendLine(Describe(inner));
             }
         }
+
+        /// <summary>A picture shown by an image view, as its size in pixels.</summary>
+        private static string Picture(View view) =>
+            view is ImageView { ImageBitmap: Bitmap bitmap } ? "picture " + bitmap.Width + "x" + bitmap.Height : "";
 
         private string Describe(View view)
         {
@@ -357,6 +362,7 @@ namespace Device
                 TextView text => " \"" + text.Text + "\"",
                 DatePicker date => " " + date.DateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 TimePicker time => " " + time.Hour.ToString("00") + ":" + time.Minute.ToString("00"),
+                ImageView image when image.ImageBitmap != null => " " + Picture(image),
                 _ => "",
             };
             if (view is ViewGroup && !(view is AdapterView || view is ViewPager || view is SwipeRefreshLayout || view is RecyclerView || view is DatePicker || view is TimePicker))
