@@ -186,11 +186,12 @@ namespace jalriRel.dataproxy
 			// false at once and sends nothing.
 			if(mWaiter != null)
 				return Task.FromResult(false);
-			mWaiter = new TaskCompletionSource<bool>();
+			var waiter = mWaiter = new TaskCompletionSource<bool>();
 			var options = MakeOptions(fileBytes,filepath, fileName, photoDescription, refId, mimeType, fileType);
 			options.FileBytes = fileBytes;
+			// The upload can end, and clear mWaiter, on another thread before Upload returns.
 			Upload(options);
-			return mWaiter.Task;
+			return waiter.Task;
 		}
 
 		/// <summary>
