@@ -11,7 +11,7 @@ using jalriRel.Controller.view;
 namespace jalriRel.Viewmodel.FragmentViewmodels
 {
     /// <summary>
-    /// View model for the job documents screen. Documents start empty and are filled only by
+    /// View model for the job documents screen. Documents are filled by ResumeAsync and
     /// RefreshAsync.
     /// </summary>
     public class JobFragmentDocumentsViewModel
@@ -37,11 +37,9 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             Documents = new List<GaltaZoFile>();
         }
 
-        /// <summary>
-        /// Intentionally empty: documents are loaded only on an explicit refresh.
-        /// </summary>
         public async Task ResumeAsync()
         {
+            Documents = await _controller.GetJobFilesAsync(DataStorage.Storage.SelectedJob.Id);
         }
 
         /// <summary>
