@@ -214,8 +214,9 @@ namespace Android.Widget
 
     public class TimePicker : FrameLayout
     {
-        private int _hour;
-        private int _minute;
+        // Starts at the current time, as on Android.
+        private int _hour = DateTime.Now.Hour;
+        private int _minute = DateTime.Now.Minute;
 
         public TimePicker(Context context) : base(context)
         {
