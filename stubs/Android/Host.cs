@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -517,7 +516,7 @@ namespace Android.App
         /// A process start: static fields of the app's own assemblies (those it references that are
         /// not signed packages) get their initial values again, their type initializers run anew.
         /// </summary>
-        private static void ResetStatics(Assembly assembly, HashSet<Assembly> done)
+        private static unsafe void ResetStatics(Assembly assembly, HashSet<Assembly> done)
         {
             if (assembly == typeof(AndroidHost).Assembly || assembly.GetName().GetPublicKeyToken()?.Length > 0 || !done.Add(assembly))
             {
@@ -532,14 +531,10 @@ namespace Android.App
                     field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
                 }
 
-                // Invoke would not run a type initializer that has run once: a call from new code does.
+                // Invoke runs a type initializer only once in a process; its code is called directly.
                 if (type.TypeInitializer != null)
                 {
-                    var initializer = new DynamicMethod("init", null, Type.EmptyTypes, type.Module, true);
-                    var code = initializer.GetILGenerator();
-                    code.Emit(OpCodes.Call, type.TypeInitializer);
-                    code.Emit(OpCodes.Ret);
-                    initializer.Invoke(null, null);
+                    ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
                 }
             }
 
