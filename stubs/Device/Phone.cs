@@ -244,6 +244,10 @@ namespace Device
             _ => null,
         };
 
+        /// <summary>A picture shown by an image view, as its size in pixels.</summary>
+        private static string Picture(View view) =>
+            view is ImageView { ImageBitmap: Bitmap bitmap } ? "picture " + bitmap.Width + "x" + bitmap.Height : "";
+
         /// <summary>The visible views under this one; of a pager only its current page.</summary>
         private static IEnumerable<View> Visible(View view)
         {
@@ -346,10 +350,6 @@ namespace Device
             }
         }
 
-        /// <summary>A picture shown by an image view, as its size in pixels.</summary>
-        private static string Picture(View view) =>
-            view is ImageView { ImageBitmap: Bitmap bitmap } ? "picture " + bitmap.Width + "x" + bitmap.Height : "";
-
         private string Describe(View view)
         {
             _names.TryGetValue(view.Id, out var name);
@@ -359,10 +359,10 @@ namespace Device
             var value = view switch
             {
                 CheckBox box => (box.Checked ? " [x]" : " [ ]") + " \"" + box.Text + "\"",
+                ImageView image when image.ImageBitmap != null => " " + Picture(image),
                 TextView text => " \"" + text.Text + "\"",
                 DatePicker date => " " + date.DateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 TimePicker time => " " + time.Hour.ToString("00") + ":" + time.Minute.ToString("00"),
-                ImageView image when image.ImageBitmap != null => " " + Picture(image),
                 _ => "",
             };
             if (view is ViewGroup && !(view is AdapterView || view is ViewPager || view is SwipeRefreshLayout || view is RecyclerView || view is DatePicker || view is TimePicker))
