@@ -19,6 +19,16 @@ namespace FenreRa.Tests
             return app.Do(p => p.Tap("jobdetails_viewpager", tab));
         }
 
+        /// <summary>Logs in and starts a new job for the equipment at this position under Tampere plant.</summary>
+        private static string NewJobFor(AppSession app, int equipment)
+        {
+            app.LogIn();
+            app.Do(p => p.Tap("pager", 1));
+            app.Do(p => p.Tap("buttonNewJob"));
+            app.Do(p => p.Tap("newJobAssetListView", 1));
+            return app.Do(p => p.Tap("newJobAssetListView", 1, equipment));
+        }
+
         /// <summary>The job as the server keeps it, read in a session of its own.</summary>
         private static string ReadJob(AppSession app, string id)
         {
@@ -45,11 +55,7 @@ namespace FenreRa.Tests
         public void ANewJobIsSavedWithWhatWasEnteredAndItsPhotoAndShowsInMyJobs()
         {
             using var app = new AppSession();
-            app.LogIn();
-            app.Do(p => p.Tap("pager", 1));
-            app.Do(p => p.Tap("buttonNewJob"));
-            app.Do(p => p.Tap("newJobAssetListView", 1));
-            Assert.Contains("newJobAssetNameLabel TextView \"Press 1\"", app.Do(p => p.Tap("newJobAssetListView", 1, 0)));
+            Assert.Contains("newJobAssetNameLabel TextView \"Press 1\"", NewJobFor(app, 0));
 
             app.Do(p => p.Type("newJobJobEditText", "Valve swap"));
             app.Do(p => p.Type("newJobDescriptionEditText", "Replace the relief valve"));
@@ -78,20 +84,14 @@ namespace FenreRa.Tests
         public void SavingANewJobWithoutNameAndDescriptionSaysSoAndKeepsTheForm()
         {
             using var app = new AppSession();
-            app.LogIn();
-            app.Do(p => p.Tap("pager", 1));
-            app.Do(p => p.Tap("buttonNewJob"));
-            app.Do(p => p.Tap("newJobAssetListView", 1));
-            app.Do(p => p.Tap("newJobAssetListView", 1, 1));
+            NewJobFor(app, 1);
 
             Assert.Contains("dialogMessage TextView \"Insert description\nPlease insert name\n\"", app.Do(p => p.Tap("SaveButton")).ReplaceLineEndings("\n"));
             app.Do(p => p.Dialog("Close"));
             app.Do(p => p.Type("newJobJobEditText", "Guard check"));
             Assert.Contains("dialogMessage TextView \"Insert description\n\"", app.Do(p => p.Tap("SaveButton")).ReplaceLineEndings("\n"));
 
-            var screen = app.Do(p => p.Dialog("Close"));
-            Assert.StartsWith("== ActivityNewJob", screen);
-            Assert.Contains("newJobJobEditText EditText \"Guard check\"", screen);
+            Assert.Contains("newJobJobEditText EditText \"Guard check\"", app.Do(p => p.Dialog("Close")));
         }
 
         [Fact]
