@@ -105,8 +105,12 @@ namespace Android.Widget
             CenterCrop,
         }
 
+        /// <summary>The bitmap shown, which the screen reads back as a picture of its size.</summary>
+        public Bitmap ImageBitmap { get; private set; }
+
         public void SetImageBitmap(Bitmap bm)
         {
+            ImageBitmap = bm;
         }
 
         public void SetImageResource(int resId)
@@ -210,8 +214,9 @@ namespace Android.Widget
 
     public class TimePicker : FrameLayout
     {
-        private int _hour;
-        private int _minute;
+        // Starts at the current time, as on Android.
+        private int _hour = DateTime.Now.Hour;
+        private int _minute = DateTime.Now.Minute;
 
         public TimePicker(Context context) : base(context)
         {

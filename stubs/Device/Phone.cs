@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using Android.App;
 using Android.Content;
+using Android.Graphics;
 using Android.Support.V4.View;
 using Android.Support.V4.Widget;
 using Android.Support.V7.Widget;
@@ -245,6 +246,10 @@ namespace Device
             _ => null,
         };
 
+        /// <summary>A picture shown by an image view, as its size in pixels.</summary>
+        private static string Picture(View view) =>
+            view is ImageView { ImageBitmap: Bitmap bitmap } ? "picture " + bitmap.Width + "x" + bitmap.Height : "";
+
         /// <summary>The visible views under this one; of a pager only its current page.</summary>
         private static IEnumerable<View> Visible(View view)
         {
@@ -339,7 +344,7 @@ namespace Device
         private void PrintRow(StringBuilder screen, string label, View row, int depth)
         {
             _rows.Add(row);
-            var texts = Visible(row).OfType<TextView>().Select(t => t.Text).Where(t => t.Length > 0);
+            var texts = Visible(row).Select(v => (v as TextView)?.Text ?? Picture(v)).Where(t => t.Length > 0);
             screen.Append(' ', depth * 2).AppendLine(label + " " + string.Join(" | ", texts));
             foreach (var inner in Visible(row).Where(v => v != row && v.Id != 0 && v is Button))
             {
@@ -356,6 +361,7 @@ namespace Device
             var value = view switch
             {
                 CheckBox box => (box.Checked ? " [x]" : " [ ]") + " \"" + box.Text + "\"",
+                ImageView image when image.ImageBitmap != null => " " + Picture(image),
                 TextView text => " \"" + text.Text + "\"",
                 DatePicker date => " " + date.DateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 TimePicker time => " " + time.Hour.ToString("00") + ":" + time.Minute.ToString("00"),
