@@ -516,7 +516,7 @@ namespace Android.App
         /// A process start: static fields of the app's own assemblies (those it references that are
         /// not signed packages) get their initial values again, their type initializers run anew.
         /// </summary>
-        private static void ResetStatics(Assembly assembly, HashSet<Assembly> done)
+        private static unsafe void ResetStatics(Assembly assembly, HashSet<Assembly> done)
         {
             if (assembly == typeof(AndroidHost).Assembly || assembly.GetName().GetPublicKeyToken()?.Length > 0 || !done.Add(assembly))
             {
@@ -531,7 +531,11 @@ namespace Android.App
                     field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
                 }
 
-                type.TypeInitializer?.Invoke(null, null);
+                // Invoke runs a type initializer only once in a process; its code is called directly.
+                if (type.TypeInitializer != null)
+                {
+                    ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
+                }
             }
 
             foreach (var reference in assembly.GetReferencedAssemblies())
