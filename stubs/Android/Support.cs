@@ -265,7 +265,18 @@ namespace Android.Support.V7.Widget
 
         private Adapter _adapter;
 
-        public void SetAdapter(Adapter adapter) => _adapter = adapter;
+        /// <summary>Every row is laid out at once: a view holder is made and bound for each position.</summary>
+        public void SetAdapter(Adapter adapter)
+        {
+            _adapter = adapter;
+            RemoveAllViews();
+            for (var i = 0; i < adapter.ItemCount; i++)
+            {
+                var holder = adapter.OnCreateViewHolder(this, adapter.GetItemViewType(i));
+                adapter.OnBindViewHolder(holder, i);
+                AddView(holder.ItemView);
+            }
+        }
 
         public void SetLayoutManager(LayoutManager layout)
         {
@@ -285,7 +296,7 @@ namespace Android.Support.V7.Widget
 
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
 
-            /// <summary>Nothing to redraw: rows are built from the adapter whenever the screen is read.</summary>
+            /// <summary>Nothing to redraw: the rows made by SetAdapter keep their views.</summary>
             public void NotifyDataSetChanged()
             {
             }
