@@ -308,15 +308,6 @@ namespace Device
                 case AdapterView list:
                     PrintRows(screen, list.Adapter, list as Spinner, depth);
                     return;
-                case RecyclerView recycler when recycler.GetAdapter() is RecyclerView.Adapter adapter:
-                    for (var i = 0; i < adapter.ItemCount; i++)
-                    {
-                        var holder = adapter.OnCreateViewHolder(recycler, adapter.GetItemViewType(i));
-                        adapter.OnBindViewHolder(holder, i);
-                        PrintRow(screen, "[" + i + "]", holder.ItemView, depth);
-                    }
-
-                    return;
             }
 
             foreach (var child in Children(view, true))
