@@ -336,6 +336,21 @@ namespace Device
             }
         }
 
+        /// <summary>A chart as text: its title, then the points of each series (slices, columns by category, a line's values).</summary>
+        private static string Plot(OxyPlot.PlotModel model)
+        {
+            var categories = model.Axes.OfType<OxyPlot.Axes.CategoryAxis>().SelectMany(a => a.ItemsSource?.Cast<object>() ?? a.Labels).ToList();
+            var series = model.Series.Select(s => s switch
+            {
+                OxyPlot.Series.PieSeries pie => string.Join(", ", pie.Slices.Select(x => x.Label + " " + x.Value.ToString(CultureInfo.InvariantCulture))),
+                OxyPlot.Series.ColumnSeries columns => string.Join(", ", columns.ItemsSource.Cast<OxyPlot.Series.ColumnItem>()
+                    .Select((c, i) => categories.ElementAtOrDefault(i) + " " + c.Value.ToString(CultureInfo.InvariantCulture))),
+                OxyPlot.Series.LineSeries line => string.Join(" ", line.Points.Select(p => p.Y.ToString(CultureInfo.InvariantCulture))),
+                _ => "",
+            });
+            return string.Join(": ", new[] { model.Title }.Concat(series).Where(t => !string.IsNullOrEmpty(t)));
+        }
+
         private string Describe(View view)
         {
             _names.TryGetValue(view.Id, out var name);
@@ -348,6 +363,7 @@ namespace Device
                 TextView text => " \"" + text.Text + "\"",
                 DatePicker date => " " + date.DateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 TimePicker time => " " + time.Hour.ToString("00") + ":" + time.Minute.ToString("00"),
+                OxyPlot.Xamarin.Android.PlotView plot when plot.Model != null => " \"" + Plot(plot.Model) + "\"",
                 _ => "",
             };
             if (view is ViewGroup && !(view is AdapterView || view is ViewPager || view is SwipeRefreshLayout || view is RecyclerView || view is DatePicker || view is TimePicker))
