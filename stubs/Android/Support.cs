@@ -254,7 +254,7 @@ namespace Android.Support.V4.Widget
 
 namespace Android.Support.V7.Widget
 {
-    /// <summary>Builds no rows itself; whoever reads the screen asks the adapter for them.</summary>
+    /// <summary>Lays out every row when its adapter is set (SetAdapter).</summary>
     public class RecyclerView : ViewGroup
     {
         public RecyclerView(Context context) : base(context)
