@@ -407,14 +407,13 @@ namespace Android.Widget
         {
         }
 
-        /// <summary>Never raised: the stand-in device's lists do not scroll, every row shows.</summary>
-        public event EventHandler Scroll
-        {
-            add { }
-            remove { }
-        }
+        public event EventHandler Scroll;
 
+        /// <summary>Every row shows on the stand-in device, so the last one is visible.</summary>
         public int LastVisiblePosition => (Adapter?.Count ?? 0) - 1;
+
+        /// <summary>The user scrolls the list down to its last row.</summary>
+        public void PerformScroll() => Scroll?.Invoke(this, EventArgs.Empty);
 
         public new class LayoutParams : ViewGroup.LayoutParams
         {

@@ -98,6 +98,9 @@ namespace Device
             }
         });
 
+        /// <summary>Scrolls the list down to its last row.</summary>
+        public string Scroll(string id) => Act(() => ((AbsListView)Find(id)).PerformScroll());
+
         /// <summary>Answers the open dialog: taps the button with this text, or the item at this position.</summary>
         public string Dialog(string buttonOrItem) => Act(() =>
         {

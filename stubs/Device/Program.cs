@@ -1,7 +1,7 @@
 // The start: plays the phone's part for FenreRa. It starts the app on the Android stand-in, prints
 // the screen, then reads one command a line from standard input and prints the screen after each.
 //   dotnet run --project stubs/Device -- [--data DIR]
-// Commands: type ID TEXT | tap ID [POSITION] | tap ID GROUP CHILD | dialog BUTTON-OR-ITEM | back |
+// Commands: type ID TEXT | tap ID [POSITION] | tap ID GROUP CHILD | scroll ID | dialog BUTTON-OR-ITEM | back |
 //           pick PATH | push KEY=VALUE ... | notification N | screen
 using System;
 using System.IO;
@@ -38,6 +38,7 @@ namespace Device
                     {
                         "type" when words.Length > 1 => phone.Type(words[1], rest.Substring(words[1].Length).Trim()),
                         "tap" when words.Length > 1 => phone.Tap(words[1], words.Skip(2).Select(int.Parse).ToArray()),
+                        "scroll" when words.Length > 1 => phone.Scroll(words[1]),
                         "dialog" => phone.Dialog(rest),
                         "back" => phone.Back(),
                         "pick" => phone.Pick(rest),
