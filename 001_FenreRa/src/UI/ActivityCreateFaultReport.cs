@@ -283,6 +283,11 @@ namespace FenreRa.UI
             _viewModel.Minutes = MinutesEditText.Text;
             _viewModel.Notes = NotesEditText.Text;
             _viewModel.ReportedBy = ReportedByEditText.Text;
+            _viewModel.FaultGroupIndex = FaultGroupSpinner.SelectedItemPosition;
+            _viewModel.FaultTypeIndex = FaultTypeSpinner.SelectedItemPosition;
+            _viewModel.FaultLocationIndex = FaultLocationSpinner.SelectedItemPosition;
+            _viewModel.FaultReasonIndex = FaultReasonSpinner.SelectedItemPosition;
+            _viewModel.FaultConsequenceIndex = FaultConsequenceSpinner.SelectedItemPosition;
 
             // Finish runs after the awaited submit completes. If the submit throws, the activity
             // stays open.
