@@ -89,8 +89,6 @@ namespace jalriRel.dataproxy
                     logistic.NextStateId = "0";
                 }
 
-                // Priority ids here map the opposite way to ParseLogisticsData: here "2" is Normal
-                // and "0" is Urgent.
                 if (logistic.PriorityId == "2")
                 {
                     logistic.Priority = "Normal";
@@ -134,14 +132,13 @@ namespace jalriRel.dataproxy
                     Total = total
                 };
 
-                // In this method "0" maps to Normal and "2" to Urgent.
                 if (logistic.PriorityId == "0")
                 {
-                    logistic.Priority = AppResources.Normal;
+                    logistic.Priority = AppResources.Urgent;
                 }
                 else if (logistic.PriorityId == "2")
                 {
-                    logistic.Priority = AppResources.Urgent;
+                    logistic.Priority = AppResources.Normal;
                 }
 
                 logistics.Add(logistic);
