@@ -108,8 +108,6 @@ namespace jalriRel.Viewmodel
               DateTime.ParseExact(date.Substring(0, "yyyy-MM-dd".Length), "yyyy-MM-dd",
                   System.Globalization.CultureInfo.InvariantCulture);
           var startDate = dt.Add(startTime);
-          // The start date is moved one day past the last andon call's date.
-          startDate = startDate.AddDays(1);
           StartDateValue = startDate;
       }
       catch (Exception)
