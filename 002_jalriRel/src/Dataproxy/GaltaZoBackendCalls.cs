@@ -524,12 +524,11 @@ namespace jalriRel.dataproxy
             await Task.Run(() =>
             {
                 string andonCallRef = "";
-                // The reference is read from the shared selected equipment when the task runs, not
-                // when the method is called, so changing the selection in between changes which
-                // reference is sent.
-                if (DataStorage.Storage.SelectedEquipment.FaultReportAndonCallRef != null)
+                // The reference is read from the stored equipment of that id, on which the active
+                // andon calls were set, when the task runs.
+                if (DataStorage.Storage.GetEquipmentById(selectedEqId).FaultReportAndonCallRef != null)
                 {
-                    andonCallRef = DataStorage.Storage.SelectedEquipment.FaultReportAndonCallRef;
+                    andonCallRef = DataStorage.Storage.GetEquipmentById(selectedEqId).FaultReportAndonCallRef;
                 }
 
                 var values = new List<KeyValuePair<string, string>>
