@@ -143,9 +143,9 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
 
         public async Task ResumeAsync()
         {
-            // Replaces the list and does not reset _page, so resuming after scrolling continues
-            // from the later page number.
+            // Replaces the list with page 1, so scrolling continues from page 2.
             Andons = await _andonController.GetAndonCallsAsync(DataStorage.Storage.SelectedEquipment.Id, "1", "15");
+            _page = 2;
         } 
 
         /// <summary>

@@ -89,6 +89,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             try
             {
                 Faults = await _controller.GetFaultsAsync(DataStorage.Storage.SelectedEquipment.Id, "1", 15.ToString());
+                _page = 2;
                 
                 // The check runs after the await, so a Pause during the request lets Faults
                 // already be replaced; only the exception is dropped.

@@ -99,6 +99,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         public async Task ResumeAsync()
         {
             await LoadItems();
+            _page = 2;
             if (Items.Count > 0)
             {
                 _maxItems = int.Parse(Items[0].Total) * 15;
