@@ -93,7 +93,11 @@ namespace Device
                     box.PerformClick();
                     break;
                 default:
-                    view.PerformClick();
+                    // A view that takes no taps passes the tap on to the nearest one around it that does.
+                    for (var tapped = view; tapped != null && !tapped.PerformClick(); tapped = tapped.Parent)
+                    {
+                    }
+
                     break;
             }
         });
