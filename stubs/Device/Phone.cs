@@ -164,7 +164,8 @@ namespace Device
 
         /// <summary>
         /// The screen: the top activity, each visible view with its id, type and text, list rows as
-        /// their item views' texts, then open dialogs and new toasts, notifications and crashes.
+        /// their item views' texts, then open dialogs, requests to other apps (a picker, a viewer)
+        /// and new toasts, notifications and crashes.
         /// </summary>
         public string Screen()
         {
@@ -198,6 +199,11 @@ namespace Device
             else
             {
                 screen.AppendLine("== (the app has ended)");
+            }
+
+            foreach (var request in AndroidHost.Requests)
+            {
+                screen.AppendLine("-- request: " + string.Join(" ", new object[] { request.Intent.Action, request.Intent.Data, request.Intent.Type }.Where(x => x != null)));
             }
 
             foreach (var toast in AndroidHost.Toasts.Skip(_toastsSeen))
