@@ -12,11 +12,11 @@ namespace FenreRa.Tests
     {
         private const int Press1 = 0, Lathe = 1;
 
-        /// <summary>Posts to the backend in a session of its own (as mike unless told) and returns the answer.</summary>
-        private static string Post(AppSession app, string path, HttpContent content, string user = "mike@example.com", string password = "andon8")
+        /// <summary>Posts to the backend in a session of mike's own and returns the answer.</summary>
+        private static string Post(AppSession app, string path, HttpContent content)
         {
             using var http = new HttpClient { BaseAddress = new Uri(app.Backend.Url + "/index.php/") };
-            http.PostAsync("auth/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = user, ["password"] = password })).Result.EnsureSuccessStatusCode();
+            http.PostAsync("auth/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = "mike@example.com", ["password"] = "andon8" })).Result.EnsureSuccessStatusCode();
             return http.PostAsync(path, content).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
         }
 
