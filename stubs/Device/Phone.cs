@@ -94,10 +94,17 @@ namespace Device
                     box.PerformClick();
                     break;
                 default:
-                    view.PerformClick();
+                    // A view that takes no taps passes the tap on to the nearest one around it that does.
+                    for (var tapped = view; tapped != null && !tapped.PerformClick(); tapped = tapped.Parent)
+                    {
+                    }
+
                     break;
             }
         });
+
+        /// <summary>Scrolls the list down to its last row.</summary>
+        public string Scroll(string id) => Act(() => ((AbsListView)Find(id)).PerformScroll());
 
         /// <summary>Answers the open dialog: taps the button with this text, or the item at this position.</summary>
         public string Dialog(string buttonOrItem) => Act(() =>
@@ -158,8 +165,8 @@ namespace Device
 
         /// <summary>
         /// The screen: the top activity (over those under it, nearest first), each visible view with
-        /// its id, type and text, list rows as their item views' texts, then open dialogs and new
-        /// toasts, notifications and crashes.
+        /// its id, type and text, list rows as their item views' texts, then open dialogs, requests
+        /// to other apps (a picker, a viewer) and new toasts, notifications and crashes.
         /// </summary>
         public string Screen()
         {
@@ -194,6 +201,11 @@ namespace Device
             else
             {
                 screen.AppendLine("== (the app has ended)");
+            }
+
+            foreach (var request in AndroidHost.Requests)
+            {
+                screen.AppendLine("-- request: " + string.Join(" ", new object[] { request.Intent.Action, request.Intent.Data, request.Intent.Type }.Where(x => x != null)));
             }
 
             foreach (var toast in AndroidHost.Toasts.Skip(_toastsSeen))
@@ -315,15 +327,6 @@ namespace Device
                 case AdapterView list:
                     PrintRows(screen, list.Adapter, list as Spinner, depth);
                     return;
-                case RecyclerView recycler when recycler.GetAdapter() is RecyclerView.Adapter adapter:
-                    for (var i = 0; i < adapter.ItemCount; i++)
-                    {
-                        var holder = adapter.OnCreateViewHolder(recycler, adapter.GetItemViewType(i));
-                        adapter.OnBindViewHolder(holder, i);
-                        PrintRow(screen, "[" + i + "]", holder.ItemView, depth);
-                    }
-
-                    return;
             }
 
             foreach (var child in Children(view, true))
@@ -352,6 +355,21 @@ namespace Device
             }
         }
 
+        /// <summary>A chart as text: its title, then the points of each series (slices, columns by category, a line's values).</summary>
+        private static string Plot(OxyPlot.PlotModel model)
+        {
+            var categories = model.Axes.OfType<OxyPlot.Axes.CategoryAxis>().SelectMany(a => a.ItemsSource?.Cast<object>() ?? a.Labels).ToList();
+            var series = model.Series.Select(s => s switch
+            {
+                OxyPlot.Series.PieSeries pie => string.Join(", ", pie.Slices.Select(x => x.Label + " " + x.Value.ToString(CultureInfo.InvariantCulture))),
+                OxyPlot.Series.ColumnSeries columns => string.Join(", ", columns.ItemsSource.Cast<OxyPlot.Series.ColumnItem>()
+                    .Select((c, i) => categories.ElementAtOrDefault(i) + " " + c.Value.ToString(CultureInfo.InvariantCulture))),
+                OxyPlot.Series.LineSeries line => string.Join(" ", line.Points.Select(p => p.Y.ToString(CultureInfo.InvariantCulture))),
+                _ => "",
+            });
+            return string.Join(": ", new[] { model.Title }.Concat(series).Where(t => !string.IsNullOrEmpty(t)));
+        }
+
         private string Describe(View view)
         {
             _names.TryGetValue(view.Id, out var name);
@@ -365,6 +383,7 @@ namespace Device
                 TextView text => " \"" + text.Text + "\"",
                 DatePicker date => " " + date.DateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 TimePicker time => " " + time.Hour.ToString("00") + ":" + time.Minute.ToString("00"),
+                OxyPlot.Xamarin.Android.PlotView plot when plot.Model != null => " \"" + Plot(plot.Model) + "\"",
                 _ => "",
             };
             if (view is ViewGroup && !(view is AdapterView || view is ViewPager || view is SwipeRefreshLayout || view is RecyclerView || view is DatePicker || view is TimePicker))
