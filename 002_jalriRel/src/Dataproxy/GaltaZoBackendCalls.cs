@@ -178,7 +178,7 @@ namespace jalriRel.dataproxy
         {
             // The registration id and the platform are passed straight to a dedicated backend
             // helper instead of a key-value list.
-            BackendManager.DoRequestUserParams(_credentialsHandler.GetUrl() + Url + UpdateUserParamsUrl, regid, false, true, true, mobilePlatform);
+            BackendManager.DoRequestUserParams(_credentialsHandler.GetUrl(), regid, false, true, true, mobilePlatform);
         }
 
         /// <summary>
