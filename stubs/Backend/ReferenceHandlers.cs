@@ -81,7 +81,6 @@ namespace Backend
                 .Where(o => (string)o["supplier"] == c["supplier_type"]).Select(o => new JObject { ["id"] = o["id"], ["name"] = o["name"] }));
 
             // The device's push registration: one entry per registration id, the newest user owning it.
-            // Served at this path only, not at the doubled path the client's helper still builds.
             r["tp/update_user_params"] = c =>
             {
                 var regId = c["user_params[reg_id]"];
