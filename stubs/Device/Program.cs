@@ -2,10 +2,11 @@
 // the screen, then reads one command a line from standard input and prints the screen after each.
 //   dotnet run --project stubs/Device -- [--data DIR]
 // Commands: type ID TEXT | tap ID [POSITION] | tap ID GROUP CHILD | dialog BUTTON-OR-ITEM | back |
-//           pick PATH | push KEY=VALUE ... | notification N | screen
+//           pick PATH | push KEY=VALUE ... (a VALUE with spaces in double quotes) | notification N | screen
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Device
 {
@@ -41,7 +42,7 @@ namespace Device
                         "dialog" => phone.Dialog(rest),
                         "back" => phone.Back(),
                         "pick" => phone.Pick(rest),
-                        "push" => phone.Push(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "")),
+                        "push" => phone.Push(Regex.Matches(rest, "(\\S+?)=(\"[^\"]*\"|\\S*)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'))),
                         "notification" when words.Length > 1 => phone.Notification(int.Parse(words[1])),
                         "screen" => phone.Screen(),
                         _ => "? unknown command: " + line,
