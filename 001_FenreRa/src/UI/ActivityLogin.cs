@@ -122,6 +122,8 @@ namespace FenreRa.UI
             if (Intent?.Extras?.GetString("redirect") == "true")
             {
                 _redirect = true;
+                _viewModel.AndonCallId = Intent.Extras.GetString("andon_call_id");
+                _viewModel.Message = Intent.Extras.GetString("message");
             }
         }
 
