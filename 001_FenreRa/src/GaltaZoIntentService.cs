@@ -160,6 +160,7 @@ namespace FenreRa
 			//this wrapper is needed to create a unique pendingintent, otherwise all notifications
 			//will open the same activity. Accessed by the .Notify() last parameter later
 			int pendingIntentId = (int)(System.DateTime.Now.Ticks / 10000L);
+			resultIntent.PutExtra("id", pendingIntentId);
 
 			PendingIntent pendingIntent =
 				PendingIntent.GetActivity(this, pendingIntentId, resultIntent, PendingIntentFlags.OneShot);
@@ -180,7 +181,7 @@ namespace FenreRa
 				(NotificationManager)GetSystemService(Context.NotificationService);
 
 			//id of the notification, needed for Notify()
-			int notificationId = (int)(System.DateTime.Now.Ticks / 10000L);
+			int notificationId = pendingIntentId;
 			// Tag plus time-based id means a new notification is added each time instead of
 			// replacing the previous one.
 			notificationManager.Notify("id", notificationId, notification);
