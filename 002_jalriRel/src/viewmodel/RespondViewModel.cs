@@ -67,7 +67,7 @@ namespace jalriRel.viewmodel
                     // The alert is kept in shared storage because the confirm callback and the
                     // details screen read it from there.
                     DataStorage.Storage.SelectedAndon = await _dataController.GetMessageAsync(callId);
-                    await _andonController.GetLastAndonCallAsync(DataStorage.Storage.SelectedAndon.Id);
+                    await _andonController.GetLastAndonCallAsync(DataStorage.Storage.SelectedAndon.EquipmentId);
                 }
             }
             catch (Exception)
