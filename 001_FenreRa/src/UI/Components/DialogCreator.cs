@@ -341,7 +341,7 @@ namespace FenreRa.UI.Components
                 nextStateButton.Enabled = false;
                 nextStateButton.SetTextColor(new Android.Graphics.Color(0, 0, 0, 89));
                 await logisticsController.UpdateLogisticsCallStatusAsync(item.Id, item.NextStateId);
-                var list = await logisticsController.GetLogisticsAsync(DataStorage.Storage.SelectedEquipment.Id, "1", "15");
+                var list = await logisticsController.GetLogisticsAsync(item.EquipmentId ?? DataStorage.Storage.SelectedEquipment.Id, "1", "15");
                 item = list.Find(x => x.Id == item.Id);
                 
                 popupView.FindViewById<TextView>(Resource.Id.status_content_textview).Text = item.State;
