@@ -90,8 +90,12 @@ namespace Android.App
 
         public static Activity Top => Activities.LastOrDefault();
 
-        /// <summary>Open dialogs and popups (Dialog, PopupWindow, ListPopupWindow), newest last.</summary>
-        public static IReadOnlyList<Java.Lang.Object> Dialogs => Copy(Shown);
+        /// <summary>
+        /// Open dialogs and popups (Dialog, PopupWindow, ListPopupWindow), newest last; those of an
+        /// activity under the top one are hidden behind it, as on Android.
+        /// </summary>
+        public static IReadOnlyList<Java.Lang.Object> Dialogs => Copy(Shown).Where(d =>
+            !(((d as Dialog)?.Context ?? (d as PopupWindow)?.ContentView.Context) is Activity owner && owner != Top && Activities.Contains(owner))).ToList();
 
         public static IReadOnlyList<string> Toasts => Copy(ToastList);
 
@@ -412,7 +416,7 @@ namespace Android.App
             }
         }
 
-        internal static bool IsShown(Java.Lang.Object dialog) => Dialogs.Contains(dialog);
+        internal static bool IsShown(Java.Lang.Object dialog) => Copy(Shown).Contains(dialog);
 
         /// <summary>The layout XML for a layout id: the app's embedded layout/NAME.xml.</summary>
         internal static XElement Layout(int id)
