@@ -667,7 +667,8 @@ namespace Android.App
 
         /// <summary>
         /// Counts the tasks started with TaskCreationOptions.LongRunning that still run (the core
-        /// makes its backend calls in them, on threads of their own), from the runtime's task events.
+        /// makes its backend calls in them, on threads of their own), from the runtime's task events;
+        /// those started while no app runs (such as the test runner's own) are not the app's.
         /// </summary>
         private sealed class LongTasks : System.Diagnostics.Tracing.EventListener
         {
@@ -686,7 +687,7 @@ namespace Android.App
 
             protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
             {
-                if (e.EventName == "TaskScheduled" && ((int)e.Payload[4] & (int)TaskCreationOptions.LongRunning) != 0)
+                if (e.EventName == "TaskScheduled" && Running && ((int)e.Payload[4] & (int)TaskCreationOptions.LongRunning) != 0)
                 {
                     _running[(int)e.Payload[2]] = true;
                 }
