@@ -90,8 +90,12 @@ namespace Android.App
 
         public static Activity Top => Activities.LastOrDefault();
 
-        /// <summary>Open dialogs and popups (Dialog, PopupWindow, ListPopupWindow), newest last.</summary>
-        public static IReadOnlyList<Java.Lang.Object> Dialogs => Copy(Shown);
+        /// <summary>
+        /// Open dialogs and popups (Dialog, PopupWindow, ListPopupWindow), newest last; those of an
+        /// activity under the top one are hidden behind it, as on Android.
+        /// </summary>
+        public static IReadOnlyList<Java.Lang.Object> Dialogs => Copy(Shown).Where(d =>
+            !(((d as Dialog)?.Context ?? (d as PopupWindow)?.ContentView.Context) is Activity owner && owner != Top && Activities.Contains(owner))).ToList();
 
         public static IReadOnlyList<string> Toasts => Copy(ToastList);
 
@@ -412,7 +416,7 @@ namespace Android.App
             }
         }
 
-        internal static bool IsShown(Java.Lang.Object dialog) => Dialogs.Contains(dialog);
+        internal static bool IsShown(Java.Lang.Object dialog) => Copy(Shown).Contains(dialog);
 
         /// <summary>The layout XML for a layout id: the app's embedded layout/NAME.xml.</summary>
         internal static XElement Layout(int id)
@@ -667,7 +671,8 @@ namespace Android.App
 
         /// <summary>
         /// Counts the tasks started with TaskCreationOptions.LongRunning that still run (the core
-        /// makes its backend calls in them, on threads of their own), from the runtime's task events.
+        /// makes its backend calls in them, on threads of their own), from the runtime's task events;
+        /// those started while no app runs (such as the test runner's own) are not the app's.
         /// </summary>
         private sealed class LongTasks : System.Diagnostics.Tracing.EventListener
         {
@@ -686,7 +691,7 @@ namespace Android.App
 
             protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
             {
-                if (e.EventName == "TaskScheduled" && ((int)e.Payload[4] & (int)TaskCreationOptions.LongRunning) != 0)
+                if (e.EventName == "TaskScheduled" && Running && ((int)e.Payload[4] & (int)TaskCreationOptions.LongRunning) != 0)
                 {
                     _running[(int)e.Payload[2]] = true;
                 }
