@@ -22,6 +22,17 @@ namespace FenreRa.Tests
             Environment.SetEnvironmentVariable("FENRERA_SIGNUP_HOST", Url);
         }
 
+        /// <summary>
+        /// What a second phone does: logs in as the user and posts the content (may be null; the
+        /// parameters can also stand in the path's query) to the path under /index.php/.
+        /// </summary>
+        public string Post(string user, string password, string path, HttpContent content)
+        {
+            using var http = new HttpClient { BaseAddress = new Uri(Url + "/index.php/") };
+            http.PostAsync("auth/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = user, ["password"] = password })).Result.EnsureSuccessStatusCode();
+            return http.PostAsync(path, content).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+        }
+
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("FENRERA_SIGNUP_HOST", null);

@@ -13,12 +13,7 @@ namespace FenreRa.Tests
         private const int Press1 = 0, Lathe = 1;
 
         /// <summary>Posts to the backend in a session of mike's own and returns the answer.</summary>
-        private static string Post(AppSession app, string path, HttpContent content)
-        {
-            using var http = new HttpClient { BaseAddress = new Uri(app.Backend.Url + "/index.php/") };
-            http.PostAsync("auth/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = "mike@example.com", ["password"] = "andon8" })).Result.EnsureSuccessStatusCode();
-            return http.PostAsync(path, content).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
-        }
+        private static string Post(AppSession app, string path, HttpContent content) => app.Backend.Post("mike@example.com", "andon8", path, content);
 
         private static string Post(AppSession app, string path, params (string Key, string Value)[] form) =>
             Post(app, path, new FormUrlEncodedContent(form.ToDictionary(f => f.Key, f => f.Value)));

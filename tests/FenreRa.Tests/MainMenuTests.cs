@@ -11,12 +11,8 @@ namespace FenreRa.Tests
     {
         private const string Mike = "mike@example.com", MikesPassword = "andon8";
 
-        private static void Post(AppSession app, string user, string password, string path, Dictionary<string, string> form)
-        {
-            using var http = new HttpClient { BaseAddress = new Uri(app.Backend.Url + "/index.php/") };
-            http.PostAsync("auth/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = user, ["password"] = password })).Result.EnsureSuccessStatusCode();
-            http.PostAsync(path, new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
-        }
+        private static void Post(AppSession app, string user, string password, string path, Dictionary<string, string> form) =>
+            app.Backend.Post(user, password, path, new FormUrlEncodedContent(form));
 
         private static void RaiseAlarmOnTheLatheForJdoe(AppSession app) => Post(app, Mike, MikesPassword, "tp/make_andon_call", new Dictionary<string, string>
         {

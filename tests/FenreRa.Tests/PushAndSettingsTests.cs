@@ -16,14 +16,12 @@ namespace FenreRa.Tests
         /// <summary>Calls the backend as mike; returns its answer and what it printed meanwhile (the pushes it would send).</summary>
         private static string AsMike(AppSession app, string pathAndQuery)
         {
-            using var http = new HttpClient { BaseAddress = new Uri(app.Backend.Url + "/index.php/") };
-            http.PostAsync("auth/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = "mike@example.com", ["password"] = "andon8" })).Result.EnsureSuccessStatusCode();
             var console = Console.Out;
             var printed = new StringWriter();
             Console.SetOut(printed);
             try
             {
-                return http.GetStringAsync(pathAndQuery).Result + printed;
+                return app.Backend.Post("mike@example.com", "andon8", pathAndQuery, null) + printed;
             }
             finally
             {
