@@ -87,7 +87,7 @@ namespace FenreRa.Tests
         }
 
         [Fact]
-        public void AlarmAndStopGoToTheChosenUserOrTeamAndShowOnTheEquipment()
+        public void AlarmAndStopGoToTheChosenUserOrTeamAndShowInTheListAndOnTheEquipmentAndNormalFollowsThem()
         {
             using var app = new AppSession();
             Open(app, Lathe);
@@ -97,7 +97,7 @@ namespace FenreRa.Tests
             app.Do(p => p.Tap("users_spinner"));
             Assert.Contains("users_spinner Button \"mike\"", app.Do(p => p.Dialog("1")));
             app.Do(p => p.Type("message_edittext", "Chuck loose"));
-            app.Do(p => p.Dialog("Ok"));
+            Assert.Contains("[0] Lathe | Message: Chuck loose | Created: ", app.Do(p => p.Dialog("Ok")));
             Assert.Matches("\"andon_color_code\":\"2\".*\"message\":\"Chuck loose\",\"target_team_id\":\"\",\"target_user_id\":\"8\"",
                 Post(app, "tp/get_last_andon_call", ("equipment_id", "102")));
 
@@ -105,18 +105,19 @@ namespace FenreRa.Tests
             app.Do(p => p.Tap("teams_spinner"));
             Assert.Contains("teams_spinner Button \"Warehouse\"", app.Do(p => p.Dialog("1")));
             app.Do(p => p.Type("message_edittext", "Motor smoking"));
-            app.Do(p => p.Dialog("Ok"));
+            var screen = app.Do(p => p.Dialog("Ok"));
+            Assert.Contains("[0] Lathe | Message: Motor smoking | Created: ", screen);
+            Assert.Contains("[1] Lathe | Message: Chuck loose | Created: ", screen);
             Assert.Matches("\"andon_color_code\":\"0\".*\"message\":\"Motor smoking\",\"target_team_id\":\"4\",\"target_user_id\":\"\"",
                 Post(app, "tp/get_last_andon_call", ("equipment_id", "102")));
 
-            // The list reloads while the call is sent (not awaited); opened again, the equipment shows both.
+            // The Lathe was normal when its screen opened; after Stop, Normal goes on to the fault report.
+            Assert.StartsWith("== ActivityCreateFaultReport", app.Do(p => p.Tap("fragment_andon_equipment_normal_button")));
             app.Do(p => p.Back());
-            var screen = app.Do(p => p.Tap("assetListView", 1, Lathe));
+            app.Do(p => p.Back());
+            screen = app.Do(p => p.Tap("assetListView", 1, Lathe));
             Assert.Contains("overview_tv_currentState TextView \"Current State: Stop\"", screen);
             Assert.Contains("overview_andon_tv_message TextView \"Motor smoking\"", screen);
-            screen = app.Do(p => p.Tap("equipmentdetails_viewpager", 1));
-            Assert.Contains("[0] Lathe | Message: Motor smoking | Created: ", screen);
-            Assert.Contains("[1] Lathe | Message: Chuck loose | Created: ", screen);
         }
 
         [Fact]

@@ -458,10 +458,9 @@ namespace jalriRel.dataproxy
         /// <param name="sender">Sender.</param>
         /// <param name="teamId">Team identifier. String can be empty.</param>
         /// <param name="userId">User identifier. String can be empty.</param>
-        public async void SetEquipmentState(string selectedEqColorCode, string selectedEqId, string message, string sender, string teamId, string userId)
+        public async Task SetEquipmentState(string selectedEqColorCode, string selectedEqId, string message, string sender, string teamId, string userId)
         {
-            // This method is async void, so callers cannot await it and an exception from the
-            // request is not returned to them; it only starts the request in the background.
+            // The request runs in the background; the returned task completes once it is made.
             await Task.Factory.StartNew(() =>
             {
                 // Null team and user identifiers are turned into empty strings so both target

@@ -146,6 +146,8 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             // Replaces the list with page 1, so scrolling continues from page 2.
             Andons = await _andonController.GetAndonCallsAsync(DataStorage.Storage.SelectedEquipment.Id, "1", "15");
             _page = 2;
+            // The status buttons check the last call, so it is refreshed with the list.
+            await _andonController.GetLastAndonCallAsync(DataStorage.Storage.SelectedEquipment.Id);
         } 
 
         /// <summary>
@@ -270,7 +272,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
                 inputs.TryGetValue(_dialogService.KeyUser, out var user);
                 inputs.TryGetValue(_dialogService.KeyTeam, out var team);
 
-                _backend.SetEquipmentState("2", DataStorage.Storage.SelectedEquipment.Id, message,
+                await _backend.SetEquipmentState("2", DataStorage.Storage.SelectedEquipment.Id, message,
                     DataStorage.Storage.CurrentUser.UserName, team, user);
             }
             else
@@ -303,7 +305,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
                 inputs.TryGetValue(_dialogService.KeyUser, out var user);
                 inputs.TryGetValue(_dialogService.KeyTeam, out var team);
 
-                _backend.SetEquipmentState("0", DataStorage.Storage.SelectedEquipment.Id, message,
+                await _backend.SetEquipmentState("0", DataStorage.Storage.SelectedEquipment.Id, message,
                     DataStorage.Storage.CurrentUser.UserName, team, user);
             }
             else
