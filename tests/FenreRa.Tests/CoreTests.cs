@@ -22,6 +22,10 @@ namespace FenreRa.Tests
             Assert.True(user.GetModuleActiveByParam("67"));
             Assert.False(user.GetModuleActiveByParam("68"));
             Assert.False(user.GetModuleActiveByParam("69"));
+
+            // Text around the object, such as a server's trailing notice, is cut off before reading.
+            new GaltaZoDataParser().ParseLoginData("{\"userId\":\"9\",\"userName\":\"anna\"}\n<!-- served in 0.02 s -->");
+            Assert.Equal("anna", DataStorage.Storage.CurrentUser.UserName);
         }
 
         [Fact]

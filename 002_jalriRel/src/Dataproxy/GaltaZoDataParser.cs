@@ -1224,15 +1224,15 @@ namespace jalriRel.dataproxy
         public void ParseLoginData(string str)
         {
             // Cuts from the first "{" through the last "}": length is last - first + 1. Example:
-            // "xx{a}" gives first 2, last 4, length 3, so "{a}". The cut text is only checked by
-            // JObject.Parse; the whole input string is what gets deserialized. A reply with no "{"
+            // "xx{a}" gives first 2, last 4, length 3, so "{a}". The cut text is checked by
+            // JObject.Parse and is what gets deserialized. A reply with no "{"
             // makes IndexOf return -1 and Substring throws before the try.
             var json = str.Substring(str.IndexOf("{"), (str.LastIndexOf("}") - (str.IndexOf("{") - 1)));
             var user = new GaltaZoUser();
             try
             {
                 JObject.Parse(json);
-                user = JsonConvert.DeserializeObject<GaltaZoUser>(str);
+                user = JsonConvert.DeserializeObject<GaltaZoUser>(json);
             }
             catch (Exception)
             {
