@@ -29,6 +29,18 @@ namespace FenreRa.Tests
         }
 
         [Fact]
+        public void SingleEquipmentAnswerIsStoredAndSelectedWhateverItsKeyOrder()
+        {
+            new GaltaZoDataParser().ParseSingleEquipmentData("[{\"name\":\"Mill 7\",\"id\":\"7101\",\"state\":\"2\",\"organisation_name\":\"Tampere plant\"}]");
+
+            var eq = DataStorage.Storage.SelectedEquipment;
+            Assert.Equal("7101", eq.Id);
+            Assert.Equal("Mill 7", eq.Name);
+            Assert.Equal("Tampere plant", eq.Organisation);
+            Assert.Same(eq, DataStorage.Storage.GetEquipmentById("7101"));
+        }
+
+        [Fact]
         public void ResourceTextComesFromTheEmbeddedResx()
         {
             Assert.Equal("Add Worktime", AppResources.AddWorktime);

@@ -444,9 +444,8 @@ namespace jalriRel.dataproxy
                             }
                             // Once the id is known and already in storage, the remaining keys of
                             // this object are skipped. That object then only reselects the stored
-                            // equipment below. Keys that come before "id" in the JSON are also
-                            // skipped, because eq.Id is still null when they are read.
-                            if (eq.Id == null || DataStorage.Storage.GetEquipmentById(eq.Id) != null)
+                            // equipment below.
+                            if (eq.Id != null && DataStorage.Storage.GetEquipmentById(eq.Id).Id != null)
                             {
                                 break;
                             }
@@ -501,7 +500,7 @@ namespace jalriRel.dataproxy
                         // so it alternates across everything stored so far.
                         eq.ListBackgroundColor = DataStorage.Storage.Equipment.Count % 2 == 0 ? "#EBEBEB" : "White";
 
-                        if (eq.Id != null && DataStorage.Storage.GetEquipmentById(eq.Id) == null)
+                        if (eq.Id != null && DataStorage.Storage.GetEquipmentById(eq.Id).Id == null)
                         {
                             DataStorage.Storage.Equipment.Add(eq);
                             // After an add, the new item is the last entry, so it becomes the
