@@ -103,6 +103,16 @@ namespace FenreRa.Tests
         }
 
         [Fact]
+        public async Task AndonQueueNamesTheEquipmentOfACallOnEquipmentNotYetLoaded()
+        {
+            Login("secret");
+
+            await new AndonController(_credentials).LoadQueue();
+
+            Assert.Equal("Press 1", DataStorage.Storage.AndonQueue.Single(c => c.Id == "900").EquipmentName);
+        }
+
+        [Fact]
         public async Task LogisticsControllerReadsTheRequestsOfAnEquipment()
         {
             Login("secret");

@@ -153,10 +153,10 @@ namespace jalriRel.controller.view
                 // Only calls whose target user is the logged-in user go into the queue.
                 if (call.TargetUserId == DataStorage.Storage.CurrentUser.UserId)
                 {
-                    if (DataStorage.Storage.GetEquipmentById(call.EquipmentId) == null)
+                    if (DataStorage.Storage.GetEquipmentById(call.EquipmentId).Id == null)
                     {
                         ListEquipmentController listEquipConst = new ListEquipmentController(_credentialsHandler);
-                        listEquipConst.GetSingleEquipmentByIdAsync(call.EquipmentId);
+                        await listEquipConst.GetSingleEquipmentByIdAsync(call.EquipmentId);
                     }
                     call.EquipmentName = DataStorage.Storage.GetEquipmentById(call.EquipmentId).Name;
                     queuedAndons.Add(call);
