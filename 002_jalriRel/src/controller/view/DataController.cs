@@ -1596,10 +1596,10 @@ namespace jalriRel.controller.view
         }
 
         /// <summary>
-        /// Declared async void, so callers cannot await it and the teams are set some time after
-        /// GetTeamsAsync returns; an exception here is not observed by the caller.
+        /// GetTeamsAsync does not await it, so the teams are set some time after GetTeamsAsync
+        /// returns; an exception here faults the returned task and ends only this lookup.
         /// </summary>
-        public async void SetCurrentUserTeams(ObservableCollection<GaltaZoTeam> teams)
+        public async Task SetCurrentUserTeams(ObservableCollection<GaltaZoTeam> teams)
         {
             var usersTeams = new List<GaltaZoTeam>();
 
