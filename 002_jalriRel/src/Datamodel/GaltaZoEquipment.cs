@@ -247,8 +247,7 @@ namespace jalriRel.datamodel
 
         /// <summary>
         /// The getter is derived from StateId and ignores whatever was set, so a set here only
-        /// raises the event; views do not refresh on a StateId change unless they also listen for
-        /// StateId.
+        /// raises the event; a StateId change raises it too.
         /// </summary>
         public string State
         {
@@ -302,6 +301,7 @@ namespace jalriRel.datamodel
                 {
                     MStateId = value;
                     NotifyPropertyChanged("StateId");
+                    NotifyPropertyChanged("State");
                 }
             }
         }
