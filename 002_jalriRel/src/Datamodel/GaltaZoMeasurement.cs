@@ -165,8 +165,7 @@ namespace jalriRel.Datamodel
 					    // Drops the separator added after the last part.
 					    string fixedString = doubleFixedString.Substring(0, doubleFixedString.Length - 1);
 					    
-					    // A failed parse is swallowed, but the point is still added with the
-					    // default time or a value of 0.
+					    // A point whose time or value fails to parse is left out.
 					    try
 					    {
 					        dataObj.Time = DateTime.ParseExact(fixedString,"yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -175,7 +174,7 @@ namespace jalriRel.Datamodel
 					    }
 					    catch(Exception e)
 					    {
-
+					        continue;
 					    }
 
 					    ret.Add(new DataPoint(DateTimeAxis.ToDouble(dataObj.Time), dataObj.Value));
