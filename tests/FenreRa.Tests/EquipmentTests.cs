@@ -237,6 +237,13 @@ namespace FenreRa.Tests
             Assert.Contains("[0] Id: 66 | Fault group: Hydraulics | Fault location: Motor | Fault Type: Mechanical | Fault reason: Wear | Notes: Guard loose", screen);
             Assert.Contains("[5] Id: 61", app.Do(p => p.Scroll("fragment_equipment_faults_list_view")));
             Assert.Contains("\"andon_color_code\":\"2\"", Post(app, "tp/get_last_andon_call", ("equipment_id", "101")));
+
+            // A reload that finds no faults leaves none of the old rows beside its text.
+            app.Backend.Dispose();
+            app.Do(p => p.Tap("fragment_equipment_faults_new_button"));
+            screen = app.Do(p => p.Back());
+            Assert.Contains("fragment_equipment_faults_no_fault_found_text_view TextView \"No data to display\"", screen);
+            Assert.DoesNotContain("Id: 6", screen);
         }
 
         [Fact]
@@ -249,10 +256,14 @@ namespace FenreRa.Tests
             Assert.Contains("[0] #SO-5002  | Lathe | Description: Check guards and the spindle | Status: New | Type: Inspection", screen);
             Assert.DoesNotContain("[1]", screen);
 
+            Post(app, "tp/update_field_so", ("so_id", "5002"), ("field_name", "status_id"), ("value", "11"));
             screen = app.Do(p => p.Tap("fragment_equipment_jobs_list_view", 0));
             Assert.StartsWith("== ActivityJobDetails", screen);
             Assert.Contains("job_name TextView \"Name: Yearly inspection\"", screen);
-            app.Do(p => p.Back());
+            // Completed meanwhile by another user, the job is gone from the tab on return.
+            screen = app.Do(p => p.Back());
+            Assert.Contains("fragment_equipment_jobs_no_jobs_view TextView \"No jobs found\"", screen);
+            Assert.DoesNotContain("[0]", screen);
             screen = app.Do(p => p.Tap("fragment_equipment_jobs_new_button"));
             Assert.StartsWith("== ActivityNewJob", screen);
             Assert.Contains("newJobAssetNameLabel TextView \"Lathe\"", screen);

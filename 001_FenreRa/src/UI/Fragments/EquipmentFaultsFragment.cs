@@ -108,7 +108,7 @@ namespace FenreRa.UI.Fragments
         //by the Await keyword
         public void UpdateView(List<GaltaZoFault> list)
         {
-            // A null list would throw here; an empty list keeps the old rows in the adapter and
+            // A null list would throw here; an empty list clears the old rows from the adapter and
             // shows the "no faults" text.
             if(list.Count > 0)
             {
@@ -129,6 +129,8 @@ namespace FenreRa.UI.Fragments
             } else
             {
                 _noItemsFoundTextView.Visibility = ViewStates.Visible;
+                _adapter.Clear();
+                _adapter.NotifyDataSetChanged();
             }
         }
     }

@@ -84,7 +84,7 @@ namespace FenreRa.UI.Fragments
 
         public void UpdateView(ObservableCollection<GaltaZoJob> jobList)
         {
-            // A null list throws; an empty list shows the "no jobs" text and keeps the previous
+            // A null list throws; an empty list shows the "no jobs" text and clears the previous
             // rows.
             if (jobList.Count > 0)
             {
@@ -106,6 +106,8 @@ namespace FenreRa.UI.Fragments
             else
             {
                 _noItemsFoundTxt.Visibility = ViewStates.Visible;
+                _adapter.Clear();
+                _adapter.NotifyDataSetChanged();
             }
         }
 
