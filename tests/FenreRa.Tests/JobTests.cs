@@ -144,6 +144,12 @@ namespace FenreRa.Tests
             screen = app.Do(p => p.Tap("submit_button"));
             Assert.Contains("[0] Lunch | 38", screen);
             Assert.Contains("[1] Taxi to site | 25", screen);
+
+            // When a reload of the tab fails, the expenses shown still open on a tap.
+            app.Backend.Dispose();
+            app.Do(p => p.Tap("add_expense_button"));
+            Assert.Contains("[0] Lunch | 38", app.Do(p => p.Back()));
+            Assert.Contains("add_expense_units_edit_text EditText \"4\"", app.Do(p => p.Tap("additional_expense_list", 0)));
         }
 
         [Fact]

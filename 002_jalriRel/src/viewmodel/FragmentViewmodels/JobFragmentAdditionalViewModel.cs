@@ -45,8 +45,8 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         {
             IsLoadingExpenses = true;
 
-            SelectedJob.ExpensesList = await _controller.GetExpensesAsync(SelectedJob.Id);
-            // On a null result the displayed list keeps its previous entries.
+            SelectedJob.ExpensesList = await _controller.GetExpensesAsync(SelectedJob.Id) ?? SelectedJob.ExpensesList;
+            // On a null result the job's list and the displayed list keep their previous entries.
             if (SelectedJob.ExpensesList != null)
             {
                 // Expenses and Materials are plain lists and raise no change notification, so the
@@ -58,7 +58,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             IsLoadingExpenses = false;
             IsLoadingMaterials = true;
 
-            SelectedJob.MaterialsList = await _controller.GetMaterialsAsync(SelectedJob.Id);
+            SelectedJob.MaterialsList = await _controller.GetMaterialsAsync(SelectedJob.Id) ?? SelectedJob.MaterialsList;
             if (SelectedJob.MaterialsList != null)
             {
                 Materials.Clear();
@@ -80,8 +80,8 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         }
 
         /// <summary>
-        /// The position must index SelectedJob.MaterialsList, so it matches the Materials list only
-        /// when the last load returned a non-null list.
+        /// The position indexes SelectedJob.MaterialsList, which a failed load leaves as it was, so
+        /// it matches the Materials list.
         /// </summary>
         public void MaterialListItemClick(int position)
         {
