@@ -108,9 +108,13 @@ namespace FenreRa.Tests
             app.Do(p => p.Tap("button_add_work_time"));
             app.Do(p => p.Type("select_date_date_picker", "2030-05-06"));
             app.Do(p => p.Tap("select_type_spinner", 1));
-            app.Do(p => p.Type("hours_edit_text", "2"));
+            app.Do(p => p.Type("hours_edit_text", "2h"));
             app.Do(p => p.Type("minutes_edit_text", "15"));
             app.Do(p => p.Type("notes_edit_text", "Changed the seals"));
+            // Hours that are no number are asked for again, and the form then saves.
+            Assert.Contains("Insert duration", app.Do(p => p.Tap("submit_button")));
+            app.Do(p => p.Dialog("Close"));
+            app.Do(p => p.Type("hours_edit_text", "2"));
             Assert.Contains("[0] Changed the seals | 2.25", app.Do(p => p.Tap("submit_button")));
 
             screen = app.Do(p => p.Tap("work_time_list", 0));
@@ -131,10 +135,14 @@ namespace FenreRa.Tests
             app.Do(p => p.Tap("add_expense_button"));
             app.Do(p => p.Type("add_expense_date_picker", "2030-05-07"));
             app.Do(p => p.Tap("add_expense_type_spinner", 1));
-            app.Do(p => p.Type("add_expense_units_edit_text", "3"));
+            app.Do(p => p.Type("add_expense_units_edit_text", "3x"));
             app.Do(p => p.Type("add_expense_unit_price_edit_text", "9.5"));
             app.Do(p => p.Type("add_expense_currency_edit_text", "EUR"));
             app.Do(p => p.Type("add_expense_notes_edit_text", "Lunch"));
+            // Units that are no number are asked for again, and the form then saves.
+            Assert.Contains("Please insert number of units", app.Do(p => p.Tap("submit_button")));
+            app.Do(p => p.Dialog("Close"));
+            app.Do(p => p.Type("add_expense_units_edit_text", "3"));
             Assert.Contains("[0] Lunch | 28.5", app.Do(p => p.Tap("submit_button")));
 
             var screen = app.Do(p => p.Tap("additional_expense_list", 0));
@@ -162,10 +170,14 @@ namespace FenreRa.Tests
             app.Do(p => p.Tap("add_material_supplier_spinner", 1));
             app.Do(p => p.Tap("add_material_quantity_type_spinner", 1));
             app.Do(p => p.Type("add_material_sstl_edit_text", "OIL-5"));
-            app.Do(p => p.Type("add_material_quantity_edit_text", "5"));
+            app.Do(p => p.Type("add_material_quantity_edit_text", "5x"));
             app.Do(p => p.Type("add_material_unit_price_edit_text", "3"));
             app.Do(p => p.Type("add_material_currency_edit_text", "EUR"));
             app.Do(p => p.Type("add_material_notes_edit_text", "Hydraulic oil"));
+            // A quantity that is no number is asked for again, and the form then saves.
+            Assert.Contains("Please insert quantity", app.Do(p => p.Tap("submit_button")));
+            app.Do(p => p.Dialog("Close"));
+            app.Do(p => p.Type("add_material_quantity_edit_text", "5"));
             Assert.Contains("[0] Hydraulic oil | 15", app.Do(p => p.Tap("submit_button")));
 
             var screen = app.Do(p => p.Tap("additional_material_list", 0));

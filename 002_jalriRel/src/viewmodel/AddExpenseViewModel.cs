@@ -75,39 +75,49 @@ namespace jalriRel.Viewmodel
 
             if (string.IsNullOrEmpty(error))
             {
-                string unitNumberTotal;
-
-                // Commas are turned into dots and parsed with en-US, so "2,5" and "2.5" both read
-                // as 2.5; 2.5 units at 4 give "10".
-                var ci = new System.Globalization.CultureInfo("en-US");
-
-                // The total is "N/A" when the unit price is empty; non-numeric input makes Parse
-                // throw and leaves the button disabled.
-                if (!string.IsNullOrEmpty(noOfUnits) && !string.IsNullOrEmpty(unitPrice))
+                try
                 {
-                    unitNumberTotal = (double.Parse(noOfUnits.Replace(",", "."), ci) * double.Parse(unitPrice.Replace(",", "."), ci)).ToString(ci);
+                    string unitNumberTotal;
+
+                    // Commas are turned into dots and parsed with en-US, so "2,5" and "2.5" both read
+                    // as 2.5; 2.5 units at 4 give "10".
+                    var ci = new System.Globalization.CultureInfo("en-US");
+
+                    // The total is "N/A" when the unit price is empty; non-numeric input makes Parse
+                    // throw, which shows the error dialog.
+                    if (!string.IsNullOrEmpty(noOfUnits) && !string.IsNullOrEmpty(unitPrice))
+                    {
+                        unitNumberTotal = (double.Parse(noOfUnits.Replace(",", "."), ci) * double.Parse(unitPrice.Replace(",", "."), ci)).ToString(ci);
+                    }
+                    else
+                    {
+                        unitNumberTotal = "N/A";
+                    }
+
+                    // Only the calendar date is sent; the time of day is dropped.
+                    var dateString = date.ToString("yyyy-MM-dd");
+
+                    await _backend.AddExpenses(edit, 
+                        DataStorage.Storage.SelectedJob.Id, 
+                        dateString, 
+                        noOfUnits,
+                        unitPrice, 
+                        unitNumberTotal, 
+                        currency,
+                        ExpenseTypes[expenseTypeIndex].TypesId, 
+                        notes,
+                        expenseId);
+
+                    MaintNavigator.Navigator().NavigateJobDetails(true);
                 }
-                else
+                catch (FormatException)
                 {
-                    unitNumberTotal = "N/A";
+                    _dialogService.CreateSingleButtonDialog(AppResources.Error, AppResources.ErrorInsertNoOfUnits, AppResources.Close, () => 0);
                 }
-
-                // Only the calendar date is sent; the time of day is dropped.
-                var dateString = date.ToString("yyyy-MM-dd");
-
-                await _backend.AddExpenses(edit, 
-                    DataStorage.Storage.SelectedJob.Id, 
-                    dateString, 
-                    noOfUnits,
-                    unitPrice, 
-                    unitNumberTotal, 
-                    currency,
-                    ExpenseTypes[expenseTypeIndex].TypesId, 
-                    notes,
-                    expenseId);
-
-                MaintNavigator.Navigator().NavigateJobDetails(true);
-                _submitButtonEnabled = true;
+                finally
+                {
+                    _submitButtonEnabled = true;
+                }
             }
             else
             {

@@ -82,40 +82,50 @@ namespace jalriRel.Viewmodel
 
             if (string.IsNullOrEmpty(error))
             {
-                // "-1" is sent when no suppliers are stored or none is selected (index -1).
-                var supplierId = "-1";
-
-                if (DataStorage.Storage.PartSuppliers != null)
+                try
                 {
-                    // The index must match the order of PartSuppliers, since SupplierNames was
-                    // built from it.
-                    supplierId = supplierIndex == -1 ? "-1" : DataStorage.Storage.PartSuppliers[supplierIndex]?.Id;
+                    // "-1" is sent when no suppliers are stored or none is selected (index -1).
+                    var supplierId = "-1";
+
+                    if (DataStorage.Storage.PartSuppliers != null)
+                    {
+                        // The index must match the order of PartSuppliers, since SupplierNames was
+                        // built from it.
+                        supplierId = supplierIndex == -1 ? "-1" : DataStorage.Storage.PartSuppliers[supplierIndex]?.Id;
+                    }
+
+                    string totalAmount = "N/A";
+
+                    // Without a unit price the total is "N/A"; quantity was already checked non-empty,
+                    // so "3" at "1,5" gives "4.5".
+                    if (!string.IsNullOrEmpty(unitPrice))
+                    {
+                        var ci = new System.Globalization.CultureInfo("en-US");
+
+                        totalAmount = (double.Parse(quantity?.Replace(",", "."), ci) * double.Parse(unitPrice.Replace(",", "."), ci)).ToString(ci);
+                    }
+
+                    await _backend.AddMaterials(edit,
+                        DataStorage.Storage.SelectedJob.Id,
+                        currency,
+                        notes,
+                        sstlNo,
+                        supplierId,
+                        quantity,
+                        totalAmount,
+                        unitPrice,
+                        QuantityTypes[quantityIndex].TypesId,
+                        materialId);
+                    MaintNavigator.Navigator().NavigateJobDetails(true);
                 }
-
-                string totalAmount = "N/A";
-
-                // Without a unit price the total is "N/A"; quantity was already checked non-empty,
-                // so "3" at "1,5" gives "4.5".
-                if (!string.IsNullOrEmpty(unitPrice))
+                catch (FormatException)
                 {
-                    var ci = new System.Globalization.CultureInfo("en-US");
-
-                    totalAmount = (double.Parse(quantity?.Replace(",", "."), ci) * double.Parse(unitPrice.Replace(",", "."), ci)).ToString(ci);
+                    _dialogService.CreateSingleButtonDialog(AppResources.Error, AppResources.ErrorInsertQuantity, AppResources.Close, () => 0);
                 }
-
-                await _backend.AddMaterials(edit,
-                    DataStorage.Storage.SelectedJob.Id,
-                    currency,
-                    notes,
-                    sstlNo,
-                    supplierId,
-                    quantity,
-                    totalAmount,
-                    unitPrice,
-                    QuantityTypes[quantityIndex].TypesId,
-                    materialId);
-                _submitButtonEnabled = true;
-                MaintNavigator.Navigator().NavigateJobDetails(true);
+                finally
+                {
+                    _submitButtonEnabled = true;
+                }
             }
             else
             {

@@ -23,8 +23,8 @@ namespace jalriRel.Viewmodel
     private readonly IDialogService _dialogService;
     private readonly GaltaZoBackendCalls _backend;
     /// <summary>
-    /// Guards against double submission; it is only turned back on after navigation or after the
-    /// error dialog is closed.
+    /// Guards against double submission; it is turned back on when a submission ends, or after the
+    /// missing duration dialog is closed.
     /// </summary>
     private bool _submitButtonEnabled = true;
     public string TitleString { get { return AppResources.AddWorktime; } }
@@ -92,32 +92,42 @@ namespace jalriRel.Viewmodel
       }
       if (string.IsNullOrEmpty(error))
       {
-        if (string.IsNullOrEmpty(Notes))
+        try
         {
-          // Empty notes are replaced with a dash before sending.
-          Notes = "-";
+          if (string.IsNullOrEmpty(Notes))
+          {
+            // Empty notes are replaced with a dash before sending.
+            Notes = "-";
+          }
+          //Duration is sent to backend in hours
+          double durationInHours = (!string.IsNullOrEmpty(Hours) ? double.Parse(Hours) : 0) +
+                                   (!string.IsNullOrEmpty(Minutes) ? double.Parse(Minutes) / 60 : 0);
+          // Only the date part of StartDateTime is sent.
+          string date = StartDateTime.ToString("yyyy-MM-dd");
+          // The duration is rounded to two decimals and formatted invariantly, e.g. 1 hour 20
+          // minutes gives 1.33.
+          await _backend.AddWorkTime(
+            Edit,
+            DataStorage.Storage.SelectedJob.Id,
+            date,
+            Math.Round(durationInHours, 2).ToString(CultureInfo.InvariantCulture),
+            WorkTimeTypes[TypeSpinnerIndex].TypesId,
+            "true",
+            DataStorage.Storage.CurrentUser.UserId,
+            Notes,
+            WorkTime?.Id);
+          // Navigation happens before the flag is reset, so the flag stays off while the page is
+          // left.
+          MaintNavigator.Navigator().NavigateJobDetails(true);
         }
-        //Duration is sent to backend in hours
-        double durationInHours = (!string.IsNullOrEmpty(Hours) ? double.Parse(Hours) : 0) +
-                                 (!string.IsNullOrEmpty(Minutes) ? double.Parse(Minutes) / 60 : 0);
-        // Only the date part of StartDateTime is sent.
-        string date = StartDateTime.ToString("yyyy-MM-dd");
-        // The duration is rounded to two decimals and formatted invariantly, e.g. 1 hour 20
-        // minutes gives 1.33.
-        await _backend.AddWorkTime(
-          Edit,
-          DataStorage.Storage.SelectedJob.Id,
-          date,
-          Math.Round(durationInHours, 2).ToString(CultureInfo.InvariantCulture),
-          WorkTimeTypes[TypeSpinnerIndex].TypesId,
-          "true",
-          DataStorage.Storage.CurrentUser.UserId,
-          Notes,
-          WorkTime?.Id);
-        // Navigation happens before the flag is reset, so the flag stays off while the page is
-        // left.
-        MaintNavigator.Navigator().NavigateJobDetails(true);
-        _submitButtonEnabled = true;
+        catch (FormatException)
+        {
+          _dialogService.CreateSingleButtonDialog(AppResources.Error, AppResources.InsertDuration, AppResources.Close, () => 0);
+        }
+        finally
+        {
+          _submitButtonEnabled = true;
+        }
       }
       else
       {
