@@ -209,9 +209,15 @@ namespace FenreRa.Tests
             Assert.Contains("[1] Value: 39.6 °C", screen);
             Assert.Contains("EquipmentFragment_Button_Next Button \"Next Page\" (disabled)", screen);
             Assert.Contains("[0] Value: 44.7 °C", app.Do(p => p.Tap("EquipmentFragment_Button_Back")));
+            app.Do(p => p.Tap("EquipmentFragment_Button_Next"));
             screen = app.Do(p => p.Tap("EquipmentFragment_Spinner_Measurementtype", 1));
             Assert.Contains("[0] Value: 3.1 mm/s", screen);
             Assert.Contains("[1] Value: 2.8 mm/s", screen);
+            Assert.Contains("EquipmentFragment_Button_Next Button \"Next Page\" (disabled)", screen);
+
+            // From the last page another type starts again on its first page, with its next pages.
+            app.Do(p => p.Tap("EquipmentFragment_Spinner_Measurementtype", 0));
+            Assert.Contains("[0] Value: 40.3 °C", app.Do(p => p.Tap("EquipmentFragment_Button_Next")));
         }
 
         [Fact]

@@ -192,6 +192,11 @@ namespace FenreRa.UI.Components
                     listAdapter.NotifyDataSetChanged();
                     footerHolder.PreviousPageButton.Enabled = false;
                     footerHolder.PreviousPageButton.SetTextColor(Color.LightGray);
+
+                    // The new type starts on page 1, so Next is offered again when it has more pages.
+                    bool hasNextPage = _viewModel.Values.Count > 0 && _viewModel.Page < Int32.Parse(_viewModel.Values[0].Total);
+                    footerHolder.NextPageButton.Enabled = hasNextPage;
+                    footerHolder.NextPageButton.SetTextColor(hasNextPage ? Color.Black : Color.LightGray);
                 };
 
                 footerHolder.NextPageButton.Click += async (sender, args) =>
@@ -277,13 +282,14 @@ namespace FenreRa.UI.Components
 
         public async System.Threading.Tasks.Task Reload(EquipmentFragmentMeasurementsViewModel viewmodel)
         {
+            await _viewModel.RefreshButtonClickAsync();
             _items.Clear();
             _measurementStrings.Clear();
             _measurementValues.Clear();
-            await _viewModel.RefreshButtonClickAsync();
             _items.AddRange(_viewModel.Measurements);
             _measurementStrings.AddRange(_viewModel.MeasurementStrings);
             _measurementValues.AddRange(_viewModel.Values);
+            NotifyDataSetChanged();
         }
     }
 }
