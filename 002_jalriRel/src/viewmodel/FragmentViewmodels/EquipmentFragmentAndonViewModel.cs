@@ -189,16 +189,22 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         {            
             _isLoading = true;
 
-            var result = await _andonController.GetAndonCallsAsync(DataStorage.Storage.SelectedEquipment.Id, _page.ToString(), "15");
-            // If the returned page already contains the first item, it is taken to be a repeat of
-            // page 1 and is not appended.
-            if (!result.Contains(Andons[0]))
+            try
             {
-                Andons.AddRange(result);
+                var result = await _andonController.GetAndonCallsAsync(DataStorage.Storage.SelectedEquipment.Id, _page.ToString(), "15");
+                // If the returned page already contains the first item, it is taken to be a repeat of
+                // page 1 and is not appended.
+                if (!result.Contains(Andons[0]))
+                {
+                    Andons.AddRange(result);
+                }
+                // The page counter advances even when nothing was appended.
+                _page++;
             }
-            // The page counter advances even when nothing was appended.
-            _page++;
-            _isLoading = false;
+            finally
+            {
+                _isLoading = false;
+            }
             _previousTotalItemCount = Andons.Count;
         }
 

@@ -159,15 +159,21 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             token.ThrowIfCancellationRequested();
             _isLoading = true;
             
-            var result  = 
-                await _controller.GetFaultsAsync(DataStorage.Storage.SelectedEquipment.Id, _page.ToString(), 15.ToString());
-            // A page that contains the first fault is taken as a repeat of page 1 and is skipped.
-            if (!result.Contains(Faults[0]))
+            try
             {
-                Faults.AddRange(result);
+                var result  = 
+                    await _controller.GetFaultsAsync(DataStorage.Storage.SelectedEquipment.Id, _page.ToString(), 15.ToString());
+                // A page that contains the first fault is taken as a repeat of page 1 and is skipped.
+                if (!result.Contains(Faults[0]))
+                {
+                    Faults.AddRange(result);
+                }
+                _page++;
             }
-            _page++;
-            _isLoading = false;
+            finally
+            {
+                _isLoading = false;
+            }
             _previousTotalItemCount = Faults.Count;
             // Checked after the counters are updated, so a cancelled load still advances _page and
             // clears _isLoading.
