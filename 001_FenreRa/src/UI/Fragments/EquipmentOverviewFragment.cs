@@ -178,7 +178,7 @@ namespace FenreRa.UI.Fragments
 
         /// <summary>
         /// async void because the framework override cannot return a Task. Exceptions from
-        /// ResumeAsync fall outside the try below.
+        /// ResumeAsync are caught by the try below, which then builds no box.
         /// </summary>
         public async override void OnResume()
         {
@@ -198,15 +198,15 @@ namespace FenreRa.UI.Fragments
                 return;
             }
 
-            // The view model is resumed before any box is built, because every check below reads
-            // SelectedEquipment.Apps and the box builders read strings and plot models from it.
-            await _viewModel.ResumeAsync();
-
             // Any exception in a box builder ends the remaining builders silently. The boxes after
             // the failing one stay hidden, but SetLoaded(true) still runs so the screen never
             // stays in its loading state.
             try
             {
+                // The view model is resumed before any box is built, because every check below reads
+                // SelectedEquipment.Apps and the box builders read strings and plot models from it.
+                await _viewModel.ResumeAsync();
+
                 if (_viewModel.SelectedEquipment.Apps != null)
                 {
 

@@ -28,6 +28,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         private bool _displayGraph;
         private PlotModel _jobPlotModel;
         private PlotModel _faultPlotModel;
+        private int _totalJobs;
 
         public GaltaZoEquipment SelectedEquipment { get; private set; }
 
@@ -221,6 +222,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             };
 
             var i = 0;
+            TotalJobs = 0;
             foreach (var kvp in data.Items)
             {
                 series.Slices.Add(new PieSlice(kvp.Key, double.Parse(kvp.Value)));
@@ -229,8 +231,6 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
                 // that double.Parse accepted still draws a slice but is left out of the total.
                 try
                 {
-                    // TotalJobs is never reset here, so each ResumeAsync call adds to the previous
-                    // total.
                     TotalJobs = TotalJobs + int.Parse(kvp.Value);
                 }
                 catch (Exception)
@@ -244,7 +244,15 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             return model;
         }
 
-        public int TotalJobs { get; private set; }
+        public int TotalJobs
+        {
+            get { return _totalJobs; }
+            private set
+            {
+                _totalJobs = value;
+                OnPropertyChanged(nameof(TotalJobs));
+            }
+        }
 
 
         public event PropertyChangedEventHandler PropertyChanged;
