@@ -251,15 +251,8 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
 
                 // Padding moves each limit away from the data. Example: values 10..20 give dif 10,
                 // so the axis runs 9..21 with step 3.
-                if (min >= 0)
-                    min = min - (dif*GraphPaddingModifier);
-                else
-                    min = min + (dif*GraphPaddingModifier);
-
-                if (max >= 0)
-                    max = max + (dif*GraphPaddingModifier);
-                else
-                    max = max - (dif*GraphPaddingModifier);
+                min = min - (dif*GraphPaddingModifier);
+                max = max + (dif*GraphPaddingModifier);
 
                 // All points at zero would give an empty range, so the axis is widened to 0..1.
                 if (max == 0 && min == 0)
