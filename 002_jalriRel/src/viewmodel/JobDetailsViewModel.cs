@@ -220,8 +220,7 @@ namespace jalriRel.viewmodel
             if (isLoading != IsLoading)
             {
                 IsLoading = isLoading;
-                // The notice is raised as "IsLoadingAllJobs", not "IsLoading".
-                NotifyPropertyChanged("IsLoadingAllJobs");
+                NotifyPropertyChanged("IsLoading");
             }
         }
 

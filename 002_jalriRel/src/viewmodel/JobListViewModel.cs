@@ -46,20 +46,19 @@ namespace jalriRel.viewmodel
             {
                 if (value == _mItems) return;
                 _mItems = value;
-                // The change notice names "Assets", not "Items".
-                NotifyPropertyChanged("Assets");
+                NotifyPropertyChanged("Items");
             }
         }
 
         public void LoadData(GaltaZoJob job)
         {
             Items.Add(job);
-            NotifyPropertyChanged("Assets");
+            NotifyPropertyChanged("Items");
         }
 
         /// <summary>
         /// Unlike the equipment list, this swaps in a new collection, so views must rebind through
-        /// the "Assets" notice.
+        /// the "Items" notice.
         /// </summary>
         public void LoadData(ObservableCollection<GaltaZoJob> data)
         {
@@ -69,7 +68,7 @@ namespace jalriRel.viewmodel
             {
                 Items.Add(data[x]);
             }
-            NotifyPropertyChanged("Assets");
+            NotifyPropertyChanged("Items");
             IsDataLoaded = true;
         }
 
