@@ -258,9 +258,9 @@ namespace Device
             _ => null,
         };
 
-        /// <summary>A picture shown by an image view, as its size in pixels.</summary>
+        /// <summary>A picture shown by an image view, as its size in pixels (a recycled one cannot be drawn).</summary>
         private static string Picture(View view) =>
-            view is ImageView { ImageBitmap: Bitmap bitmap } ? "picture " + bitmap.Width + "x" + bitmap.Height : "";
+            view is ImageView { ImageBitmap: Bitmap bitmap } ? (bitmap.IsRecycled ? "picture recycled" : "picture " + bitmap.Width + "x" + bitmap.Height) : "";
 
         /// <summary>The visible views under this one; of a pager only its current page.</summary>
         private static IEnumerable<View> Visible(View view)

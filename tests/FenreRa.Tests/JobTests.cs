@@ -68,6 +68,8 @@ namespace FenreRa.Tests
             app.Do(p => p.Type("EndTimePicker", "16:00"));
             app.Do(p => p.Tap("AlbumButton"));
             Assert.Contains("NewJobImageView ImageView picture 48x64", app.Do(p => p.Pick(Photo(app, 64, 48))));
+            app.Do(p => p.Push(new Dictionary<string, string> { ["message"] = "Andon: Lathe - Chuck loose (mike)", ["andon_call_id"] = "900" }));
+            Assert.Contains("NewJobImageView ImageView picture 48x64", app.Do(p => p.Dialog("Close")));
             app.Do(p => p.Type("PhotoDescriptionEditText", "The old valve"));
             Assert.StartsWith("== ActivityNewJobEquipmentList", app.Do(p => p.Tap("SaveButton")));
 

@@ -157,11 +157,11 @@ namespace FenreRa.UI
             };
         }
 
-        protected override void OnPause()
+        protected override void OnDestroy()
         {
-            base.OnPause();
-            // Frees the bitmap memory whenever the screen leaves the foreground; later code checks
-            // IsRecycled before showing it.
+            base.OnDestroy();
+            // Frees the bitmap memory when the screen is gone; the image view still shows it
+            // while the screen is only paused.
             BitmapHandler.RecycleBitmap(_bmp);
         }
 
@@ -249,7 +249,7 @@ namespace FenreRa.UI
             PopupWindow popup = new PopupWindow(_popupView, WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent);
             popup.ShowAtLocation(FindViewById(Android.Resource.Id.Content), GravityFlags.Center, 0, 0);
             ImageView fullImageView = _popupView.FindViewById<ImageView>(Resource.Id.NewJobImageView);
-            // _bmp may already be recycled by OnPause or a new pick, and drawing a recycled bitmap
+            // _bmp may already be recycled by a new pick, and drawing a recycled bitmap
             // throws.
             if (_bmp != null && !_bmp.IsRecycled)
             {
