@@ -67,6 +67,10 @@ namespace FenreRa.Tests
             app.Do(p => p.Type("EndDatePicker", "2030-03-05"));
             app.Do(p => p.Type("EndTimePicker", "16:00"));
             app.Do(p => p.Tap("AlbumButton"));
+            var damaged = Path.Combine(app.DataDir, "damaged.jpg");
+            File.WriteAllText(damaged, "no picture");
+            Assert.DoesNotContain("-- crash", app.Do(p => p.Pick(damaged)));
+            app.Do(p => p.Tap("AlbumButton"));
             Assert.Contains("NewJobImageView ImageView picture 48x64", app.Do(p => p.Pick(Photo(app, 64, 48))));
             app.Do(p => p.Push(new Dictionary<string, string> { ["message"] = "Andon: Lathe - Chuck loose (mike)", ["andon_call_id"] = "900" }));
             Assert.Contains("NewJobImageView ImageView picture 48x64", app.Do(p => p.Dialog("Close")));

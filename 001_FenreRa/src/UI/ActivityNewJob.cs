@@ -293,6 +293,8 @@ namespace FenreRa.UI
                     string filePath = cursor.GetString(columnIndex);
                     cursor.Close();
                     _bmp = BitmapFactory.DecodeFile(filePath);
+                    // A pick that gives no picture is left as a cancelled one is.
+                    if (_bmp == null) return;
 
                     // The file name sent to the server is the last segment of the content URI.
                     f = new File(uri.ToString(), uri.ToString().Substring(uri.ToString().LastIndexOf('/') + 1));
