@@ -260,11 +260,11 @@ namespace FenreRa.UI
         }
         #region Event Handlers
         /// <summary>
-        /// Runs on a timer thread, not the UI thread.
+        /// Runs on a timer thread, so the check is posted to the UI thread.
         /// </summary>
         private void OnTimedEvent(Object sender, System.Timers.ElapsedEventArgs e)
         {
-            CheckIfFragmentsResumed();
+            RunOnUiThread(CheckIfFragmentsResumed);
         }
 
 
