@@ -33,7 +33,7 @@ namespace FenreRa.UI.Components
         {
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            return _view(inflater, container, savedInstanceState);
+            return _view?.Invoke(inflater, container, savedInstanceState);
         }
 
         public void SetLoaded(bool loaded)
