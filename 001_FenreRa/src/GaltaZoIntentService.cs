@@ -42,6 +42,7 @@ namespace FenreRa
 		public static void Unregister(Context context)
 		{
 			Intent unregIntent = new Intent("com.google.android.c2dm.intent.UNREGISTER");
+    		unregIntent.SetPackage("com.google.android.gsf");
 
     		unregIntent.PutExtra("app", PendingIntent.GetBroadcast(context, 0, new Intent(), 0));
 
