@@ -204,8 +204,8 @@ namespace FenreRa
 
 		private void HandleRegistration(Context context, Intent intent)
 		{
-			// Null when the intent reports an error instead of a token; the value is still stored
-			// and sent.
+			// Null when the intent reports an error instead of a token; the token held before is
+			// then kept, here and on the server.
 			string registration = intent.GetStringExtra("registration_id");
 
 			// Debug logging
@@ -215,6 +215,7 @@ namespace FenreRa
 				Log.Debug("", Java.Lang.String.Format("%s %s (%s", key, value.ToString(), value.Class.Name));
 			}
 			Log.Debug("", "REGID: " + registration);
+			if (registration == null) return;
 			MaintPushNotification.SetRegistrationId(registration);
 
 			// Send gcm registration id to the server
