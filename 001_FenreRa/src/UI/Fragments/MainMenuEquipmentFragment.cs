@@ -31,7 +31,7 @@ namespace FenreRa.UI.Fragments
         private TextView _noItemsFoundTextView;
 
         /// <summary>
-        /// Created anew on every resume; OnPause does not stop or dispose it.
+        /// Created anew on every resume; OnPause stops it.
         /// </summary>
         public Timer Timer;
 
@@ -138,6 +138,7 @@ namespace FenreRa.UI.Fragments
         {
             base.OnPause();
             _viewModel.Pause();
+            Timer.Stop();
         }
 
         public override void OnDestroyView()
