@@ -336,13 +336,7 @@ namespace FenreRa.UI.Fragments
             {
                 //collapse group and all children
                 _jobListView.CollapseGroup(e.GroupPosition);
-
-                // Collapsing the group at position 1 leaves its descendants' expanded state as it
-                // is.
-                if (e.GroupPosition != 1)
-                {
-                    CollapseAllChildren(org);
-                }
+                CollapseAllChildren(org);
             }
 
             UpdateView();
