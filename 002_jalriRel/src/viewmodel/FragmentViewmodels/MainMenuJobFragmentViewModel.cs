@@ -391,7 +391,10 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
 				{
 					await ResumeAsync(false, _openJobsCts.Token);
 				}
-				catch (Exception) {}
+				catch (Exception)
+				{
+					IsLoadingAllJobs = false;
+				}
 			}
 			// The list is rebuilt even when no load ran, so the view gets a new collection
 			// instance and rebinds.
