@@ -1,3 +1,5 @@
+using Android.App;
+using Android.Widget;
 using Xunit;
 
 namespace FenreRa.Tests
@@ -135,7 +137,15 @@ namespace FenreRa.Tests
             var screen = app.Do(p => p.Tap("buttonNewJob"));
             Assert.StartsWith("== ActivityNewJobEquipmentList", screen);
             Assert.Contains("[4]           Customer Oy", screen);
-            Assert.Contains("[1.0] Press 1 | Organisation: Tampere plant", app.Do(p => p.Tap("newJobAssetListView", 1)));
+            AndroidHost.Run(() =>
+            {
+                var groups = AndroidHost.Top.FindViewById<ExpandableListView>(FenreRa.Resource.Id.newJobAssetListView);
+                groups.PerformGroupClick(1);
+                groups.PerformGroupClick(1);
+            });
+            screen = app.Do(p => p.Tap("newJobAssetListView", 1));
+            Assert.Contains("[1.0] Press 1 | Organisation: Tampere plant", screen);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "Press 1 \\|"));
         }
 
         [Fact]

@@ -91,6 +91,8 @@ namespace FenreRa.UI
 
             if (!selectedOrg.HasLoadedAssets)
             {
+                // Set before the load, so a second click while it runs does not fetch again.
+                selectedOrg.HasLoadedAssets = true;
                 SetProgressBarVisibility(true);
 
                 // Reads the organisation from the list again after the await rather than reusing
@@ -109,9 +111,6 @@ namespace FenreRa.UI
                 UpdateView();
 
                 SetProgressBarVisibility(false);
-                // Set only after the load has finished, so a second click during loading fetches
-                // again and may add duplicates.
-                selectedOrg.HasLoadedAssets = true;
             }
 
             _adapter.NotifyDataSetChanged();
