@@ -201,11 +201,24 @@ namespace Android.Widget
 
     public class DatePicker : FrameLayout
     {
+        private DateTime _dateTime = DateTime.Today;
+
         public DatePicker(Context context) : base(context)
         {
         }
 
-        public DateTime DateTime { get; set; } = DateTime.Today;
+        /// <summary>Raised when the date changes.</summary>
+        public event EventHandler DateChanged;
+
+        public DateTime DateTime
+        {
+            get => _dateTime;
+            set
+            {
+                _dateTime = value;
+                DateChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
 
         /// <summary>Months count from 0, and overflowing values roll on, as on Android.</summary>
         public void UpdateDate(int year, int month, int dayOfMonth) =>

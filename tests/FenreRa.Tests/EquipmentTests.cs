@@ -132,6 +132,7 @@ namespace FenreRa.Tests
             Assert.Contains("equipment_name_textview TextView \"Press 1\"", screen);
             Assert.Contains("start_date_picker DatePicker " + DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-dd"), screen);
             Assert.Contains("edittext_hours EditText \"0\"", screen);
+            Assert.Contains("edittext_hours EditText \"24\"", app.Do(p => p.Type("start_date_picker", DateTime.Now.AddMinutes(-5).AddDays(-1).ToString("yyyy-MM-dd"))));
             app.Do(p => p.Tap("fault_type_spinner", 1));
             app.Do(p => p.Tap("fault_location_spinner", 2));
             Assert.DoesNotContain("fault_type_spinner", app.Do(p => p.Tap("fault_group_spinner", 1)));

@@ -172,7 +172,7 @@ namespace FenreRa.UI
                 MinutesEditText.Text  = _viewModel.Minutes;
             };
 
-            StartDatePicker.FocusChange += (s, e) =>
+            StartDatePicker.DateChanged += (s, e) =>
             {
                 _viewModel.CalculateDuration(StartDatePicker.DateTime, TimePickerTimeSpan);
                 HoursEditText.Text = _viewModel.Hours;
