@@ -81,6 +81,23 @@ namespace FenreRa.Tests
         }
 
         [Fact]
+        public void ANotificationWithNoCallOpensTheMainMenuOnlySignedInOrAfterLogin()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            var push = new Dictionary<string, string> { ["message"] = "Service break at noon" };
+            app.Do(p => p.Push(push));
+            app.Do(p => p.Dialog("Close"));
+            Assert.StartsWith("== ActivityMainMenu", app.Do(p => p.Notification(1)));
+
+            app.Do(p => p.Tap("baselayout_logout_button"));
+            app.Do(p => p.Dialog("Ok"));
+            app.Do(p => p.Push(push));
+            Assert.StartsWith("== ActivityLogin", app.Do(p => p.Notification(2)));
+            Assert.StartsWith("== ActivityMainMenu", app.LogIn());
+        }
+
+        [Fact]
         public void AnAnswerToAnAndonPushReachesTheCallAndShowsItsDetails()
         {
             using var app = new AppSession();

@@ -70,7 +70,8 @@ namespace FenreRa.UI
             {
                 Log.Debug(string.Empty, "REGISTERING PUSH NOTIFICATION");
                 MaintPushNotification.Register(this);
-                if (this._redirect)
+                // A notification with no call id has nothing to respond to.
+                if (this._redirect && this.Intent.Extras.GetString("andon_call_id") != null)
                 {
                     // Continues to screen based on Push Notification
                     var activity = new Intent(this, typeof(ActivityRespond));

@@ -144,15 +144,17 @@ namespace jalriRel.viewmodel
                 {
                     if (redirectToRespondPage)
                     {
-                        // A null call id also navigates to the main menu, and then to the respond
-                        // page right after.
+                        // With no call id there is nothing to respond to, so only the main menu
+                        // opens.
                         if (AndonCallId == null)
                         {
                             MaintNavigator.Navigator().NavigateMainMenu();
                         }
-
-                        MaintNavigator.Navigator()
-                            .NavigateRespondPage(AndonCallId, Message);
+                        else
+                        {
+                            MaintNavigator.Navigator()
+                                .NavigateRespondPage(AndonCallId, Message);
+                        }
                     }
                     else
                     {
