@@ -30,6 +30,27 @@ namespace FenreRa.Tests
         }
 
         [Fact]
+        public void AUserLoggedInAfterTheSavedSignInFailedIsTheOneSignedInByANotification()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            app.Backend.Dispose();
+            app.Restart();
+            using var other = new BackendHost();
+            app.Do(p => p.Tap("address_reset_address_button"));
+            app.Do(p => p.Type("activity_login_username_edittext", "mike@example.com"));
+            app.Do(p => p.Type("activity_login_password_edittext", "andon8"));
+            app.Do(p => p.Type("activity_login_address_edittext", other.Url));
+            app.Do(p => p.Tap("activity_login_login_button"));
+            app.Do(p => p.Push(new Dictionary<string, string> { ["message"] = "Service break at noon" }));
+            app.Do(p => p.Dialog("Close"));
+
+            var screen = app.Do(p => p.Notification(1));
+            Assert.StartsWith("== ActivityMainMenu", screen);
+            Assert.Contains("tabs: *Andon", screen);
+        }
+
+        [Fact]
         public void WrongPasswordShowsTheLoginErrorAndSavesNothing()
         {
             using var app = new AppSession();

@@ -53,6 +53,8 @@ namespace FenreRa.dataproxy
             editor.PutString(KeyPassword, cryptPassword);
 
             editor.Apply();
+            _userName = username;
+            _password = password;
         }
 
         public void RemoveCredentials()
