@@ -86,12 +86,15 @@ namespace FenreRa.UI
             }
             await _viewModel.ResumeAsync(isLogisticsCall, andonCallId);
 
-            // Runs on every resume, so the handler is attached again each time and one tap then
-            // sends once per earlier resume.
-            _viewButton.Click += (a, b) =>
-            {
-                _viewModel.SendButtonClick(_messageEditText.Text);
-            };
+            // Runs on every resume, so the handler attached by an earlier resume is taken off
+            // first and one tap sends once.
+            _viewButton.Click -= ViewButton_Click;
+            _viewButton.Click += ViewButton_Click;
+        }
+
+        private void ViewButton_Click(object sender, EventArgs e)
+        {
+            _viewModel.SendButtonClick(_messageEditText.Text);
         }
     }
 }
