@@ -131,14 +131,14 @@ namespace FenreRa.UI
         {
             base.OnResume();
 
-            // Click handlers are attached only while the button is enabled. OnPause removes them,
-            // so each resume adds at most one of each.
+            // OnPause removes the click handlers, so each resume adds one of each back, also
+            // while a login runs and the button stays disabled.
+            LoginButton.Click += LoginButton_Click;
+            RegisterButton.Click += RegisterButtonClick;
             if (!LoginButton.Enabled)
                 return;
             LoginButton.Enabled = true;
             LoginButton.Alpha = 1.0f;
-            LoginButton.Click += LoginButton_Click;
-            RegisterButton.Click += RegisterButtonClick;
         }
 
         protected override void OnPause()
