@@ -294,6 +294,21 @@ namespace FenreRa.Tests
             screen = app.Do(p => p.Dialog("Close"));
             Assert.Contains("[0] Haku (pick-up) |  Valmis  | Message: Fetch the drums", screen);
             Assert.Contains("\"message\":\"On my way\"", Post(app, "tp/get_last_logistics_req", ("equipment_id", "101")));
+
+            // Without the server: the state stays with its button back, no response is said to be sent, a new request says it failed.
+            app.Do(p => p.Tap("fragment_equipment_logistics_list_view", 1));
+            app.Backend.Dispose();
+            screen = app.Do(p => p.Tap("nextStateButton"));
+            Assert.Contains("status_content_textview TextView \"Uusi\"", screen);
+            Assert.Contains("nextStateButton Button \"Kuitattu\"" + Environment.NewLine, screen);
+            app.Do(p => p.Tap("respondButton"));
+            app.Do(p => p.Type("description_edittext", "Later"));
+            Assert.DoesNotContain("-- toast", app.Do(p => p.Dialog("Ok")));
+            app.Do(p => p.Dialog("Close"));
+            app.Do(p => p.Tap("fragment_equipment_logistics_normal_button"));
+            app.Do(p => p.Tap("users_spinner"));
+            app.Do(p => p.Dialog("1"));
+            Assert.Contains("dialogMessage TextView \"New Logistics Request\"", app.Do(p => p.Dialog("Ok")));
         }
 
         [Fact]

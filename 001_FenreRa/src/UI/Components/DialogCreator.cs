@@ -340,18 +340,24 @@ namespace FenreRa.UI.Components
             {
                 nextStateButton.Enabled = false;
                 nextStateButton.SetTextColor(new Android.Graphics.Color(0, 0, 0, 89));
-                await logisticsController.UpdateLogisticsCallStatusAsync(item.Id, item.NextStateId);
-                var list = await logisticsController.GetLogisticsAsync(item.EquipmentId ?? DataStorage.Storage.SelectedEquipment.Id, "1", "15");
-                item = list.Find(x => x.Id == item.Id);
-                
-                popupView.FindViewById<TextView>(Resource.Id.status_content_textview).Text = item.State;
-                if (string.IsNullOrEmpty(item.NextStateId))
+                try
                 {
-                    nextStateButton.Visibility = ViewStates.Gone;
-                    respondButton.Visibility = ViewStates.Gone;
-                }
+                    await logisticsController.UpdateLogisticsCallStatusAsync(item.Id, item.NextStateId);
+                    var list = await logisticsController.GetLogisticsAsync(item.EquipmentId ?? DataStorage.Storage.SelectedEquipment.Id, "1", "15");
+                    item = list.Find(x => x.Id == item.Id);
 
-                ((TextView)nextStateButton).Text = item.NextState;
+                    popupView.FindViewById<TextView>(Resource.Id.status_content_textview).Text = item.State;
+                    if (string.IsNullOrEmpty(item.NextStateId))
+                    {
+                        nextStateButton.Visibility = ViewStates.Gone;
+                        respondButton.Visibility = ViewStates.Gone;
+                    }
+
+                    ((TextView)nextStateButton).Text = item.NextState;
+                }
+                catch (Exception)
+                {
+                }
                 nextStateButton.Enabled = true;
                 nextStateButton.SetTextColor(Android.Graphics.Color.Black);
                 shouldRefresh = true;

@@ -150,8 +150,7 @@ namespace jalriRel.controller.view
 
 
         /// <summary>
-        /// All values are sent as given; any exception during the request is swallowed, so the
-        /// caller gets no sign of failure.
+        /// All values are sent as given; a request that fails or gets no answer fails the task.
         /// </summary>
         public async Task MakeLogisticsRequestAsync(string eqId, string colorCode, string message, string targetTeamId, string targetUserId, string sender, string reqType)
         {
@@ -171,17 +170,22 @@ namespace jalriRel.controller.view
                 try
                 {
                     String response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + MakeLogsRequestUrl, parameters, true, true, true);
+                    // DoRequest answers null when the server could not be reached.
+                    if (response == null)
+                    {
+                        throw new Exception("No answer to " + MakeLogsRequestUrl);
+                    }
                 }
                 catch (Exception e)
                 {
-
+                    throw;
                 }
             });
         }
 
         /// <summary>
         /// Changes only the status field of one request, named through the "field" and "value"
-        /// pair.
+        /// pair; a request that fails or gets no answer fails the task.
         /// </summary>
         public async Task UpdateLogisticsCallStatusAsync(string callId, string statusId)
         {
@@ -197,11 +201,14 @@ namespace jalriRel.controller.view
                 try
                 {
                     String response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + UpdateLogisticsUrl, parameters, true, true, true);
-
+                    if (response == null)
+                    {
+                        throw new Exception("No answer to " + UpdateLogisticsUrl);
+                    }
                 }
                 catch (Exception e)
                 {
-
+                    throw;
                 }
 
             });
@@ -209,7 +216,7 @@ namespace jalriRel.controller.view
 
         /// <summary>
         /// Sent through DoPostMessage rather than DoRequest, with "oper" set to "edit" and "id" to
-        /// "0" alongside the request id; any exception is swallowed.
+        /// "0" alongside the request id; a failed post fails the task.
         /// </summary>
         public async Task RespondToLogisticsReqAsync(string callId, string message)
         {
@@ -230,7 +237,7 @@ namespace jalriRel.controller.view
                 }
                 catch (Exception e)
                 {
-
+                    throw;
                 }
 
             });

@@ -148,7 +148,15 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             // cancelled dialog.
             if (selectedUserId == null && selectedTeamId == null) { return; }
             // "2" is passed for a normal request; the urgent path passes "0".
-            await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "2", cleanMessage, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
+            try
+            {
+                await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "2", cleanMessage, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
+            }
+            catch (Exception)
+            {
+                // The request did not reach the server: said in the error dialog the other tabs use.
+                _dialogService.CreateSingleButtonDialog(AppResources.Error, AppResources.NewLogisticsRequest, AppResources.Close, () => 0);
+            }
         }
 
         //Setter for urgent Logistics Request
@@ -163,7 +171,15 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             dialogResult.TryGetValue(_dialogService.KeyLogisticType, out string selectedLogisticsTypeId);
             dialogResult.TryGetValue(_dialogService.KeyMessage, out string cleanMessage);
             if (selectedUserId == null && selectedTeamId == null) { return; }
-            await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "0", cleanMessage, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
+            try
+            {
+                await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "0", cleanMessage, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
+            }
+            catch (Exception)
+            {
+                // The request did not reach the server: said in the error dialog the other tabs use.
+                _dialogService.CreateSingleButtonDialog(AppResources.Error, AppResources.NewLogisticsRequest, AppResources.Close, () => 0);
+            }
         }
 
         //----------------"Infinite" Scrolling-----------------
