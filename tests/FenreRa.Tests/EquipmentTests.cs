@@ -312,6 +312,26 @@ namespace FenreRa.Tests
         }
 
         [Fact]
+        public void LogisticsTabAdvancesARequestFromTheSecondPageToItsEnd()
+        {
+            using var app = new AppSession();
+            for (var i = 1; i <= 15; i++)
+            {
+                Post(app, "tp/make_logs_request", ("equipment_id", "101"), ("logs_color_code", "2"), ("message", "Load " + i), ("target_team_id", ""),
+                    ("target_user_id", "7"), ("sender", "mike"), ("request_type", "175"));
+            }
+
+            Open(app, Press1);
+            app.Do(p => p.Tap("equipmentdetails_viewpager", 5));
+            Assert.Contains("[15] Tuonti (delivery) |  Kuitattu  | Message: Bring 2 pallets of oil", app.Do(p => p.Scroll("fragment_equipment_logistics_list_view")));
+            app.Do(p => p.Tap("fragment_equipment_logistics_list_view", 15));
+            Assert.Contains("status_content_textview TextView \"Aloitettu\"", app.Do(p => p.Tap("nextStateButton")));
+            var screen = app.Do(p => p.Tap("nextStateButton"));
+            Assert.Contains("status_content_textview TextView \"Valmis\"", screen);
+            Assert.DoesNotContain("nextStateButton", screen);
+        }
+
+        [Fact]
         public void DocumentsTabOpensADocumentShowsAnotherUsersOnPullAndUploadsAPickedFile()
         {
             using var app = new AppSession();

@@ -344,10 +344,12 @@ namespace FenreRa.UI.Components
                 {
                     await logisticsController.UpdateLogisticsCallStatusAsync(item.Id, item.NextStateId);
                     var list = await logisticsController.GetLogisticsAsync(item.EquipmentId ?? DataStorage.Storage.SelectedEquipment.Id, "1", "15");
-                    item = list.Find(x => x.Id == item.Id);
+                    // A request older than the first page is read again by its id.
+                    item = list.Find(x => x.Id == item.Id) ?? await logisticsController.GetLogisticsReqByIdAsync(item.Id);
 
                     popupView.FindViewById<TextView>(Resource.Id.status_content_textview).Text = item.State;
-                    if (string.IsNullOrEmpty(item.NextStateId))
+                    // The last state has no next one: empty in a list row, null when read by id.
+                    if (string.IsNullOrEmpty(item.NextState))
                     {
                         nextStateButton.Visibility = ViewStates.Gone;
                         respondButton.Visibility = ViewStates.Gone;
