@@ -479,13 +479,15 @@ namespace FenreRa.UI.Components
             var header = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
             header.Text = title;
 
+            Dialog language_dialog = null;
             languageList.ItemClick += (sender, args) =>
             {
                 tcs.SetResult(adapter[args.Position]);
+                language_dialog?.Dismiss();
             };
 
             myDialog.SetView(dialogView);
-            var language_dialog = myDialog.Create();
+            language_dialog = myDialog.Create();
             language_dialog.Window.RequestFeature(WindowFeatures.NoTitle);
             language_dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
             language_dialog.Show();
