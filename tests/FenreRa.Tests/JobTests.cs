@@ -210,9 +210,9 @@ namespace FenreRa.Tests
             File.WriteAllText(document, "Pump manual");
             app.Do(p => p.Tap("new_document_button"));
             Assert.Contains("Please fill out the description.", app.Do(p => p.Pick(document)));
-            app.Do(p => p.Type("description_edittext", "Pump manual"));
+            app.Do(p => p.Type("description_edittext", "Pump manual, v2"));
             var screen = app.Do(p => p.Dialog("Ok"));
-            Assert.Contains("[0] Id: 79 | Name: manual.txt | Description: Pump manual", screen);
+            Assert.Contains("[0] Id: 79 | Name: manual.txt | Description: Pump manual, v2", screen);
             Assert.Contains("[1] Id: 78 | Name: leak.png", screen);
         }
 

@@ -515,9 +515,9 @@ namespace jalriRel.dataproxy
 		}
 
 		/// <summary>
-		/// Reads a flat JSON object of string pairs by hand. It strips one outer brace, splits on
-		/// commas, and cuts each pair at its first colon. {"a":"1","b":"x:y"} gives a=1 and b=x:y,
-		/// but a comma inside a value splits that pair apart. Pairs with no key are skipped. Any
+		/// Reads a flat JSON object of string pairs by hand. It strips one outer brace, splits at
+		/// the commas that start the next "key":, and cuts each pair at its first colon.
+		/// {"a":"1","b":"x:y, z"} gives a=1 and b=x:y, z. Pairs with no key are skipped. Any
 		/// parse error returns null rather than an empty dictionary, so callers then throw inside
 		/// their own catch.
 		/// </summary>
@@ -531,7 +531,7 @@ namespace jalriRel.dataproxy
 
 				string secondReplace = firstReplace.EndsWith("}") ? firstReplace.Substring(0, firstReplace.Length - 1) : firstReplace;
               
-              string[] pairs = secondReplace.Split(',');
+              string[] pairs = System.Text.RegularExpressions.Regex.Split(secondReplace, @",(?=\s*""(?:[^""\\]|\\.)*""\s*:)");
 
 				for (int pairIndex = 0; pairIndex < pairs.Length; pairIndex++)
 				{
