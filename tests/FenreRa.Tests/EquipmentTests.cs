@@ -358,6 +358,11 @@ namespace FenreRa.Tests
             var screen = app.Do(p => p.Dialog("Ok"));
             Assert.Contains("[0] Id: 80 | Name: parts.txt | Description: Spare parts", screen);
             Assert.Contains("[1] Id: 79 | Name: wiring.pdf", screen);
+
+            app.Backend.Dispose();
+            screen = app.Do(p => p.Tap("fragment_equipment_documents_list_view", 2));
+            Assert.Contains("-- toast: Failed to download document", screen);
+            Assert.DoesNotContain("-- request", screen);
         }
     }
 }

@@ -214,6 +214,11 @@ namespace FenreRa.Tests
             var screen = app.Do(p => p.Dialog("Ok"));
             Assert.Contains("[0] Id: 79 | Name: manual.txt | Description: Pump manual, v2", screen);
             Assert.Contains("[1] Id: 78 | Name: leak.png", screen);
+
+            app.Backend.Dispose();
+            screen = app.Do(p => p.Tap("documents_list", 1));
+            Assert.Contains("-- toast: Failed to download document", screen);
+            Assert.DoesNotContain("-- request", screen);
         }
 
         [Fact]

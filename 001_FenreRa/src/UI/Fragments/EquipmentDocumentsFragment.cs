@@ -132,18 +132,19 @@ namespace FenreRa.UI.Fragments
             string url = _viewModel.Files[e.Position].Url;
             string fileName = Android.Net.Uri.Parse(url).LastPathSegment;
             // The blocking WebClient download runs on a worker thread so the UI thread stays
-            // responsive; the chooser starts only after it returns.
-            await System.Threading.Tasks.Task.Run(() => DownloadFile(url));
-            StartChooser(_filePath + "/" + fileName);
+            // responsive; the chooser starts only after it returns, and only when it succeeded.
+            if (await System.Threading.Tasks.Task.Run(() => DownloadFile(url)))
+                StartChooser(_filePath + "/" + fileName);
         }
 
-        private void DownloadFile(string url)
+        private bool DownloadFile(string url)
         {
             string fileName = Android.Net.Uri.Parse(url).LastPathSegment;
             WebClient client = new WebClient();
             try
             {
                 client.DownloadFile(url, _filePath + "/" + fileName);
+                return true;
             }
             catch (WebException)
             {
@@ -153,7 +154,8 @@ namespace FenreRa.UI.Fragments
                 {
                     Looper.Prepare();
                 }
-                Android.Widget.Toast.MakeText(Activity, _viewModel.FailedToDownloadDocumentString, ToastLength.Short);
+                Android.Widget.Toast.MakeText(Activity, _viewModel.FailedToDownloadDocumentString, ToastLength.Short).Show();
+                return false;
             }
         }
 

@@ -145,26 +145,29 @@ namespace FenreRa.UI.Fragments
             _swipeContainer.Refreshing = true;
 
             //Download file
-            await Task.Run(() => DownloadFile(url));
+            bool downloaded = await Task.Run(() => DownloadFile(url));
 
             //Hide refresh
             _swipeContainer.Refreshing = false;
 
             //Open file
-            StartChooser(_filePath + "/" + fileName);
+            if (downloaded)
+                StartChooser(_filePath + "/" + fileName);
         }
 
         /// <summary>
         /// Runs on a worker thread; the save path is the storage root plus the URL's last segment,
-        /// e.g. ".../docs/report.pdf" becomes "&lt;root&gt;/report.pdf".
+        /// e.g. ".../docs/report.pdf" becomes "&lt;root&gt;/report.pdf". Returns false, after
+        /// saying so, when the download fails.
         /// </summary>
-        private void DownloadFile(string url)
+        private bool DownloadFile(string url)
         {
             string fileName = Uri.Parse(url).LastPathSegment;
             WebClient myWebClient = new WebClient();
             try
             {
                 myWebClient.DownloadFile(url, _filePath + "/" + fileName);
+                return true;
             }
             catch (WebException)
             {
@@ -174,7 +177,8 @@ namespace FenreRa.UI.Fragments
                 {
                     Looper.Prepare();
                 }
-                Toast.MakeText(Activity, _viewModel.DownloadFailedString, ToastLength.Short);
+                Toast.MakeText(Activity, _viewModel.DownloadFailedString, ToastLength.Short).Show();
+                return false;
             }
         }
 
