@@ -350,14 +350,17 @@ namespace FenreRa.Tests
             });
             Assert.Contains("[0] Id: 79 | Name: wiring.pdf | Description: Wiring", app.Do(p => p.Tap("fragment_equipment_documents_swipeContainer")));
 
-            var file = Path.Combine(app.DataDir, "parts.txt");
+            var file = Path.Combine(app.DataDir, "spare.parts.txt");
             File.WriteAllText(file, "Seal 40mm");
             app.Do(p => p.Tap("fragment_equipment_documents_new_button"));
             Assert.Contains("errorTextView TextView \"Upload Document\"", app.Do(p => p.Pick(file)));
             app.Do(p => p.Type("description_edittext", "Spare parts"));
             var screen = app.Do(p => p.Dialog("Ok"));
-            Assert.Contains("[0] Id: 80 | Name: parts.txt | Description: Spare parts", screen);
+            Assert.Contains("[0] Id: 80 | Name: spare.parts.txt | Description: Spare parts", screen);
             Assert.Contains("[1] Id: 79 | Name: wiring.pdf", screen);
+            Assert.Contains("-- request: android.intent.action.VIEW file://" + Path.Combine(app.DataDir, "sdcard", "spare.parts.txt") + " text/plain",
+                app.Do(p => p.Tap("fragment_equipment_documents_list_view", 0)));
+            app.Do(p => p.Back());
 
             app.Backend.Dispose();
             screen = app.Do(p => p.Tap("fragment_equipment_documents_list_view", 2));

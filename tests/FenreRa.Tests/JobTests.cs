@@ -206,14 +206,17 @@ namespace FenreRa.Tests
             Assert.Equal(downloaded, AndroidHost.Requests.Last().Intent.Data.Path);
             app.Do(p => p.Back());
 
-            var document = Path.Combine(app.DataDir, "manual.txt");
+            var document = Path.Combine(app.DataDir, "pump.manual.txt");
             File.WriteAllText(document, "Pump manual");
             app.Do(p => p.Tap("new_document_button"));
             Assert.Contains("Please fill out the description.", app.Do(p => p.Pick(document)));
             app.Do(p => p.Type("description_edittext", "Pump manual, v2"));
             var screen = app.Do(p => p.Dialog("Ok"));
-            Assert.Contains("[0] Id: 79 | Name: manual.txt | Description: Pump manual, v2", screen);
+            Assert.Contains("[0] Id: 79 | Name: pump.manual.txt | Description: Pump manual, v2", screen);
             Assert.Contains("[1] Id: 78 | Name: leak.png", screen);
+            Assert.Contains("-- request: android.intent.action.VIEW file://" + Path.Combine(app.DataDir, "sdcard", "pump.manual.txt") + " text/plain",
+                app.Do(p => p.Tap("documents_list", 0)));
+            app.Do(p => p.Back());
 
             app.Backend.Dispose();
             screen = app.Do(p => p.Tap("documents_list", 1));

@@ -166,9 +166,9 @@ namespace FenreRa.UI.Fragments
             intent.SetAction(Intent.ActionView);
             Java.IO.File file = new Java.IO.File(path);
             MimeTypeMap mimeTypeMap = MimeTypeMap.Singleton;
-            // The extension is everything after the first dot, so "report.v2.pdf" gives "v2.pdf";
-            // a name with no dot gives IndexOf -1, so the whole name is used.
-            string extension = file.Name.Substring(file.Name.IndexOf(".") + 1);
+            // The extension is everything after the last dot, so "report.v2.pdf" gives "pdf";
+            // a name with no dot gives LastIndexOf -1, so the whole name is used.
+            string extension = file.Name.Substring(file.Name.LastIndexOf(".") + 1);
             string mimeType = mimeTypeMap.GetMimeTypeFromExtension(extension);
 
             //Set the intent

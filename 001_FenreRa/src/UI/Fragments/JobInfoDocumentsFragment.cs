@@ -188,9 +188,9 @@ namespace FenreRa.UI.Fragments
             intent.SetAction(Intent.ActionView);
             var file = new File(path);
             MimeTypeMap mime = MimeTypeMap.Singleton;
-            // Everything after the first dot is used as the extension, so "a.tar.gz" gives
-            // "tar.gz".
-            var extension = file.Name.Substring(file.Name.IndexOf(".") + 1);
+            // Everything after the last dot is used as the extension, so "report.v2.pdf" gives
+            // "pdf".
+            var extension = file.Name.Substring(file.Name.LastIndexOf(".") + 1);
             var mimeType = mime.GetMimeTypeFromExtension(extension);
             intent.SetDataAndType(Uri.FromFile(file), mimeType);
             // Checked before starting the intent, because StartActivity throws when no app can
