@@ -222,6 +222,9 @@ namespace FenreRa.Tests
             screen = app.Do(p => p.Tap("documents_list", 1));
             Assert.Contains("-- toast: Failed to download document", screen);
             Assert.DoesNotContain("-- request", screen);
+            screen = app.Do(p => p.Tap("swipe_container"));
+            Assert.Contains("noItemsFound TextView \"No data to display\"", screen);
+            Assert.DoesNotContain("leak.png", screen);
         }
 
         [Fact]

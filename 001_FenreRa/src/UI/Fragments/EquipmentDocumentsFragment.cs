@@ -210,6 +210,8 @@ namespace FenreRa.UI.Fragments
             else
             {
                 _noItemsFoundTxt.Visibility = ViewStates.Visible;
+                _adapter?.Clear();
+                _adapter?.NotifyDataSetChanged();
             }
         }
 

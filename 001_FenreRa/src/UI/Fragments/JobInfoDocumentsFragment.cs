@@ -206,8 +206,7 @@ namespace FenreRa.UI.Fragments
         }
 
         /// <summary>
-        /// An empty or null list only shows the "no items" text; the adapter keeps its previous
-        /// rows.
+        /// An empty or null list shows the "no items" text and empties the list.
         /// </summary>
         public void UpdateView(List<GaltaZoFile> fileList)
         {
@@ -234,6 +233,8 @@ namespace FenreRa.UI.Fragments
             else
             {
                 _noItemsFoundTxt.Visibility = ViewStates.Visible;
+                _adapter?.Clear();
+                _adapter?.NotifyDataSetChanged();
             }
         }
 
