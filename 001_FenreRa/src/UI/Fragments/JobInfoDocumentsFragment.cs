@@ -86,8 +86,9 @@ namespace FenreRa.UI.Fragments
             await _viewModel.ResumeAsync();
             UpdateView(_viewModel.Documents);
             SetLoaded(true);
-            // Refresh is also subscribed in OnCreateView, so after a resume OnRefresh can be
-            // attached more than once and run several times per pull.
+            // Refresh is also subscribed in OnCreateView; removing it first keeps OnRefresh
+            // attached once however often the fragment resumes, so a pull runs one reload.
+            _swipeContainer.Refresh -= OnRefresh;
             _swipeContainer.Refresh += OnRefresh;
             // Subscribed here and removed in OnPause so transfer callbacks only reach a visible
             // fragment.
