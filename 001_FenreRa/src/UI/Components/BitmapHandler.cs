@@ -226,9 +226,12 @@ namespace FenreRa.UI.Components
 				{
 					bool isPortrait = false;
 
+					// An image without data is skipped, as the thumbnail path does.
+					if (item.Image == null)
+						continue;
+
 					var options = CreateBmpOptions(item.Image);
 
-					// A null image throws here, unlike the thumbnail path, which skips it.
 					var bitmapTemp = BitmapFactory.DecodeByteArray(item.Image, 0, item.Image.Length, options);
 
 					int width = bitmapTemp.Width;
@@ -285,13 +288,14 @@ namespace FenreRa.UI.Components
 			},TaskCreationOptions.LongRunning);
 		}
 		/// <summary>
-		/// Null images map to a null entry, keeping positions aligned with the Images list.
+		/// Images without data are skipped, as LoadThumbnailsAsync skips them, so each entry
+		/// belongs to the thumbnail at the same position.
 		/// </summary>
 		public static async Task<List<byte[]>> LoadImagesIntoByteArraysAsync(Activity activity, JobDetailsViewModel mViewModel)
 		{
 			return await Task.Factory.StartNew(() =>
 			{
-				return mViewModel.Images.Select(v => ConvertBitmapToByte(ResizeAndRotateByteArray(activity, v?.Image))).ToList();
+				return mViewModel.Images.Where(v => v?.Image != null).Select(v => ConvertBitmapToByte(ResizeAndRotateByteArray(activity, v?.Image))).ToList();
 			},TaskCreationOptions.LongRunning);
 		}
 

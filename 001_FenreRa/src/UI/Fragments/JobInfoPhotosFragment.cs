@@ -157,8 +157,7 @@ namespace FenreRa.UI.Fragments
 
             ImageView fullImageView = _popupView.FindViewById<ImageView>(Resource.Id.imageView);
 
-            // An entry can be null; then the popup opens with no image and has no tap handler, so
-            // nothing in this method closes it.
+            // The loaders leave out images without data, so the entry of a tile is not null.
             if (images[args.Position] != null)
             {
                 Bitmap bmp = FenreRa.UI.Components.BitmapHandler.ConvertBytesToBitmap(Activity, images[args.Position]);
