@@ -417,6 +417,16 @@ namespace jalriRel.dataproxy
 
 		private void AsyncReadCallback(IAsyncResult asynchronousResult)
 		{			
+			// Ends the request and closes its response, an error status's too, so the connection
+			// is released.
+			try
+			{
+				((DownloadRequestState)asynchronousResult.AsyncState).request.EndGetResponse(asynchronousResult).Dispose();
+			}
+			catch (WebException e)
+			{
+				e.Response?.Dispose();
+			}
 			CallbackAction?.Invoke ();
 
 		}
