@@ -81,6 +81,11 @@ namespace FenreRa.UI.Components
 
             item.FindViewById<TextView>(Resource.Id.listtopic).Text = paddingDisplay +organisation.Name;
 
+            // A re-used row may have been hidden for another organisation; shown unless hidden below.
+            orgNameTextview.Visibility = ViewStates.Visible;
+            greenActionBarView.Visibility = ViewStates.Visible;
+            assetsImageView.Visibility = ViewStates.Visible;
+
             //hide items that are labled as hiden in Galtazo.
             if (organisation.IsParent && !organisation.Show)
             {
