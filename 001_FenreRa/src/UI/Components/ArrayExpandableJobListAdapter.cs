@@ -207,8 +207,7 @@ namespace FenreRa.UI.Components
 
         public void Filter(string text)
         {
-            // ToLower makes the name match case-insensitive; MSoNumber is compared against the
-            // lowered query with no case change of its own.
+            // ToLower on both sides makes the name and MSoNumber match case-insensitive.
             var query = text.ToLower();
             _groups.Clear();
             // An empty query restores every original group, including the same instances with
@@ -227,7 +226,7 @@ namespace FenreRa.UI.Components
                     GaltaZoOrganisation result =
                        new GaltaZoOrganisation(groupParent.Name);
                     List<GaltaZoJob> childList = groupParent.Jobs
-                       .Where(child => child.Name.ToLower().Contains(query) || child.MSoNumber.Contains(query)).ToList();
+                       .Where(child => child.Name.ToLower().Contains(query) || child.MSoNumber.ToLower().Contains(query)).ToList();
                     result.Jobs = childList;
                     _groups.Add(result);
                 }
