@@ -73,8 +73,7 @@ namespace FenreRa.UI.Components
             view.FindViewById<ImageView>(Resource.Id.PriorityImageview).SetImageDrawable(drawable);
             var stateView = view.FindViewById<View>(Resource.Id.state_view);
 
-            // An unknown state leaves stateView as it was on a recycled row, since no default case
-            // sets it.
+            // An unknown state shows no badge, as "Valmis" does.
             switch (item.State)
             {
                 case "Aloitettu":
@@ -90,6 +89,7 @@ namespace FenreRa.UI.Components
                     stateView.Background = _activity.Resources.GetDrawable(Resource.Drawable.newstate);
                     break;
                 case "Valmis":
+                default:
                     stateView.Visibility = ViewStates.Gone;
                     break;
             }
