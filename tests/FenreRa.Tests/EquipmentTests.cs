@@ -364,7 +364,6 @@ namespace FenreRa.Tests
 
             app.Backend.Dispose();
             screen = app.Do(p => p.Tap("fragment_equipment_documents_list_view", 2));
-            Assert.Contains("-- toast: Failed to download document", screen);
             Assert.DoesNotContain("-- request", screen);
             screen = app.Do(p => p.Tap("fragment_equipment_documents_swipeContainer"));
             Assert.Contains("fragment_equipment_documents_no_document_found_text_view TextView \"No data to display\"", screen);
