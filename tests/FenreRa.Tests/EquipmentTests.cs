@@ -312,6 +312,41 @@ namespace FenreRa.Tests
             screen = app.Do(p => p.Dialog("Close"));
             Assert.Contains("[0] Haku (pick-up) |  Valmis  | Message: Fetch the drums", screen);
             Assert.Contains("\"message\":\"On my way\"", Post(app, "tp/get_last_logistics_req", ("equipment_id", "101")));
+
+            // Without the server: the state stays with its button back, no response is said to be sent, a new request says it failed.
+            app.Do(p => p.Tap("fragment_equipment_logistics_list_view", 1));
+            app.Backend.Dispose();
+            screen = app.Do(p => p.Tap("nextStateButton"));
+            Assert.Contains("status_content_textview TextView \"Uusi\"", screen);
+            Assert.Contains("nextStateButton Button \"Kuitattu\"" + Environment.NewLine, screen);
+            app.Do(p => p.Tap("respondButton"));
+            app.Do(p => p.Type("description_edittext", "Later"));
+            Assert.DoesNotContain("-- toast", app.Do(p => p.Dialog("Ok")));
+            app.Do(p => p.Dialog("Close"));
+            app.Do(p => p.Tap("fragment_equipment_logistics_normal_button"));
+            app.Do(p => p.Tap("users_spinner"));
+            app.Do(p => p.Dialog("1"));
+            Assert.Contains("dialogMessage TextView \"New Logistics Request\"", app.Do(p => p.Dialog("Ok")));
+        }
+
+        [Fact]
+        public void LogisticsTabAdvancesARequestFromTheSecondPageToItsEnd()
+        {
+            using var app = new AppSession();
+            for (var i = 1; i <= 15; i++)
+            {
+                Post(app, "tp/make_logs_request", ("equipment_id", "101"), ("logs_color_code", "2"), ("message", "Load " + i), ("target_team_id", ""),
+                    ("target_user_id", "7"), ("sender", "mike"), ("request_type", "175"));
+            }
+
+            Open(app, Press1);
+            app.Do(p => p.Tap("equipmentdetails_viewpager", 5));
+            Assert.Contains("[15] Tuonti (delivery) |  Kuitattu  | Message: Bring 2 pallets of oil", app.Do(p => p.Scroll("fragment_equipment_logistics_list_view")));
+            app.Do(p => p.Tap("fragment_equipment_logistics_list_view", 15));
+            Assert.Contains("status_content_textview TextView \"Aloitettu\"", app.Do(p => p.Tap("nextStateButton")));
+            var screen = app.Do(p => p.Tap("nextStateButton"));
+            Assert.Contains("status_content_textview TextView \"Valmis\"", screen);
+            Assert.DoesNotContain("nextStateButton", screen);
         }
 
         [Fact]
@@ -333,14 +368,24 @@ namespace FenreRa.Tests
             });
             Assert.Contains("[0] Id: 79 | Name: wiring.pdf | Description: Wiring", app.Do(p => p.Tap("fragment_equipment_documents_swipeContainer")));
 
-            var file = Path.Combine(app.DataDir, "parts.txt");
+            var file = Path.Combine(app.DataDir, "spare.parts.txt");
             File.WriteAllText(file, "Seal 40mm");
             app.Do(p => p.Tap("fragment_equipment_documents_new_button"));
             Assert.Contains("errorTextView TextView \"Upload Document\"", app.Do(p => p.Pick(file)));
             app.Do(p => p.Type("description_edittext", "Spare parts"));
             var screen = app.Do(p => p.Dialog("Ok"));
-            Assert.Contains("[0] Id: 80 | Name: parts.txt | Description: Spare parts", screen);
+            Assert.Contains("[0] Id: 80 | Name: spare.parts.txt | Description: Spare parts", screen);
             Assert.Contains("[1] Id: 79 | Name: wiring.pdf", screen);
+            Assert.Contains("-- request: android.intent.action.VIEW file://" + Path.Combine(app.DataDir, "sdcard", "spare.parts.txt") + " text/plain",
+                app.Do(p => p.Tap("fragment_equipment_documents_list_view", 0)));
+            app.Do(p => p.Back());
+
+            app.Backend.Dispose();
+            screen = app.Do(p => p.Tap("fragment_equipment_documents_list_view", 2));
+            Assert.DoesNotContain("-- request", screen);
+            screen = app.Do(p => p.Tap("fragment_equipment_documents_swipeContainer"));
+            Assert.Contains("fragment_equipment_documents_no_document_found_text_view TextView \"No data to display\"", screen);
+            Assert.DoesNotContain("press1_manual.txt", screen);
         }
     }
 }

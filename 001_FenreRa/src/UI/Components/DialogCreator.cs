@@ -340,18 +340,26 @@ namespace FenreRa.UI.Components
             {
                 nextStateButton.Enabled = false;
                 nextStateButton.SetTextColor(new Android.Graphics.Color(0, 0, 0, 89));
-                await logisticsController.UpdateLogisticsCallStatusAsync(item.Id, item.NextStateId);
-                var list = await logisticsController.GetLogisticsAsync(item.EquipmentId ?? DataStorage.Storage.SelectedEquipment.Id, "1", "15");
-                item = list.Find(x => x.Id == item.Id);
-                
-                popupView.FindViewById<TextView>(Resource.Id.status_content_textview).Text = item.State;
-                if (string.IsNullOrEmpty(item.NextStateId))
+                try
                 {
-                    nextStateButton.Visibility = ViewStates.Gone;
-                    respondButton.Visibility = ViewStates.Gone;
-                }
+                    await logisticsController.UpdateLogisticsCallStatusAsync(item.Id, item.NextStateId);
+                    var list = await logisticsController.GetLogisticsAsync(item.EquipmentId ?? DataStorage.Storage.SelectedEquipment.Id, "1", "15");
+                    // A request older than the first page is read again by its id.
+                    item = list.Find(x => x.Id == item.Id) ?? await logisticsController.GetLogisticsReqByIdAsync(item.Id);
 
-                ((TextView)nextStateButton).Text = item.NextState;
+                    popupView.FindViewById<TextView>(Resource.Id.status_content_textview).Text = item.State;
+                    // The last state has no next one: empty in a list row, null when read by id.
+                    if (string.IsNullOrEmpty(item.NextState))
+                    {
+                        nextStateButton.Visibility = ViewStates.Gone;
+                        respondButton.Visibility = ViewStates.Gone;
+                    }
+
+                    ((TextView)nextStateButton).Text = item.NextState;
+                }
+                catch (Exception)
+                {
+                }
                 nextStateButton.Enabled = true;
                 nextStateButton.SetTextColor(Android.Graphics.Color.Black);
                 shouldRefresh = true;
@@ -471,13 +479,15 @@ namespace FenreRa.UI.Components
             var header = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
             header.Text = title;
 
+            Dialog language_dialog = null;
             languageList.ItemClick += (sender, args) =>
             {
                 tcs.SetResult(adapter[args.Position]);
+                language_dialog?.Dismiss();
             };
 
             myDialog.SetView(dialogView);
-            var language_dialog = myDialog.Create();
+            language_dialog = myDialog.Create();
             language_dialog.Window.RequestFeature(WindowFeatures.NoTitle);
             language_dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
             language_dialog.Show();

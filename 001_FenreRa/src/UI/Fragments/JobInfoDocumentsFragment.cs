@@ -86,8 +86,9 @@ namespace FenreRa.UI.Fragments
             await _viewModel.ResumeAsync();
             UpdateView(_viewModel.Documents);
             SetLoaded(true);
-            // Refresh is also subscribed in OnCreateView, so after a resume OnRefresh can be
-            // attached more than once and run several times per pull.
+            // Refresh is also subscribed in OnCreateView; removing it first keeps OnRefresh
+            // attached once however often the fragment resumes, so a pull runs one reload.
+            _swipeContainer.Refresh -= OnRefresh;
             _swipeContainer.Refresh += OnRefresh;
             // Subscribed here and removed in OnPause so transfer callbacks only reach a visible
             // fragment.
@@ -145,26 +146,29 @@ namespace FenreRa.UI.Fragments
             _swipeContainer.Refreshing = true;
 
             //Download file
-            await Task.Run(() => DownloadFile(url));
+            bool downloaded = await Task.Run(() => DownloadFile(url));
 
             //Hide refresh
             _swipeContainer.Refreshing = false;
 
             //Open file
-            StartChooser(_filePath + "/" + fileName);
+            if (downloaded)
+                StartChooser(_filePath + "/" + fileName);
         }
 
         /// <summary>
         /// Runs on a worker thread; the save path is the storage root plus the URL's last segment,
-        /// e.g. ".../docs/report.pdf" becomes "&lt;root&gt;/report.pdf".
+        /// e.g. ".../docs/report.pdf" becomes "&lt;root&gt;/report.pdf". Returns false, after
+        /// saying so, when the download fails.
         /// </summary>
-        private void DownloadFile(string url)
+        private bool DownloadFile(string url)
         {
             string fileName = Uri.Parse(url).LastPathSegment;
             WebClient myWebClient = new WebClient();
             try
             {
                 myWebClient.DownloadFile(url, _filePath + "/" + fileName);
+                return true;
             }
             catch (WebException)
             {
@@ -174,7 +178,8 @@ namespace FenreRa.UI.Fragments
                 {
                     Looper.Prepare();
                 }
-                Toast.MakeText(Activity, _viewModel.DownloadFailedString, ToastLength.Short);
+                Toast.MakeText(Activity, _viewModel.DownloadFailedString, ToastLength.Short).Show();
+                return false;
             }
         }
 
@@ -184,9 +189,9 @@ namespace FenreRa.UI.Fragments
             intent.SetAction(Intent.ActionView);
             var file = new File(path);
             MimeTypeMap mime = MimeTypeMap.Singleton;
-            // Everything after the first dot is used as the extension, so "a.tar.gz" gives
-            // "tar.gz".
-            var extension = file.Name.Substring(file.Name.IndexOf(".") + 1);
+            // Everything after the last dot is used as the extension, so "report.v2.pdf" gives
+            // "pdf".
+            var extension = file.Name.Substring(file.Name.LastIndexOf(".") + 1);
             var mimeType = mime.GetMimeTypeFromExtension(extension);
             intent.SetDataAndType(Uri.FromFile(file), mimeType);
             // Checked before starting the intent, because StartActivity throws when no app can
@@ -202,8 +207,7 @@ namespace FenreRa.UI.Fragments
         }
 
         /// <summary>
-        /// An empty or null list only shows the "no items" text; the adapter keeps its previous
-        /// rows.
+        /// An empty or null list shows the "no items" text and empties the list.
         /// </summary>
         public void UpdateView(List<GaltaZoFile> fileList)
         {
@@ -230,6 +234,8 @@ namespace FenreRa.UI.Fragments
             else
             {
                 _noItemsFoundTxt.Visibility = ViewStates.Visible;
+                _adapter?.Clear();
+                _adapter?.NotifyDataSetChanged();
             }
         }
 
