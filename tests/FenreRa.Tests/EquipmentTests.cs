@@ -140,6 +140,13 @@ namespace FenreRa.Tests
             app.Do(p => p.Tap("fault_consequence_spinner", 1));
             app.Do(p => p.Type("start_date_picker", "2030-01-02"));
             app.Do(p => p.Type("start_time", "8:05"));
+            // A refused duration keeps the form open with what was typed.
+            foreach (var hours in new[] { "1.5", "2h" })
+            {
+                app.Do(p => p.Type("edittext_hours", hours));
+                Assert.Contains("Please insert duration", app.Do(p => p.Tap("submit_button")));
+                Assert.StartsWith("== ActivityCreateFaultReport", app.Do(p => p.Dialog("Close")));
+            }
             app.Do(p => p.Type("edittext_hours", "26"));
             app.Do(p => p.Type("edittext_minutes", "15"));
             app.Do(p => p.Type("add_notes_edittext", "Seal replaced"));

@@ -289,11 +289,12 @@ namespace FenreRa.UI
             _viewModel.FaultReasonIndex = FaultReasonSpinner.SelectedItemPosition;
             _viewModel.FaultConsequenceIndex = FaultConsequenceSpinner.SelectedItemPosition;
 
-            // Finish runs after the awaited submit completes. If the submit throws, the activity
-            // stays open.
-            await _viewModel.SubmitButtonClick(!_createOnlyFaultReport);
-
-            Finish();
+            // Finish runs after the awaited submit completes. If the submit throws, or the duration is
+            // refused, the activity stays open.
+            if (await _viewModel.SubmitButtonClick(!_createOnlyFaultReport))
+            {
+                Finish();
+            }
         }
     }
 }

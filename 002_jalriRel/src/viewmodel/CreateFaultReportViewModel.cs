@@ -138,11 +138,16 @@ namespace jalriRel.Viewmodel
       return new TimeSpan();
     }
 
-    public async Task SubmitButtonClick(bool setEquipmentStateToNormal)
+    /// <summary>
+    /// False when the duration is refused with the error dialog, so the form stays open.
+    /// </summary>
+    public async Task<bool> SubmitButtonClick(bool setEquipmentStateToNormal)
     {
       string error = string.Empty;
-      // Hours must not be null here, otherwise this throws.
-      if (Hours.Contains(".") || Hours.Contains(","))
+      // Hours must not be null here, otherwise this throws. Hours or minutes that are no number
+      // are refused the same way.
+      if (Hours.Contains(".") || Hours.Contains(",") ||
+          (Hours != "" && !double.TryParse(Hours, out _)) || (!string.IsNullOrEmpty(Minutes) && !double.TryParse(Minutes, out _)))
       {
         //Dont want decimal hours in backend,
         //so duration is broken down to minutes
@@ -157,7 +162,7 @@ namespace jalriRel.Viewmodel
           {
             return 0;
           });
-        return;
+        return false;
       }
       if (setEquipmentStateToNormal)
       {
@@ -185,6 +190,7 @@ namespace jalriRel.Viewmodel
          "null"
          );
       });
+      return true;
     }
   }
 }
