@@ -27,6 +27,14 @@ namespace FenreRa.Tests
             ["description"] = "Check tension", ["prod_stop"] = "0", ["planned_start"] = "2030-01-02 08:00", ["planned_end"] = "2030-01-02 10:00", ["ordered_by"] = "jdoe",
         });
 
+        /// <summary>Two taps on a group of the top screen's list, the second while the first one's load runs.</summary>
+        private static void TapGroupTwiceAtOnce(int list, int group) => AndroidHost.Run(() =>
+        {
+            var groups = AndroidHost.Top.FindViewById<ExpandableListView>(list);
+            groups.PerformGroupClick(group);
+            groups.PerformGroupClick(group);
+        });
+
         [Fact]
         public void MainMenuShowsATabForEachModuleWithTheLoadedTreeAndBackAsksToQuit()
         {
@@ -57,8 +65,10 @@ namespace FenreRa.Tests
             using var app = new AppSession();
             app.LogIn();
 
+            TapGroupTwiceAtOnce(FenreRa.Resource.Id.assetListView, 1);
             var screen = app.Do(p => p.Tap("assetListView", 1));
             Assert.Matches(@"\[1\.0\] Press 1 \| Organisation: Tampere plant \| Open Jobs: 1 \| \d+ min", screen);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "Press 1 \\|"));
             Assert.Contains("[1.1] Lathe | Organisation: Tampere plant | Open Jobs: 1" + Environment.NewLine, screen);
 
             RaiseAlarmOnTheLatheForJdoe(app);
@@ -137,12 +147,7 @@ namespace FenreRa.Tests
             var screen = app.Do(p => p.Tap("buttonNewJob"));
             Assert.StartsWith("== ActivityNewJobEquipmentList", screen);
             Assert.Contains("[4]           Customer Oy", screen);
-            AndroidHost.Run(() =>
-            {
-                var groups = AndroidHost.Top.FindViewById<ExpandableListView>(FenreRa.Resource.Id.newJobAssetListView);
-                groups.PerformGroupClick(1);
-                groups.PerformGroupClick(1);
-            });
+            TapGroupTwiceAtOnce(FenreRa.Resource.Id.newJobAssetListView, 1);
             screen = app.Do(p => p.Tap("newJobAssetListView", 1));
             Assert.Contains("[1.0] Press 1 | Organisation: Tampere plant", screen);
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "Press 1 \\|"));

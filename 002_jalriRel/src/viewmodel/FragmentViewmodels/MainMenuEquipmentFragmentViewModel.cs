@@ -83,9 +83,11 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         public async Task GetAssetsForOrganisationAsync(int orgIndex)
         {
             CancellationToken token = _cts.Token;
+            var selectedOrg = ExpandableItems[orgIndex];
+            // Set before the load, so a second tap while it runs does not fetch again.
+            selectedOrg.HasLoadedAssets = true;
             try
             {
-                var selectedOrg = ExpandableItems[orgIndex];
                 var assets = await _controller.GetEquipmentByOrgIdAsync(selectedOrg.Id);
                 token.ThrowIfCancellationRequested();
 
@@ -98,13 +100,11 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
                         selectedOrg.Assets.Add(asset);
                     }
                     // Checked per item so a Pause stops filling the list partway through;
-                    // HasLoadedAssets then stays false.
+                    // HasLoadedAssets is then false again.
                     token.ThrowIfCancellationRequested();
                 }
-
-                selectedOrg.HasLoadedAssets = true;
             }
-            catch (OperationCanceledException) { }
+            catch (OperationCanceledException) { selectedOrg.HasLoadedAssets = false; }
         }
 
         public void ListItemClick(string eqId)
