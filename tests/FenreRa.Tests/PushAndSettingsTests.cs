@@ -121,7 +121,8 @@ namespace FenreRa.Tests
         {
             using var app = new AppSession();
             app.LogIn();
-            Push(app, AsMike(app, "tp/make_logs_request?equipment_id=101&logs_color_code=2&message=Bring%20oil&target_team_id=&target_user_id=7&sender=mike&request_type=175"));
+            var printed = AsMike(app, "tp/make_logs_request?equipment_id=101&logs_color_code=2&message=Bring%20oil&target_team_id=&target_user_id=7&sender=mike&request_type=175");
+            Push(app, printed);
             var screen = app.Do(p => p.Dialog("View"));
             Assert.Contains("Logistiikkakutsu: Press 1 - Bring oil", screen);
             Assert.Contains("viewButton Button \"View\"", screen);
@@ -134,6 +135,15 @@ namespace FenreRa.Tests
             Assert.Contains("-- toast: Response Sent", app.Do(p => p.Dialog("Ok")));
             Assert.Contains("status_content_textview TextView \"Kuitattu\"", app.Do(p => p.Tap("nextStateButton")));
             Assert.Contains("\"message\":\"Coming now\"", AsMike(app, "tp/get_logistics_req?logreq_id=302"));
+
+            // Done by the time its push is opened again: no next state or answer is offered.
+            AsMike(app, "tp/update_field_logreq?field=status_id&value=11&logreq_id=302");
+            app.Do(p => p.Dialog("Close"));
+            Push(app, printed);
+            app.Do(p => p.Dialog("View"));
+            screen = app.Do(p => p.Tap("viewButton"));
+            Assert.Contains("status_content_textview TextView \"Valmis\"", screen);
+            Assert.DoesNotContain("nextStateButton", screen);
         }
 
         [Fact]

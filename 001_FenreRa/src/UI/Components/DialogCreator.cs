@@ -303,7 +303,8 @@ namespace FenreRa.UI.Components
             popupView.FindViewById<TextView>(Resource.Id.time_content_textview).Text = fromDateTime.ToString("HH:mm");
             ((TextView)nextStateButton).Text = item.NextState;
 
-            if (item.NextStateId == "")
+            // The last state has no next one: empty in a list row, null when read by id.
+            if (string.IsNullOrEmpty(item.NextState))
             {
                 respondButton.Visibility = ViewStates.Gone;
                 nextStateButton.Visibility = ViewStates.Gone;
