@@ -93,11 +93,11 @@ namespace FenreRa.UI.Components
 
 		/// <summary>
 		/// An empty query restores every saved job; otherwise jobs are matched by name
-		/// (case-insensitive) or by order number.
+		/// or by order number, both case-insensitive.
 		/// </summary>
 		public void Filter(string text)
 		{
-			// Lower-cased once so the name comparison ignores case; a null text throws here.
+			// Lower-cased once so the name and order number comparisons ignore case; a null text throws here.
 			string query = text.ToLower();
 
 			// Emptied first so a restored list never holds duplicates.
@@ -110,7 +110,7 @@ namespace FenreRa.UI.Components
 			{
 				var result = _originalItems.Where(item =>
 					item.Name.ToLower().Contains(query) ||
-					item.MSoNumber.Contains(query)).ToList();
+					item.MSoNumber.ToLower().Contains(query)).ToList();
 
 				_items = new ObservableCollection<GaltaZoJob>(result);
 			}
