@@ -62,12 +62,12 @@ namespace FenreRa.UI
                 Pager.Visibility = ViewStates.Visible;
             }
 
-            // This branch does not set the pager to visible, unlike the two above.
             if (jalriRel.dataproxy.DataStorage.Storage.CurrentUser.GetModuleActiveByParam("67"))
             {
                 MainMenuAndonFragment andonFragment = new MainMenuAndonFragment();
                 andonFragment.SetTitle(_viewModel.AndonString);
                 adapter.AddFragment(andonFragment);
+                Pager.Visibility = ViewStates.Visible;
             }
 
             var viewPager = FindViewById<ViewPager>(Resource.Id.pager);
