@@ -153,6 +153,23 @@ namespace jalriRel.viewmodel
                 }
             }
         }
+        private string _description;
+
+        public string Description
+        {
+            get
+            {
+                return _description;
+            }
+            set
+            {
+                if (value != _description)
+                {
+                    _description = value;
+                    NotifyPropertyChanged("Description");
+                }
+            }
+        }
 
         private string _date;
 

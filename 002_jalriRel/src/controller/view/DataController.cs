@@ -555,8 +555,7 @@ namespace jalriRel.controller.view
         {
             _jobDetailsViewModel.EquipmentName = DataStorage.Storage.SelectedJob.EquipmentName;
             _jobDetailsViewModel.Name = DataStorage.Storage.SelectedJob.Name;
-            // Name is set twice, so the description overwrites the name.
-            _jobDetailsViewModel.Name = DataStorage.Storage.SelectedJob.Description;
+            _jobDetailsViewModel.Description = DataStorage.Storage.SelectedJob.Description;
             _jobDetailsViewModel.Date = DataStorage.Storage.SelectedJob.DateCreated;
             _jobDetailsViewModel.TypeDescription = DataStorage.Storage.SelectedJob.TypeDesc;
             _jobDetailsViewModel.Priority = DataStorage.Storage.SelectedJob.PriorityDesc;
