@@ -23,9 +23,7 @@ namespace jalriRel.viewmodel
             {
                 if (value == _mAndonList) return;
                 _mAndonList = value;
-                // The change notice names "Assets", not "Items", so bindings listen under that
-                // name.
-                NotifyPropertyChanged("Assets");
+                NotifyPropertyChanged("Items");
             }
         }
 
@@ -34,10 +32,10 @@ namespace jalriRel.viewmodel
         /// </summary>
         public void AddItem(GaltaZoAndonCall item)
         {
-            // List<T> raises no change events of its own; the "Assets" notice below is the only
+            // List<T> raises no change events of its own; the "Items" notice below is the only
             // signal that an item was added.
             Items.Add(item);
-            NotifyPropertyChanged("Assets");
+            NotifyPropertyChanged("Items");
         }
 
         public AndonListViewModel(string title, List<GaltaZoAndonCall> andons)
@@ -59,9 +57,7 @@ namespace jalriRel.viewmodel
             {
                 if (value == _mIsLoading) return;
                 _mIsLoading = value;
-                // The notice is raised as "IsLoadingAllJobs", so bindings to IsLoading must listen
-                // for that name.
-                NotifyPropertyChanged("IsLoadingAllJobs");
+                NotifyPropertyChanged("IsLoading");
             }
         }
 

@@ -46,8 +46,7 @@ namespace jalriRel.viewmodel
             {
                 if (value == _mItems) return;
                 _mItems = value;
-                // The change notice names "Assets", not "Items".
-                NotifyPropertyChanged("Assets");
+                NotifyPropertyChanged("Items");
             }
         }
 
@@ -64,7 +63,7 @@ namespace jalriRel.viewmodel
             {
                 Items.Add(data[x]);
             }
-            NotifyPropertyChanged("Assets");
+            NotifyPropertyChanged("Items");
             IsDataLoaded = true;
         }
 
