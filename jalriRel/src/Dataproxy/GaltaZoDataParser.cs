@@ -727,8 +727,8 @@ namespace jalriRel.dataproxy
             var fileList = new ObservableCollection<ObservableCollection<String>>();
             try
             {
-                var moo = JObject.Parse(str);
-                foreach (var element in moo)
+                var root = JObject.Parse(str);
+                foreach (var element in root)
                 {
                     if (element.Value.ToString().Contains("["))
                     {
@@ -1074,8 +1074,8 @@ namespace jalriRel.dataproxy
 
                 try
                 {
-                    var moo = JObject.Parse(str);
-                    foreach (var element in moo)
+                    var root = JObject.Parse(str);
+                    foreach (var element in root)
                     {
                         // Every top-level value must be an array. The first one that is not throws
                         // and ends the whole parse.
