@@ -229,8 +229,7 @@ namespace jalriRel.dataproxy
         {
 
             var root = JObject.Parse(str);
-            var data = JsonConvert.DeserializeObject<GaltaZoMeasurement.ChartData>(root.SelectToken("series").ToString());
-            return data;
+            return JsonConvert.DeserializeObject<GaltaZoMeasurement.ChartData>(root.SelectToken("series").ToString());
         }
 
         public List<GaltaZoMeasurement.MeasurementType> ParseMeasurementsDescriptionData(string str)
