@@ -410,11 +410,11 @@ namespace jalriRel.dataproxy
                 // call whose response text is used; it must be a JSON object, because
                 // JObject.Parse throws on anything else and the exception ends the task before any
                 // upload starts.
-                JObject jobJavaObject = JObject.Parse(BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + AddJobUrl, values, true, true, true));
+                JObject jobJsonObject = JObject.Parse(BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + AddJobUrl, values, true, true, true));
             // The upload runs only after the job request has returned and its response has been
             // parsed, because the image is attached to the identifier the server assigns to the
             // new job; moving it earlier would leave no job to attach to.
-            await UploadImage(jobJavaObject, options);
+            await UploadImage(jobJsonObject, options);
                 });
         }
 
@@ -422,9 +422,9 @@ namespace jalriRel.dataproxy
         /// Uploads the image.
         /// </summary>
         /// <returns>Nothing.</returns>
-        /// <param name="jobJavaObject">Job java web object.</param>
+        /// <param name="jobJsonObject">Job JSON object.</param>
         /// <param name="options">Options.</param>
-        private async Task UploadImage(JObject jobJavaObject, GaltaZoFileTransfer.TransferOptions options)
+        private async Task UploadImage(JObject jobJsonObject, GaltaZoFileTransfer.TransferOptions options)
         {
             // A new transfer object is built for each upload, sharing the same credentials
             // handler, so the upload goes to the same server base address as the job request.
@@ -433,7 +433,7 @@ namespace jalriRel.dataproxy
             // Every property of the response is visited, and an upload starts only for a key named
             // exactly "so_id"; if the response carries no such key, no image is sent and the
             // method completes without error.
-            foreach (var pair in jobJavaObject)
+            foreach (var pair in jobJsonObject)
             {
                 // The value of "so_id" is passed on as text through ToString, so the server's
                 // identifier is forwarded whatever JSON type it arrives as.
