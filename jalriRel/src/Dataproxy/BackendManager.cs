@@ -54,7 +54,7 @@ namespace jalriRel.dataproxy
                 {
                     // The session cookies from login are copied in per request because each call
                     // builds a fresh handler with an empty container.
-                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.CookieContainer);
+                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.Cookies);
                 }
 
                 using (var httpClient = new HttpClient(handler, true))
@@ -130,7 +130,7 @@ namespace jalriRel.dataproxy
             {
                 if (useCookie)
                 {
-                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.CookieContainer);
+                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.Cookies);
                 }
 
                 using (var httpClient = new HttpClient(handler, true))
@@ -191,7 +191,7 @@ namespace jalriRel.dataproxy
             {
                 if (useCookie)
                 {
-                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.CookieContainer);
+                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.Cookies);
                 }
 
                 using (var httpClient = new HttpClient(handler, true))
@@ -226,7 +226,7 @@ namespace jalriRel.dataproxy
                     {
                         // A failure to attach the session cookies is ignored, so the request then
                         // goes out without a session.
-                        handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.CookieContainer);
+                        handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.Cookies);
                     }
                     catch (Exception x)
                     {
@@ -278,7 +278,7 @@ namespace jalriRel.dataproxy
             {
                 try
                 {
-                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.CookieContainer);
+                    handler.CookieContainer.Add(new Uri(url), DataStorage.Storage.Cookies);
                 }
                 catch (Exception ex)
                 {
@@ -336,7 +336,7 @@ namespace jalriRel.dataproxy
                             // collection is what lets later requests with useCookie reuse the
                             // login.
                             c.Expires = DateTime.MinValue;
-                            DataStorage.Storage.CookieContainer.Add(c);
+                            DataStorage.Storage.Cookies.Add(c);
                         }
 
                         // After EnsureSuccessStatusCode this is always true, so the else branch is

@@ -186,15 +186,15 @@ namespace jalriRel.dataproxy
             HasLoadedData = false;
             // Clearing this drops the session cookies, so requests made after a reset carry no
             // login until the next successful login.
-            CookieContainer = new CookieCollection();
+            Cookies = new CookieCollection();
 
         }
 
         /// <summary>
-        /// A CookieCollection shared by all requests, despite the name; BackendManager adds it into
-        /// each request's own container.
+        /// A CookieCollection shared by all requests; BackendManager adds it into each request's
+        /// own container.
         /// </summary>
-        public CookieCollection CookieContainer;
+        public CookieCollection Cookies;
 
         // Helper methods
         public GaltaZoEquipment GetEquipment(int index)

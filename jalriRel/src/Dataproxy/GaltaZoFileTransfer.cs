@@ -282,7 +282,7 @@ namespace jalriRel.dataproxy
             // Add cookies to request
             webRequest.CookieContainer = new CookieContainer();
             // Sends the user's stored session cookies for the server URI with the post.
-            webRequest.CookieContainer.Add(serverUri, DataStorage.Storage.CookieContainer);
+            webRequest.CookieContainer.Add(serverUri, DataStorage.Storage.Cookies);
 
             webRequest.BeginGetRequestStream(new AsyncCallback(UploadCallback), state);
         } catch (Exception) {
@@ -514,7 +514,7 @@ namespace jalriRel.dataproxy
 				// Add cookies to request
 				webRequest.CookieContainer = new CookieContainer();
 
-				webRequest.CookieContainer.Add(serverUri, DataStorage.Storage.CookieContainer);
+				webRequest.CookieContainer.Add(serverUri, DataStorage.Storage.Cookies);
 
 				webRequest.BeginGetRequestStream(new AsyncCallback(UploadCallback), state);
 			}
