@@ -456,7 +456,7 @@ namespace jalriRel.dataproxy
 		/// </summary>
 		public void upload(TransferOptions options,string ref_id) {
 
-			TransferOptions options_uploadTest = null;
+			TransferOptions uploadOptions = null;
 
 			HttpWebRequest webRequest = null;
 
@@ -464,18 +464,18 @@ namespace jalriRel.dataproxy
 			{
 				try
 				{
-					options_uploadTest = new TransferOptions();
-					options_uploadTest.FilePath = options.FilePath;
-					options_uploadTest.Server = this._credentialsHandler.GetUrl() + "/uploads/do_upload";
-					options_uploadTest.FileKey = options.FileKey;
-					options_uploadTest.FileName = options.FileName;
-					options_uploadTest.MimeType = options.MimeType;
+					uploadOptions = new TransferOptions();
+					uploadOptions.FilePath = options.FilePath;
+					uploadOptions.Server = this._credentialsHandler.GetUrl() + "/uploads/do_upload";
+					uploadOptions.FileKey = options.FileKey;
+					uploadOptions.FileName = options.FileName;
+					uploadOptions.MimeType = options.MimeType;
 					options.ParamsObj.ref_id = ref_id;
-					options_uploadTest.Params =  Newtonsoft.Json.JsonConvert.SerializeObject(options.ParamsObj);
-					options_uploadTest.TrustAllHosts = options.TrustAllHosts;
-					options_uploadTest.ChunkedMode = options.ChunkedMode;
-					options_uploadTest.Headers = options.Headers;
-					options_uploadTest.Id = "61";
+					uploadOptions.Params =  Newtonsoft.Json.JsonConvert.SerializeObject(options.ParamsObj);
+					uploadOptions.TrustAllHosts = options.TrustAllHosts;
+					uploadOptions.ChunkedMode = options.ChunkedMode;
+					uploadOptions.Headers = options.Headers;
+					uploadOptions.Id = "61";
 				}
 				catch (Exception ex)
 				{
@@ -484,7 +484,7 @@ namespace jalriRel.dataproxy
 
 				Uri serverUri;
 				try {
-					serverUri = new Uri(options_uploadTest.Server);
+					serverUri = new Uri(uploadOptions.Server);
 				} catch (Exception ) {
 					return;
 				}
@@ -497,8 +497,8 @@ namespace jalriRel.dataproxy
 
 				webRequest.Method = "POST";
 
-				if (!String.IsNullOrEmpty(options_uploadTest.Headers)) {
-					Dictionary<string, string> headers = parseHeaders(options_uploadTest.Headers);
+				if (!String.IsNullOrEmpty(uploadOptions.Headers)) {
+					Dictionary<string, string> headers = parseHeaders(uploadOptions.Headers);
 
 					foreach (string key in headers.Keys) {
 						webRequest.Headers[key] = headers[key];
@@ -507,9 +507,9 @@ namespace jalriRel.dataproxy
 
 				// Store the State of this request
 				DownloadRequestState state = new DownloadRequestState();
-				state.options = options_uploadTest;
+				state.options = uploadOptions;
 				state.request = webRequest;
-				InProcDownloads[options_uploadTest.Id] = state;
+				InProcDownloads[uploadOptions.Id] = state;
 
 				// Add cookies to request
 				webRequest.CookieContainer = new CookieContainer();
@@ -577,26 +577,26 @@ namespace jalriRel.dataproxy
 		/// </summary>
 		public void download(String options)
 		{
-			TransferOptions options_downloadTest = null;
+			TransferOptions downloadOptions = null;
 			HttpWebRequest webRequest = null;
 
 			try
 			{
-				string[] optionsMap = JsonConvert.DeserializeObject<String[]>(options);
+				string[] optionStrings = JsonConvert.DeserializeObject<String[]>(options);
 
-				options_downloadTest = new TransferOptions();
+				downloadOptions = new TransferOptions();
 
 				
 
-				options_downloadTest.Url = optionsMap[0];
-				options_downloadTest.FilePath = optionsMap[1];
-				bool tryBool;
-				bool.TryParse(optionsMap[2], out tryBool);
-				options_downloadTest.TrustAllHosts = tryBool;
-				options_downloadTest.Id = optionsMap[3];
-				options_downloadTest.Headers = optionsMap[4];
+				downloadOptions.Url = optionStrings[0];
+				downloadOptions.FilePath = optionStrings[1];
+				bool trustAllHosts;
+				bool.TryParse(optionStrings[2], out trustAllHosts);
+				downloadOptions.TrustAllHosts = trustAllHosts;
+				downloadOptions.Id = optionStrings[3];
+				downloadOptions.Headers = optionStrings[4];
 
-				string callbackId = options_downloadTest.CallbackId = optionsMap[5];
+				string callbackId = downloadOptions.CallbackId = optionStrings[5];
 
 			}
 			catch (Exception ex)
@@ -608,29 +608,29 @@ namespace jalriRel.dataproxy
 			// starting with x-wmapp0 means it is a local file.
 			try
 			{
-				if (options_downloadTest.Url.StartsWith("x-wmapp0") || options_downloadTest.Url.StartsWith("file:"))
+				if (downloadOptions.Url.StartsWith("x-wmapp0") || downloadOptions.Url.StartsWith("file:"))
 				{
 					return;
 				}
-				webRequest = (HttpWebRequest)WebRequest.Create(options_downloadTest.Url);
+				webRequest = (HttpWebRequest)WebRequest.Create(downloadOptions.Url);
 			}
 			catch (Exception ex)
 			{
 				return;
 			}
 
-			if (options_downloadTest != null && webRequest != null)
+			if (downloadOptions != null && webRequest != null)
 			{
 				// Store the State of this request
 				DownloadRequestState state = new DownloadRequestState();
-				state.options = options_downloadTest;
+				state.options = downloadOptions;
 				state.request = webRequest;
 				// Registered before the request starts so abort() can find it by id.
-				InProcDownloads[options_downloadTest.Id] = state;
+				InProcDownloads[downloadOptions.Id] = state;
 
-				if (!String.IsNullOrEmpty(options_downloadTest.Headers))
+				if (!String.IsNullOrEmpty(downloadOptions.Headers))
 				{
-					Dictionary<string, string> headers = parseHeaders(options_downloadTest.Headers);
+					Dictionary<string, string> headers = parseHeaders(downloadOptions.Headers);
 
 					foreach (string key in headers.Keys)
 					{
@@ -657,10 +657,10 @@ namespace jalriRel.dataproxy
 		/// </summary>
 		public void abort(string options)
 		{
-			string[] optionsMap = JsonConvert.DeserializeObject<String[]>(options);
+			string[] optionStrings = JsonConvert.DeserializeObject<String[]>(options);
 
-			string toCancel = optionsMap[0];
-            string callbackId = optionsMap[1];
+			string toCancel = optionStrings[0];
+            string callbackId = optionStrings[1];
 
             if (InProcDownloads.ContainsKey(toCancel))
 			{
