@@ -92,19 +92,19 @@ namespace jalriRel.dataproxy
 
                         // ResponseHeadersRead lets the status be checked before the body is read;
                         // the body is only read when returnResult is true.
-                        Task<HttpResponseMessage> postHttpResponseMessage = resetCache
+                        Task<HttpResponseMessage> responseTask = resetCache
                             ? httpClient.GetAsync(url + "?" + cacheString + builder, HttpCompletionOption.ResponseHeadersRead, ct)
                             : httpClient.GetAsync(url + "?" + builder, HttpCompletionOption.ResponseHeadersRead, ct);
 
                         // Only 404 is mapped to ConnectionFailure; other error statuses return
                         // their body like a success.
-                        if (postHttpResponseMessage.Result.StatusCode == System.Net.HttpStatusCode.NotFound)
+                        if (responseTask.Result.StatusCode == System.Net.HttpStatusCode.NotFound)
                         {
                             return ConnectionFailure;
                         }
 
-                        HttpResponseMessage response = postHttpResponseMessage.Result;
-                        return returnResult ? postHttpResponseMessage.Result.Content.ReadAsStringAsync().Result : null;
+                        HttpResponseMessage response = responseTask.Result;
+                        return returnResult ? responseTask.Result.Content.ReadAsStringAsync().Result : null;
                     }
                     catch (AggregateException ae)
                     {
@@ -158,17 +158,17 @@ namespace jalriRel.dataproxy
 
                         string cacheString = "cache=" + Guid.NewGuid() + "&";
 
-                        Task<HttpResponseMessage> postHttpResponseMessage = resetCache
+                        Task<HttpResponseMessage> responseTask = resetCache
                             ? httpClient.GetAsync(url + "?" + cacheString + builder, HttpCompletionOption.ResponseHeadersRead)
                             : httpClient.GetAsync(url + "?" + builder, HttpCompletionOption.ResponseHeadersRead);
 
-                        if (postHttpResponseMessage.Result.StatusCode == System.Net.HttpStatusCode.NotFound)
+                        if (responseTask.Result.StatusCode == System.Net.HttpStatusCode.NotFound)
                         {
                             return ConnectionFailure;
                         }
 
-                        HttpResponseMessage response = postHttpResponseMessage.Result;
-                        return returnResult ? postHttpResponseMessage.Result.Content.ReadAsStringAsync().Result : null;
+                        HttpResponseMessage response = responseTask.Result;
+                        return returnResult ? responseTask.Result.Content.ReadAsStringAsync().Result : null;
                     }
                     catch (AggregateException ae)
                     {
@@ -247,15 +247,15 @@ namespace jalriRel.dataproxy
                         // inserted unescaped, so it must already be URL-safe.
                         string strParams = "/tp/update_user_params?" + cacheString + "user_params%5Bmobile_platform%5D=" + mobilePlatform + "&user_params%5Breg_id%5D=" + Uri.EscapeDataString(param);
                         url = url + strParams;
-                        Task<HttpResponseMessage> postHttpResponseMessage = httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                        Task<HttpResponseMessage> responseTask = httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
 
-                        if (postHttpResponseMessage.Result.StatusCode == System.Net.HttpStatusCode.NotFound)
+                        if (responseTask.Result.StatusCode == System.Net.HttpStatusCode.NotFound)
                         {
                             return ConnectionFailure;
                         }
 
-                        HttpResponseMessage response = postHttpResponseMessage.Result;
-                        return returnResult ? postHttpResponseMessage.Result.Content.ReadAsStringAsync().Result : null;
+                        HttpResponseMessage response = responseTask.Result;
+                        return returnResult ? responseTask.Result.Content.ReadAsStringAsync().Result : null;
                     }
                     catch (AggregateException ae)
                     {
