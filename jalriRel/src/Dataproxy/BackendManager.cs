@@ -288,7 +288,7 @@ namespace jalriRel.dataproxy
                 using (var httpClient = new HttpClient(handler, true))
                 {
                     HttpContent dataString = new FormUrlEncodedContent(pairs);
-                    var x = httpClient.PostAsync(url, dataString).Result;
+                    var response = httpClient.PostAsync(url, dataString).Result;
                 }
             }
         }
