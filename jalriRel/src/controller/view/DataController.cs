@@ -40,7 +40,7 @@ namespace jalriRel.controller.view
         public const string GetExpensesUrl = "get_exp";
         public const string GetWorkTimeUrl = "get_worktime";
         public const string GetCurrenciesUrl = "get_currencies";
-        public const string GetFilesJgqUrl = "get_files_jqg";
+        public const string GetFilesJqgUrl = "get_files_jqg";
         public const string GetMessageUrl = "get_andon_call";
         public const string GetTypesAndDescriptionsUrl = "get_types_and_descriptions";
         public const string GetFaultsUrl = "get_faults";
@@ -210,7 +210,7 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("rows", "10")
                         };
 
-                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJgqUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJqgUrl,
                                                             extraRequestData, true, true, true);
 
                     if (_dataParser.StringIsNull(response))
@@ -262,7 +262,7 @@ namespace jalriRel.controller.view
                                                                BackendManager.DoRequest(
                                                                    _credentialsHandler.GetUrl() +
                                                                    Url +
-                                                                   GetFilesJgqUrl,
+                                                                   GetFilesJqgUrl,
                                                                    extraRequestData, true, true, true);
 
                                                            var images = new List<GaltaZoFile>();
@@ -317,7 +317,7 @@ namespace jalriRel.controller.view
 
                     #region request
 
-                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJgqUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJqgUrl,
                                                             extraRequestData, true, true, true);
 
                     var images = new List<GaltaZoFile>();
