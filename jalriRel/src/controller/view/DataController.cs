@@ -812,17 +812,17 @@ namespace jalriRel.controller.view
 
                     var extraRequestData = new List<KeyValuePair<string, string>>();
 
-                    string temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTypesUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTypesUrl,
                                                                extraRequestData, true, true, true);
 
-                    DataStorage.Storage.TypeData = temp;
+                    DataStorage.Storage.TypeData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        _dataParser.ParseTypeData(temp);
+                        _dataParser.ParseTypeData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
@@ -897,17 +897,17 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("oper", "like")
                         };
 
-                    string temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFaultDataUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFaultDataUrl,
                                                                extraRequestData, true, true, true);
 
-                    DataStorage.Storage.FaultData = temp;
+                    DataStorage.Storage.FaultData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        _dataParser.ParseFaultData(temp);
+                        _dataParser.ParseFaultData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
@@ -1412,18 +1412,18 @@ namespace jalriRel.controller.view
 
                     var extraRequestData = new List<KeyValuePair<string, string>>();
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTeamsUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTeamsUrl,
                                                             extraRequestData, true, true, true);
 
-                    DataStorage.Storage.TeamData = temp;
+                    DataStorage.Storage.TeamData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        ObservableCollection<GaltaZoTeam> teams = _dataParser.ParseTeamData(temp);
+                        ObservableCollection<GaltaZoTeam> teams = _dataParser.ParseTeamData(response);
                         SetCurrentUserTeams(teams);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
@@ -1518,17 +1518,17 @@ namespace jalriRel.controller.view
                                                              DataStorage.Storage.CurrentUser.OrganisationId)
                         };
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetUsersUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetUsersUrl,
                                                             extraRequestData, true, true, true);
 
-                    DataStorage.Storage.UsersData = temp;
+                    DataStorage.Storage.UsersData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        _dataParser.ParseUsersData(temp);
+                        _dataParser.ParseUsersData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
@@ -1546,19 +1546,19 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("incl_assets", "0")
                         };
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
                                                             extraRequestData, true, true, true);
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
                         // Each tree property gets its own parse of the same text, so the three
                         // trees are separate objects and can be changed independently.
-                        DataStorage.Storage.LeveledAssetOrganisations = _dataParser.ParseTreeData(temp);
-                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(temp);
-                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
+                        DataStorage.Storage.LeveledAssetOrganisations = _dataParser.ParseTreeData(response);
+                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(response);
+                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
@@ -1576,18 +1576,18 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("incl_assets", "0")
                         };
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
                                                             extraRequestData, true, true, true);
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
                         // Only the job and new-job trees are refreshed here; the asset tree keeps
                         // whatever was stored before.
-                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(temp);
-                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
+                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(response);
+                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
