@@ -101,8 +101,7 @@ namespace jalriRel.controller.view
         {
             await GetOrganisationsAsync();
             await GetTreeDataAsync();
-            DataStorage ds = DataStorage.Storage;
-            ds.FaultReasonObjects = await GetTypesAndDescriptionsAsync();
+            DataStorage.Storage.FaultReasonObjects = await GetTypesAndDescriptionsAsync();
             // GetTeamsAsync also looks up the current user's teams, which needs CurrentUser.UserId
             // to be set.
             GetTeamsAsync();
@@ -602,9 +601,7 @@ namespace jalriRel.controller.view
 
             // GetFilesAsync returns null when the request fails, and files.Count then throws; that
             // exception goes to LoadJobDetailsDataAsync, where it is swallowed.
-            ObservableCollection<ObservableCollection<string>> temp = await GetFilesAsync(DataStorage.Storage.SelectedJob.Id);
-
-            files = temp;
+            files = await GetFilesAsync(DataStorage.Storage.SelectedJob.Id);
 
             // Old images are removed before the download, so the list is empty while new images
             // arrive.
@@ -806,7 +803,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<string> GetTypesAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -826,7 +823,6 @@ namespace jalriRel.controller.view
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         /// <summary>
@@ -887,7 +883,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<string> GetFaultDataAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -911,7 +907,6 @@ namespace jalriRel.controller.view
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         /// <summary>
@@ -1406,7 +1401,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<string> GetTeamsAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -1427,8 +1422,6 @@ namespace jalriRel.controller.view
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-
-            return result;
         }
 
         public async Task<List<GaltaZoOrganisation>> GetOrganisationsAsync()
@@ -1508,7 +1501,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<String> GetUsersAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -1532,12 +1525,11 @@ namespace jalriRel.controller.view
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         public async Task<String> GetTreeDataAsync()
         {
-            var result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -1562,12 +1554,11 @@ namespace jalriRel.controller.view
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         public async Task<String> GetJobTreeDataAsync() //Get all organisations for job list
         {
-            var result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -1591,7 +1582,6 @@ namespace jalriRel.controller.view
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         /// <summary>
