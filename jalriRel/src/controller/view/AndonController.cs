@@ -103,8 +103,8 @@ namespace jalriRel.controller.view
                 // backend instead.
                 if (equipment.Id == null)
                 {
-                    ListEquipmentController listEquipConst = new ListEquipmentController(_credentialsHandler);
-                    equipment = await listEquipConst.GetSingleEquipmentByIdAsync(call.EquipmentId);
+                    ListEquipmentController equipmentController = new ListEquipmentController(_credentialsHandler);
+                    equipment = await equipmentController.GetSingleEquipmentByIdAsync(call.EquipmentId);
 
                 }
                 equipment.DisplayAndonTimer = true;
@@ -155,8 +155,8 @@ namespace jalriRel.controller.view
                 {
                     if (DataStorage.Storage.GetEquipmentById(call.EquipmentId).Id == null)
                     {
-                        ListEquipmentController listEquipConst = new ListEquipmentController(_credentialsHandler);
-                        await listEquipConst.GetSingleEquipmentByIdAsync(call.EquipmentId);
+                        ListEquipmentController equipmentController = new ListEquipmentController(_credentialsHandler);
+                        await equipmentController.GetSingleEquipmentByIdAsync(call.EquipmentId);
                     }
                     call.EquipmentName = DataStorage.Storage.GetEquipmentById(call.EquipmentId).Name;
                     queuedAndons.Add(call);
