@@ -183,7 +183,7 @@ namespace jalriRel.controller.view
         {
             var task = await Task.Run(() =>
             {
-                return GetlastAndonCallAsync(eqId);
+                return GetLastAndonCall(eqId);
             });
 
             return task;
@@ -192,7 +192,7 @@ namespace jalriRel.controller.view
         /*
          Method: Called to fetch the latest andon from the server.
          */
-        public String GetlastAndonCallAsync(string eqId)
+        public String GetLastAndonCall(string eqId)
         {
             List<KeyValuePair<string, string>> queryParams = new List<KeyValuePair<string, string>>();
             queryParams.Add(new KeyValuePair<string, string>("equipment_id", eqId));
