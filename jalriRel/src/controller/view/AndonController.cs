@@ -55,7 +55,7 @@ namespace jalriRel.controller.view
          */
         public async Task<List<GaltaZoAndonCall>> GetLastTwoAndons(GaltaZoAndonCall andon)
         {
-            var task = await Task.Run(async () =>
+            return await Task.Run(async () =>
             {
                 var andonCalls = await GetAndonCallsAsync(andon.EquipmentId, "1", "2");
                 if (andonCalls.Count > 0)
@@ -67,7 +67,6 @@ namespace jalriRel.controller.view
                 return andonCalls;
             }
             );
-            return task;
         }
 
         public async Task RefreshList()
@@ -181,12 +180,10 @@ namespace jalriRel.controller.view
 
         public async Task<String> GetLastAndonCallAsync(string eqId)
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return GetLastAndonCall(eqId);
             });
-
-            return task;
         }
 
         /*
@@ -230,12 +227,10 @@ namespace jalriRel.controller.view
 
         public async Task<List<GaltaZoAndonCall>> GetAndonCallsAsync(string eqId, string page, string limit)
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return GetandonCalls(eqId, page, limit);
             });
-
-            return task;
         }
 
         public List<GaltaZoAndonCall> GetandonCalls(string eqId, string page, string limit)
@@ -315,12 +310,11 @@ namespace jalriRel.controller.view
        */
         public async Task<List<GaltaZoAndonCall>> GetActiveAndonCallsAsync()
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return GetactiveAndonCalls();
             }
             );
-            return task;
         }
 
         /*
