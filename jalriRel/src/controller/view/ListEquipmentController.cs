@@ -83,8 +83,7 @@ namespace jalriRel.controller.view
         {
             // Reads the organisation from the current user at call time, so CurrentUser must be
             // set before this is called.
-            var result = await Task.Run(() => { return Getequipment(DataStorage.Storage.CurrentUser.OrganisationId); }, _ct);
-            return result;
+            return await Task.Run(() => { return Getequipment(DataStorage.Storage.CurrentUser.OrganisationId); }, _ct);
         }
 
         /// <summary>
@@ -93,8 +92,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<List<GaltaZoEquipment>> GetEquipmentByOrgIdAsync(string organisationId)
         {
-            var result = await Task.Run(() => { return Getequipment(organisationId); }, _ct);
-            return result;
+            return await Task.Run(() => { return Getequipment(organisationId); }, _ct);
         }
 
         /// <summary>
@@ -137,7 +135,7 @@ namespace jalriRel.controller.view
         {
             try
             {
-                var result = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     List<KeyValuePair<String, String>> parameterList = new List<KeyValuePair<string, string>>()
                     {
@@ -161,7 +159,6 @@ namespace jalriRel.controller.view
                     return newEquipment;
 
                 }, _ct);
-                return result;
             }
             catch (Exception)
             {
@@ -177,8 +174,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<List<GaltaZoJob>> GetJobsAsync(string id)
         {
-            var result = await Task.Run(() => { return Getjobs(id); }, _ct);
-            return result;
+            return await Task.Run(() => { return Getjobs(id); }, _ct);
         }
 
         /// <summary>
@@ -223,7 +219,7 @@ namespace jalriRel.controller.view
         {
             try
             {
-                var result = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     List<KeyValuePair<String, String>> parameterList = new List<KeyValuePair<string, string>>()
                     {
@@ -232,7 +228,6 @@ namespace jalriRel.controller.view
                     };
                     return BackendManager.DoRequest(_credentialsHandler.GetUrl() + UrlNoOfFiles, parameterList, true, true, true, _ct);
                 }, _ct);
-                return result;
             }
             catch (Exception)
             {
@@ -250,7 +245,7 @@ namespace jalriRel.controller.view
         {
             // Unlike the other fetches, this Task.Run is given no token, so cancellation only
             // reaches the request itself.
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 List<KeyValuePair<String, String>> parameterList = new List<KeyValuePair<string, string>>()
                     {
@@ -270,8 +265,6 @@ namespace jalriRel.controller.view
                 { }
                 return applications;
             });
-
-            return result;
         }
 
         public EquipmentListViewModel GetEquipmentListViewModel()
