@@ -59,7 +59,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<List<GaltaZoLogistic>> GetLogisticsAsync(string eqId, string page, string limit)
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>()
                 {
@@ -86,8 +86,6 @@ namespace jalriRel.controller.view
                 }
                 return list;
             });
-
-            return result;
         }
 
 
@@ -97,7 +95,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<GaltaZoLogistic> GetLastLogisticsReqAsync(string eqId)
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>()
                 {
@@ -115,7 +113,6 @@ namespace jalriRel.controller.view
                 }
                 return null;
             });
-            return result;
         }
 
         /// <summary>
@@ -124,7 +121,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<GaltaZoLogistic> GetLogisticsReqByIdAsync(string id)
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>()
                 {
@@ -145,7 +142,6 @@ namespace jalriRel.controller.view
                 }
                 return item;
             });
-            return result;
         }
 
 
