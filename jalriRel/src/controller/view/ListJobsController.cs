@@ -76,7 +76,7 @@ namespace jalriRel.controller.view
                 };
 
 
-                var stedParams = new List<KeyValuePair<string, string>>
+                var newJobsParams = new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("node_type", "org"),
                     new KeyValuePair<string, string>("id", orgId),
@@ -101,17 +101,17 @@ namespace jalriRel.controller.view
                 // The two requests differ only in the status filter, OpenJobStatusId for one and
                 // NewJobStatusId for the other. They run one after the other on the worker thread.
                 var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
-                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams, true, true, true);
+                var newJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, newJobsParams, true, true, true);
                 var jobsToList = new List<GaltaZoJob>();
 
                 try
                 {
                     // "[]" is the shortest possible JSON array, so responses under two characters
-                    // are skipped rather than parsed. Started jobs are added before open ones, so
+                    // are skipped rather than parsed. New jobs are added before open ones, so
                     // the combined list shows them first. Each batch is shaded separately, so both
                     // batches begin with "#EBEBEB".
-                    if (stedJobsData.Length >= 2)
-                        jobsToList.AddRange(ParseListJobsData(stedJobsData));
+                    if (newJobsData.Length >= 2)
+                        jobsToList.AddRange(ParseListJobsData(newJobsData));
 
                     if (openJobsData.Length >= 2)
                         jobsToList.AddRange(ParseListJobsData(openJobsData));
@@ -155,7 +155,7 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("src", "mob")
                 };
 
-                var stedParams = new List<KeyValuePair<string, string>>
+                var newJobsParams = new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("node_type", "org"),
                     new KeyValuePair<string, string>("id", orgId),
@@ -177,15 +177,15 @@ namespace jalriRel.controller.view
                 };
 
                 var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
-                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams, true, true, true);
+                var newJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, newJobsParams, true, true, true);
                 var jobsToList = new List<GaltaZoJob>();
 
                 try
                 {
-                    // Started jobs come first, then open ones. Responses under two characters are
+                    // New jobs come first, then open ones. Responses under two characters are
                     // skipped, as in the other overload.
-                    if(stedJobsData.Length >= 2)
-                        jobsToList.AddRange(ParseListJobsData(stedJobsData));
+                    if(newJobsData.Length >= 2)
+                        jobsToList.AddRange(ParseListJobsData(newJobsData));
 
                     if(openJobsData.Length >= 2)
                         jobsToList.AddRange(ParseListJobsData(openJobsData));
@@ -233,7 +233,7 @@ namespace jalriRel.controller.view
                         new KeyValuePair<string, string>("src", "mob")
                     };
 
-                    var stArted = new List<KeyValuePair<string, string>>
+                    var newJobsParams = new List<KeyValuePair<string, string>>
                     {
                         new KeyValuePair<string, string>("node_type", "user_admin"),
                         new KeyValuePair<string, string>("mode", "kanban"),
@@ -257,13 +257,13 @@ namespace jalriRel.controller.view
                     };
 
                     var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
-                    var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stArted, true, true, true);
+                    var newJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, newJobsParams, true, true, true);
                     var jobsToList = new List<GaltaZoJob>();
 
                     try
                     {
-                        if (stedJobsData.Length >= 2)
-                            jobsToList.AddRange(ParseListJobsData(stedJobsData));
+                        if (newJobsData.Length >= 2)
+                            jobsToList.AddRange(ParseListJobsData(newJobsData));
 
                         if (openJobsData.Length >= 2)
                             jobsToList.AddRange(ParseListJobsData(openJobsData));
