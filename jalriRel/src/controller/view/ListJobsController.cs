@@ -50,7 +50,7 @@ namespace jalriRel.controller.view
 
             // DoRequest returns its response directly as a string, so the calls run inside
             // Task.Run to keep the caller's thread free.
-            var jobs = await Task.Run(() =>
+            return await Task.Run(() =>
             {
 
                 var openParams = new List<KeyValuePair<string, string>>
@@ -122,7 +122,6 @@ namespace jalriRel.controller.view
 
                 return jobsToList;
             });
-            return jobs;
         }
 
         /// <summary>
@@ -132,7 +131,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<List<GaltaZoJob>> GetJobsByOrgAsync(string orgId)
         {
-            var jobs = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var openParams = new List<KeyValuePair<string, string>>
                 {
@@ -196,7 +195,6 @@ namespace jalriRel.controller.view
 
                 return jobsToList;
             });
-            return jobs;
         }
 
         /// <summary>
@@ -206,8 +204,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<List<GaltaZoJob>> GetQueuedJobsAsync()
         {
-            var jobs =
-                await Task.Run(() =>
+            return await Task.Run(() =>
                 {
                     // Get queued jobs
                     var openParams = new List<KeyValuePair<string, string>>
@@ -277,8 +274,6 @@ namespace jalriRel.controller.view
                     DataStorage.Storage.QueuedJobs = new ObservableCollection<GaltaZoJob>(jobsToList);
                     return jobsToList;
                 });
-
-            return jobs;
         }
 
         /// <summary>
@@ -288,7 +283,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<ObservableCollection<GaltaZoJob>> GetJobsByEquipmentAsync(string eqId)
         {
-            var jobs = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>
                 {
@@ -321,7 +316,6 @@ namespace jalriRel.controller.view
 
                 return jobsData;
             });
-            return jobs;
         }
 
 
@@ -332,7 +326,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<GaltaZoJob> GetJobByIdAsync(string jobId)
         {
-            var job = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>
                 {
@@ -367,7 +361,6 @@ namespace jalriRel.controller.view
 
                 return currentJob;
             });
-            return job;
         }
 
         /// <summary>
@@ -377,7 +370,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<GaltaZoJob.ChartData> GetJobsPieChartDataAsync(string eqId)
         {
-            var data = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>
                 {
@@ -404,7 +397,6 @@ namespace jalriRel.controller.view
 
                 return jobData;
             });
-            return data;
         }
 
         /// <summary>
@@ -444,8 +436,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public ObservableCollection<GaltaZoOrganisation> GetAllOrganisations()
         {
-            var orgsWithJobs = PopulateOrganisationsWithJobs(DataStorage.Storage.Jobs);
-            return orgsWithJobs;
+            return PopulateOrganisationsWithJobs(DataStorage.Storage.Jobs);
         }
 
         /// <summary>
