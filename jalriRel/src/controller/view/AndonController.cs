@@ -55,7 +55,7 @@ namespace jalriRel.controller.view
          */
         public async Task<List<GaltaZoAndonCall>> GetLastTwoAndons(GaltaZoAndonCall andon)
         {
-            var task = await Task.Run(async () =>
+            return await Task.Run(async () =>
             {
                 var andonCalls = await GetAndonCallsAsync(andon.EquipmentId, "1", "2");
                 if (andonCalls.Count > 0)
@@ -67,7 +67,6 @@ namespace jalriRel.controller.view
                 return andonCalls;
             }
             );
-            return task;
         }
 
         public async Task RefreshList()
@@ -103,8 +102,8 @@ namespace jalriRel.controller.view
                 // backend instead.
                 if (equipment.Id == null)
                 {
-                    ListEquipmentController listEquipConst = new ListEquipmentController(_credentialsHandler);
-                    equipment = await listEquipConst.GetSingleEquipmentByIdAsync(call.EquipmentId);
+                    ListEquipmentController equipmentController = new ListEquipmentController(_credentialsHandler);
+                    equipment = await equipmentController.GetSingleEquipmentByIdAsync(call.EquipmentId);
 
                 }
                 equipment.DisplayAndonTimer = true;
@@ -155,8 +154,8 @@ namespace jalriRel.controller.view
                 {
                     if (DataStorage.Storage.GetEquipmentById(call.EquipmentId).Id == null)
                     {
-                        ListEquipmentController listEquipConst = new ListEquipmentController(_credentialsHandler);
-                        await listEquipConst.GetSingleEquipmentByIdAsync(call.EquipmentId);
+                        ListEquipmentController equipmentController = new ListEquipmentController(_credentialsHandler);
+                        await equipmentController.GetSingleEquipmentByIdAsync(call.EquipmentId);
                     }
                     call.EquipmentName = DataStorage.Storage.GetEquipmentById(call.EquipmentId).Name;
                     queuedAndons.Add(call);
@@ -181,18 +180,16 @@ namespace jalriRel.controller.view
 
         public async Task<String> GetLastAndonCallAsync(string eqId)
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
-                return GetlastAndonCallAsync(eqId);
+                return GetLastAndonCall(eqId);
             });
-
-            return task;
         }
 
         /*
          Method: Called to fetch the latest andon from the server.
          */
-        public String GetlastAndonCallAsync(string eqId)
+        public String GetLastAndonCall(string eqId)
         {
             List<KeyValuePair<string, string>> queryParams = new List<KeyValuePair<string, string>>();
             queryParams.Add(new KeyValuePair<string, string>("equipment_id", eqId));
@@ -230,12 +227,10 @@ namespace jalriRel.controller.view
 
         public async Task<List<GaltaZoAndonCall>> GetAndonCallsAsync(string eqId, string page, string limit)
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return GetandonCalls(eqId, page, limit);
             });
-
-            return task;
         }
 
         public List<GaltaZoAndonCall> GetandonCalls(string eqId, string page, string limit)
@@ -315,12 +310,11 @@ namespace jalriRel.controller.view
        */
         public async Task<List<GaltaZoAndonCall>> GetActiveAndonCallsAsync()
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return GetactiveAndonCalls();
             }
             );
-            return task;
         }
 
         /*

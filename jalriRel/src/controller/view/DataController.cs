@@ -40,7 +40,7 @@ namespace jalriRel.controller.view
         public const string GetExpensesUrl = "get_exp";
         public const string GetWorkTimeUrl = "get_worktime";
         public const string GetCurrenciesUrl = "get_currencies";
-        public const string GetFilesJgqUrl = "get_files_jqg";
+        public const string GetFilesJqgUrl = "get_files_jqg";
         public const string GetMessageUrl = "get_andon_call";
         public const string GetTypesAndDescriptionsUrl = "get_types_and_descriptions";
         public const string GetFaultsUrl = "get_faults";
@@ -101,8 +101,7 @@ namespace jalriRel.controller.view
         {
             await GetOrganisationsAsync();
             await GetTreeDataAsync();
-            DataStorage ds = DataStorage.Storage;
-            ds.FaultReasonObjects = await GetTypesAndDescriptionsAsync();
+            DataStorage.Storage.FaultReasonObjects = await GetTypesAndDescriptionsAsync();
             // GetTeamsAsync also looks up the current user's teams, which needs CurrentUser.UserId
             // to be set.
             GetTeamsAsync();
@@ -210,7 +209,7 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("rows", "10")
                         };
 
-                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJgqUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJqgUrl,
                                                             extraRequestData, true, true, true);
 
                     if (_dataParser.StringIsNull(response))
@@ -262,7 +261,7 @@ namespace jalriRel.controller.view
                                                                BackendManager.DoRequest(
                                                                    _credentialsHandler.GetUrl() +
                                                                    Url +
-                                                                   GetFilesJgqUrl,
+                                                                   GetFilesJqgUrl,
                                                                    extraRequestData, true, true, true);
 
                                                            var images = new List<GaltaZoFile>();
@@ -317,7 +316,7 @@ namespace jalriRel.controller.view
 
                     #region request
 
-                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJgqUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFilesJqgUrl,
                                                             extraRequestData, true, true, true);
 
                     var images = new List<GaltaZoFile>();
@@ -602,9 +601,7 @@ namespace jalriRel.controller.view
 
             // GetFilesAsync returns null when the request fails, and files.Count then throws; that
             // exception goes to LoadJobDetailsDataAsync, where it is swallowed.
-            ObservableCollection<ObservableCollection<string>> temp = await GetFilesAsync(DataStorage.Storage.SelectedJob.Id);
-
-            files = temp;
+            files = await GetFilesAsync(DataStorage.Storage.SelectedJob.Id);
 
             // Old images are removed before the download, so the list is empty while new images
             // arrive.
@@ -806,27 +803,26 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<string> GetTypesAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
                     var extraRequestData = new List<KeyValuePair<string, string>>();
 
-                    string temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTypesUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTypesUrl,
                                                                extraRequestData, true, true, true);
 
-                    DataStorage.Storage.TypeData = temp;
+                    DataStorage.Storage.TypeData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        _dataParser.ParseTypeData(temp);
+                        _dataParser.ParseTypeData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         /// <summary>
@@ -887,7 +883,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<string> GetFaultDataAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -897,21 +893,20 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("oper", "like")
                         };
 
-                    string temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFaultDataUrl,
+                    string response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetFaultDataUrl,
                                                                extraRequestData, true, true, true);
 
-                    DataStorage.Storage.FaultData = temp;
+                    DataStorage.Storage.FaultData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        _dataParser.ParseFaultData(temp);
+                        _dataParser.ParseFaultData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         /// <summary>
@@ -1406,29 +1401,27 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<string> GetTeamsAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
                     var extraRequestData = new List<KeyValuePair<string, string>>();
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTeamsUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTeamsUrl,
                                                             extraRequestData, true, true, true);
 
-                    DataStorage.Storage.TeamData = temp;
+                    DataStorage.Storage.TeamData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        ObservableCollection<GaltaZoTeam> teams = _dataParser.ParseTeamData(temp);
+                        ObservableCollection<GaltaZoTeam> teams = _dataParser.ParseTeamData(response);
                         SetCurrentUserTeams(teams);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-
-            return result;
         }
 
         public async Task<List<GaltaZoOrganisation>> GetOrganisationsAsync()
@@ -1508,7 +1501,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<String> GetUsersAsync()
         {
-            string result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -1518,26 +1511,25 @@ namespace jalriRel.controller.view
                                                              DataStorage.Storage.CurrentUser.OrganisationId)
                         };
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetUsersUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetUsersUrl,
                                                             extraRequestData, true, true, true);
 
-                    DataStorage.Storage.UsersData = temp;
+                    DataStorage.Storage.UsersData = response;
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
-                        _dataParser.ParseUsersData(temp);
+                        _dataParser.ParseUsersData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         public async Task<String> GetTreeDataAsync()
         {
-            var result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -1546,28 +1538,27 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("incl_assets", "0")
                         };
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
                                                             extraRequestData, true, true, true);
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
                         // Each tree property gets its own parse of the same text, so the three
                         // trees are separate objects and can be changed independently.
-                        DataStorage.Storage.LeveledAssetOrganisations = _dataParser.ParseTreeData(temp);
-                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(temp);
-                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
+                        DataStorage.Storage.LeveledAssetOrganisations = _dataParser.ParseTreeData(response);
+                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(response);
+                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         public async Task<String> GetJobTreeDataAsync() //Get all organisations for job list
         {
-            var result = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
                 {
                     #region get data
 
@@ -1576,22 +1567,21 @@ namespace jalriRel.controller.view
                             new KeyValuePair<string, string>("incl_assets", "0")
                         };
 
-                    var temp = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
+                    var response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + GetTreeViewUrl,
                                                             extraRequestData, true, true, true);
 
-                    if (!_dataParser.StringIsNull(temp))
+                    if (!_dataParser.StringIsNull(response))
                     {
                         // Only the job and new-job trees are refreshed here; the asset tree keeps
                         // whatever was stored before.
-                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(temp);
-                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(temp);
+                        DataStorage.Storage.LeveledNewJobAssetOrganisations = _dataParser.ParseTreeData(response);
+                        DataStorage.Storage.LeveledJobOrganisations = _dataParser.ParseTreeData(response);
                     }
 
-                    return temp;
+                    return response;
                     #endregion
                 },
                 TaskCreationOptions.LongRunning);
-            return result;
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace jalriRel.controller.view
 
             // DoRequest returns its response directly as a string, so the calls run inside
             // Task.Run to keep the caller's thread free.
-            var jobs = await Task.Run(() =>
+            return await Task.Run(() =>
             {
 
                 var openParams = new List<KeyValuePair<string, string>>
@@ -76,7 +76,7 @@ namespace jalriRel.controller.view
                 };
 
 
-                var stedParams = new List<KeyValuePair<string, string>>
+                var newJobsParams = new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("node_type", "org"),
                     new KeyValuePair<string, string>("id", orgId),
@@ -101,17 +101,17 @@ namespace jalriRel.controller.view
                 // The two requests differ only in the status filter, OpenJobStatusId for one and
                 // NewJobStatusId for the other. They run one after the other on the worker thread.
                 var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
-                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams, true, true, true);
+                var newJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, newJobsParams, true, true, true);
                 var jobsToList = new List<GaltaZoJob>();
 
                 try
                 {
                     // "[]" is the shortest possible JSON array, so responses under two characters
-                    // are skipped rather than parsed. Started jobs are added before open ones, so
+                    // are skipped rather than parsed. New jobs are added before open ones, so
                     // the combined list shows them first. Each batch is shaded separately, so both
                     // batches begin with "#EBEBEB".
-                    if (stedJobsData.Length >= 2)
-                        jobsToList.AddRange(ParseListJobsData(stedJobsData));
+                    if (newJobsData.Length >= 2)
+                        jobsToList.AddRange(ParseListJobsData(newJobsData));
 
                     if (openJobsData.Length >= 2)
                         jobsToList.AddRange(ParseListJobsData(openJobsData));
@@ -122,7 +122,6 @@ namespace jalriRel.controller.view
 
                 return jobsToList;
             });
-            return jobs;
         }
 
         /// <summary>
@@ -132,7 +131,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<List<GaltaZoJob>> GetJobsByOrgAsync(string orgId)
         {
-            var jobs = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var openParams = new List<KeyValuePair<string, string>>
                 {
@@ -155,7 +154,7 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("src", "mob")
                 };
 
-                var stedParams = new List<KeyValuePair<string, string>>
+                var newJobsParams = new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("node_type", "org"),
                     new KeyValuePair<string, string>("id", orgId),
@@ -177,15 +176,15 @@ namespace jalriRel.controller.view
                 };
 
                 var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
-                var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stedParams, true, true, true);
+                var newJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, newJobsParams, true, true, true);
                 var jobsToList = new List<GaltaZoJob>();
 
                 try
                 {
-                    // Started jobs come first, then open ones. Responses under two characters are
+                    // New jobs come first, then open ones. Responses under two characters are
                     // skipped, as in the other overload.
-                    if(stedJobsData.Length >= 2)
-                        jobsToList.AddRange(ParseListJobsData(stedJobsData));
+                    if(newJobsData.Length >= 2)
+                        jobsToList.AddRange(ParseListJobsData(newJobsData));
 
                     if(openJobsData.Length >= 2)
                         jobsToList.AddRange(ParseListJobsData(openJobsData));
@@ -196,7 +195,6 @@ namespace jalriRel.controller.view
 
                 return jobsToList;
             });
-            return jobs;
         }
 
         /// <summary>
@@ -206,8 +204,7 @@ namespace jalriRel.controller.view
         /// </summary>
         public async Task<List<GaltaZoJob>> GetQueuedJobsAsync()
         {
-            var jobs =
-                await Task.Run(() =>
+            return await Task.Run(() =>
                 {
                     // Get queued jobs
                     var openParams = new List<KeyValuePair<string, string>>
@@ -233,7 +230,7 @@ namespace jalriRel.controller.view
                         new KeyValuePair<string, string>("src", "mob")
                     };
 
-                    var stArted = new List<KeyValuePair<string, string>>
+                    var newJobsParams = new List<KeyValuePair<string, string>>
                     {
                         new KeyValuePair<string, string>("node_type", "user_admin"),
                         new KeyValuePair<string, string>("mode", "kanban"),
@@ -257,13 +254,13 @@ namespace jalriRel.controller.view
                     };
 
                     var openJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, openParams, true, true, true);
-                    var stedJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, stArted, true, true, true);
+                    var newJobsData = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url, newJobsParams, true, true, true);
                     var jobsToList = new List<GaltaZoJob>();
 
                     try
                     {
-                        if (stedJobsData.Length >= 2)
-                            jobsToList.AddRange(ParseListJobsData(stedJobsData));
+                        if (newJobsData.Length >= 2)
+                            jobsToList.AddRange(ParseListJobsData(newJobsData));
 
                         if (openJobsData.Length >= 2)
                             jobsToList.AddRange(ParseListJobsData(openJobsData));
@@ -277,8 +274,6 @@ namespace jalriRel.controller.view
                     DataStorage.Storage.QueuedJobs = new ObservableCollection<GaltaZoJob>(jobsToList);
                     return jobsToList;
                 });
-
-            return jobs;
         }
 
         /// <summary>
@@ -288,7 +283,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<ObservableCollection<GaltaZoJob>> GetJobsByEquipmentAsync(string eqId)
         {
-            var jobs = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>
                 {
@@ -321,7 +316,6 @@ namespace jalriRel.controller.view
 
                 return jobsData;
             });
-            return jobs;
         }
 
 
@@ -332,7 +326,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<GaltaZoJob> GetJobByIdAsync(string jobId)
         {
-            var job = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>
                 {
@@ -367,7 +361,6 @@ namespace jalriRel.controller.view
 
                 return currentJob;
             });
-            return job;
         }
 
         /// <summary>
@@ -377,7 +370,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public async Task<GaltaZoJob.ChartData> GetJobsPieChartDataAsync(string eqId)
         {
-            var data = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var parameters = new List<KeyValuePair<string, string>>
                 {
@@ -404,7 +397,6 @@ namespace jalriRel.controller.view
 
                 return jobData;
             });
-            return data;
         }
 
         /// <summary>
@@ -444,8 +436,7 @@ namespace jalriRel.controller.view
         /// <returns></returns>
         public ObservableCollection<GaltaZoOrganisation> GetAllOrganisations()
         {
-            var orgsWithJobs = PopulateOrganisationsWithJobs(DataStorage.Storage.Jobs);
-            return orgsWithJobs;
+            return PopulateOrganisationsWithJobs(DataStorage.Storage.Jobs);
         }
 
         /// <summary>
