@@ -255,19 +255,19 @@ namespace jalriRel.datamodel
             {
                 switch (StateId)
                 {
-                    case "2":
+                    case StateIdAlarm:
                         {
                             return AppResources.Alarm;
                         }
-                    case "1":
+                    case StateIdNormal:
                         {
                             return AppResources.Normal;
                         }                    
-                    case "0":
+                    case StateIdFault:
                         {
                             return AppResources.Stop;
                         }
-                    case "5":
+                    case StateIdDisabled:
                         {
                             return AppResources.Disabled;
                         }
