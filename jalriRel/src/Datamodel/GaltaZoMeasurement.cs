@@ -112,22 +112,22 @@ namespace jalriRel.Datamodel
 			    	{
 			    		int counter = 0;
 
-					    List<string> newString = new List<string> {""};
+					    List<string> timeParts = new List<string> {""};
 
-					    string shittyString = s.Substring(0, s.LastIndexOf(","));
+					    string timeText = s.Substring(0, s.LastIndexOf(","));
 
 					    
 
-					    for(int i = 0; i < shittyString.Length; i++)
+					    for(int i = 0; i < timeText.Length; i++)
 					    {
-					        if(shittyString[i] == ',')
+					        if(timeText[i] == ',')
 					        {
-					            newString.Add("");
+					            timeParts.Add("");
 					            counter += 1;
 					        }
 					        else
 					        {
-					            newString[counter] += shittyString[i];
+					            timeParts[counter] += timeText[i];
 					        }
 					    }
 
@@ -135,35 +135,35 @@ namespace jalriRel.Datamodel
 						
 					    counter = 0;
 
-					    string doubleFixedString = "";
+					    string joinedTime = "";
 
-					    foreach(string str in newString)
+					    foreach(string str in timeParts)
 					    {
 					    	counter += 1;
 
 					    	// this is a fix for BST times, coming back as oddly formatted strings from our method call.
 						    if(counter > 3)
 						    {
-						        doubleFixedString += str + ":"; 
+						        joinedTime += str + ":"; 
 						        
 						    }
 						    else
 						    {
 						        if(counter == 3)
 						        {
-						            doubleFixedString += str + " ";
+						            joinedTime += str + " ";
 						            
 						        }
 						        else
 						        {
-						            doubleFixedString += str + "-"; 
+						            joinedTime += str + "-"; 
 						            
 						        }
 						    }
 					    }
 
 					    // Drops the separator added after the last part.
-					    string fixedString = doubleFixedString.Substring(0, doubleFixedString.Length - 1);
+					    string fixedString = joinedTime.Substring(0, joinedTime.Length - 1);
 					    
 					    // A point whose time or value fails to parse is left out.
 					    try
