@@ -170,7 +170,7 @@ namespace jalriRel.Viewmodel
         _backend.SetEquipmentState("1", DataStorage.Storage.SelectedEquipment.Id, Notes, ReportedBy, "", "");
       }
       //Conversion from hours to minutes
-      double durationInHours = ((!string.IsNullOrEmpty(Hours) ? double.Parse(Hours) * 60 : 0) +
+      double durationInMinutes = ((!string.IsNullOrEmpty(Hours) ? double.Parse(Hours) * 60 : 0) +
                                 (!string.IsNullOrEmpty(Minutes) ? double.Parse(Minutes) : 0));
       await
       Task.Run(async () =>
@@ -184,7 +184,7 @@ namespace jalriRel.Viewmodel
          DataStorage.Storage.FaultTypeIds[FaultTypeIndex],
          Reasons[FaultReasonIndex].TypesId,
          Date,
-         Math.Round(durationInHours,2).ToString(),
+         Math.Round(durationInMinutes,2).ToString(),
          Notes,
          ReportedBy,
          "null"
