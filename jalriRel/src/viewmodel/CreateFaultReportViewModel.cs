@@ -52,7 +52,7 @@ namespace jalriRel.Viewmodel
           return;
         // Duration is given in minutes; e.g. 135 gives Hours "2" and Minutes "15".
         Hours = Math.Floor(value / 60).ToString();
-        var minutes = (value / 60 - Math.Floor((double) (value / 60)))*60;
+        var minutes = (value / 60 - Math.Floor(value / 60))*60;
         Minutes = Math.Round(minutes).ToString();
         ReportedBy = DataStorage.Storage.CurrentUser.UserName;
       }
