@@ -107,8 +107,7 @@ namespace jalriRel.Viewmodel
           var dt =
               DateTime.ParseExact(date.Substring(0, "yyyy-MM-dd".Length), "yyyy-MM-dd",
                   System.Globalization.CultureInfo.InvariantCulture);
-          var startDate = dt.Add(startTime);
-          StartDateValue = startDate;
+          StartDateValue = dt.Add(startTime);
       }
       catch (Exception)
       {
