@@ -166,7 +166,7 @@ namespace jalriRel.Viewmodel
       if (setEquipmentStateToNormal)
       {
         // The state call is not awaited, so it can run at the same time as the report submit.
-        _backend.SetEquipmentState("1", DataStorage.Storage.SelectedEquipment.Id, Notes, ReportedBy, "", "");
+        _backend.SetEquipmentState(GaltaZoEquipment.StateIdNormal, DataStorage.Storage.SelectedEquipment.Id, Notes, ReportedBy, "", "");
       }
       //Conversion from hours to minutes
       double durationInMinutes = ((!string.IsNullOrEmpty(Hours) ? double.Parse(Hours) * 60 : 0) +
