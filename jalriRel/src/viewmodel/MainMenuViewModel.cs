@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using jalriRel.Controller.view;
 using jalriRel.controller.view;
+using jalriRel.datamodel;
 using jalriRel.dataproxy;
 using jalriRel.Dataproxy;
 using jalriRel.navigation;
@@ -69,7 +70,7 @@ namespace jalriRel.viewmodel
 
                 // Alert data is preloaded only when the user's module for parameter "67" is
                 // active.
-                if (DataStorage.Storage.CurrentUser.GetModuleActiveByParam("67"))
+                if (DataStorage.Storage.CurrentUser.GetModuleActiveByParam(GaltaZoUser.ModuleParamAndon))
                 {
                     await PreloadAndonDataAsync();
                     token.ThrowIfCancellationRequested();
