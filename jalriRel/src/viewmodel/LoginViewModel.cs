@@ -134,7 +134,7 @@ namespace jalriRel.viewmodel
             var response = await TryLoginAsync(loginUrl, username, password);
 
             // Only the exact reply "1" counts as success.
-            if (response == "1")
+            if (response == BackendManager.LoginSuccess)
             {
                 DataStorage.Storage.UserIsLoggedIn = true;
                 // Credentials and address are saved only after the server has accepted them.
@@ -183,7 +183,7 @@ namespace jalriRel.viewmodel
             return await Task.Factory.StartNew(() =>
             {
                 string output = BackendManager.DoRequest(url, username, password);
-                if (output == "1")
+                if (output == BackendManager.LoginSuccess)
                 {
                     // The password is kept on the current user only after a successful login.
                     DataStorage.Storage.CurrentUser.Password = password;
