@@ -180,7 +180,7 @@ namespace jalriRel.Viewmodel
         //Email shouldnt be in use already
         private async Task<bool> CheckRegistrationWorks()
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 List<KeyValuePair<string, string>> body = new List<KeyValuePair<string, string>>()
                 {
@@ -197,14 +197,13 @@ namespace jalriRel.Viewmodel
                 }
                 return false;
             });
-            return result;
         }
         //Method that sends account feedback form,
         //With accountname,email and source = mob.
         private async Task<bool> SendRegistrationAsync()
         {
             // Runs the blocking post on a worker thread so the caller is not held up.
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 List<KeyValuePair<string, string>> body = new List<KeyValuePair<string, string>>()
                 {
@@ -216,7 +215,6 @@ namespace jalriRel.Viewmodel
                 // Success means the raw response contains the character "1".
                 return response.Contains("1");
             });
-            return result;
         }
 
         //These are basic local methods to check that email and account follow acceptable formula.
