@@ -52,7 +52,7 @@ namespace jalriRel.Viewmodel
           return;
         // Duration is given in minutes; e.g. 135 gives Hours "2" and Minutes "15".
         Hours = Math.Floor(value / 60).ToString();
-        var minutes = (value / 60 - Math.Floor((double) (value / 60)))*60;
+        var minutes = (value / 60 - Math.Floor(value / 60))*60;
         Minutes = Math.Round(minutes).ToString();
         ReportedBy = DataStorage.Storage.CurrentUser.UserName;
       }
@@ -107,8 +107,7 @@ namespace jalriRel.Viewmodel
           var dt =
               DateTime.ParseExact(date.Substring(0, "yyyy-MM-dd".Length), "yyyy-MM-dd",
                   System.Globalization.CultureInfo.InvariantCulture);
-          var startDate = dt.Add(startTime);
-          StartDateValue = startDate;
+          StartDateValue = dt.Add(startTime);
       }
       catch (Exception)
       {
@@ -167,10 +166,10 @@ namespace jalriRel.Viewmodel
       if (setEquipmentStateToNormal)
       {
         // The state call is not awaited, so it can run at the same time as the report submit.
-        _backend.SetEquipmentState("1", DataStorage.Storage.SelectedEquipment.Id, Notes, ReportedBy, "", "");
+        _backend.SetEquipmentState(GaltaZoEquipment.StateIdNormal, DataStorage.Storage.SelectedEquipment.Id, Notes, ReportedBy, "", "");
       }
       //Conversion from hours to minutes
-      double durationInHours = ((!string.IsNullOrEmpty(Hours) ? double.Parse(Hours) * 60 : 0) +
+      double durationInMinutes = ((!string.IsNullOrEmpty(Hours) ? double.Parse(Hours) * 60 : 0) +
                                 (!string.IsNullOrEmpty(Minutes) ? double.Parse(Minutes) : 0));
       await
       Task.Run(async () =>
@@ -184,7 +183,7 @@ namespace jalriRel.Viewmodel
          DataStorage.Storage.FaultTypeIds[FaultTypeIndex],
          Reasons[FaultReasonIndex].TypesId,
          Date,
-         Math.Round(durationInHours,2).ToString(),
+         Math.Round(durationInMinutes,2).ToString(),
          Notes,
          ReportedBy,
          "null"
