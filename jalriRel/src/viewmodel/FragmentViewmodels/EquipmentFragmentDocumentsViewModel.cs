@@ -99,9 +99,8 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         /// </summary>
         public async Task<string> DisplayDescriptionDialog()
         {
-            var description = await _dialogService.CreateDialogWithEditTextAndTwoButtons(AppResources.UploadDocument,
+            return await _dialogService.CreateDialogWithEditTextAndTwoButtons(AppResources.UploadDocument,
                 AppResources.TextAddDescription, AppResources.Ok, AppResources.Cancel, AppResources.Description);
-            return description;
         }
     }
 }
