@@ -51,7 +51,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         {
             get { return AppResources.FaultGroup; }
         }
-        public string FaultTypeSTring
+        public string FaultTypeString
         {
             get { return AppResources.Type; }
         }
