@@ -136,7 +136,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             var model = new PlotModel();
             double maxVal = 0.0;
             // Starts the minimum high so the first parsed count always replaces it.
-            var minVal = double.Parse("99999999");
+            double minVal = BigValue;
             var colItems = new List<ColumnItem>();
             var items = new List<string>();
 
