@@ -229,7 +229,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
         {
             foreach (var item in Measurements)
             {
-                foreach (var data in DataStorage.Storage.MeasurementTypes.Where(item2 => item2.TypesId == item.TypeId))
+                foreach (var data in DataStorage.Storage.MeasurementTypes.Where(measurementType => measurementType.TypesId == item.TypeId))
                 {
                     item.TypeData = data;
                     break;
