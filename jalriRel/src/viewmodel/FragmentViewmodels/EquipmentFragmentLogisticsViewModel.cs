@@ -143,14 +143,14 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             dialogResult.TryGetValue(_dialogService.KeyUser, out string selectedUserId);
             dialogResult.TryGetValue(_dialogService.KeyTeam, out string selectedTeamId);
             dialogResult.TryGetValue(_dialogService.KeyLogisticType, out string selectedLogisticsTypeId);
-            dialogResult.TryGetValue(_dialogService.KeyMessage, out string cleanMessage);
+            dialogResult.TryGetValue(_dialogService.KeyMessage, out string message);
             // Nothing is sent unless at least a user or a team was chosen, which also covers a
             // cancelled dialog.
             if (selectedUserId == null && selectedTeamId == null) { return; }
             // "2" is passed for a normal request; the urgent path passes "0".
             try
             {
-                await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "2", cleanMessage, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
+                await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "2", message, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
             }
             catch (Exception)
             {
@@ -169,11 +169,11 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
             dialogResult.TryGetValue(_dialogService.KeyUser, out string selectedUserId);
             dialogResult.TryGetValue(_dialogService.KeyTeam, out string selectedTeamId);
             dialogResult.TryGetValue(_dialogService.KeyLogisticType, out string selectedLogisticsTypeId);
-            dialogResult.TryGetValue(_dialogService.KeyMessage, out string cleanMessage);
+            dialogResult.TryGetValue(_dialogService.KeyMessage, out string message);
             if (selectedUserId == null && selectedTeamId == null) { return; }
             try
             {
-                await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "0", cleanMessage, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
+                await _controller.MakeLogisticsRequestAsync(DataStorage.Storage.SelectedEquipment.Id, "0", message, selectedTeamId, selectedUserId, DataStorage.Storage.CurrentUser.UserName, selectedLogisticsTypeId);
             }
             catch (Exception)
             {
