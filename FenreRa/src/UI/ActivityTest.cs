@@ -34,23 +34,23 @@ namespace FenreRa.UI
             var listView = this.FindViewById<ExpandableListView>(Resource.Id.ticket_list);
 
             // ViewModel or someone else could populate the list
-            var l1 = new List<string>();
+            var groupNames = new List<string>();
             // Nothing here attaches these lists to the list view, so the screen shows no entries.
-            l1.Add("Android");
-            l1.Add("Example Site");
-            l1.Add("MaintScope");
-            var l2 = new List<List<string>>();
-            var l3 = new List<string>();
-            l3.Add("testi1");
-            l3.Add("testi2");
-            l2.Add(l3);
-            l3 = new List<string>();
-            l3.Add("testi6");
-            l3.Add("testi7");
-            l2.Add(l3);
-            l3 = new List<string>();
-            l3.Add("fdsfsd");
-            l2.Add(l3);
+            groupNames.Add("Android");
+            groupNames.Add("Example Site");
+            groupNames.Add("MaintScope");
+            var groupChildren = new List<List<string>>();
+            var children = new List<string>();
+            children.Add("testi1");
+            children.Add("testi2");
+            groupChildren.Add(children);
+            children = new List<string>();
+            children.Add("testi6");
+            children.Add("testi7");
+            groupChildren.Add(children);
+            children = new List<string>();
+            children.Add("fdsfsd");
+            groupChildren.Add(children);
         }
     }
 }
