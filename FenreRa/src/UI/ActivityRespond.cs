@@ -66,10 +66,10 @@ namespace FenreRa.UI
             base.OnResume();
 
             int id = this.Intent.GetIntExtra("id", 0);
-            var n = (Android.App.NotificationManager)this.ApplicationContext.GetSystemService(Context.NotificationService);
+            var notificationManager = (Android.App.NotificationManager)this.ApplicationContext.GetSystemService(Context.NotificationService);
             // Removes the notification that opened this screen; tag "id" and the id must match
             // those used when it was posted.
-            n.Cancel("id", id);
+            notificationManager.Cancel("id", id);
 
             var andonCallId = this.Intent.GetStringExtra("andon_call_id");       
             // Throws if the intent has no "message" extra. Logistics calls are recognised only by
