@@ -220,10 +220,10 @@ namespace FenreRa
 
 			// Send gcm registration id to the server
 			CredentialsHandlerAndroid credentialsHandler = new CredentialsHandlerAndroid(context);
-			GaltaZoBackendCalls mbbc = new GaltaZoBackendCalls(credentialsHandler);
+			GaltaZoBackendCalls backendCalls = new GaltaZoBackendCalls(credentialsHandler);
 			// The token is sent to the backend on every REGISTRATION intent, tagged with the
 			// platform "android".
-			mbbc.UpdateUserParams(registration, "android");
+			backendCalls.UpdateUserParams(registration, "android");
 
 			return;
 		}
