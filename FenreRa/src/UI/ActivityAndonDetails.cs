@@ -32,7 +32,7 @@ namespace FenreRa.UI
             
             // The theme is set after SetContentView, so views that are already inflated keep the
             // manifest theme.
-            SetTheme(16974120);
+            SetTheme(Android.Resource.Style.ThemeDeviceDefault);
             IDialogService dialogService    = new DialogCreator(this);
             ICredentialsHandler credHandler = new CredentialsHandlerAndroid(this);
             _viewModel                      = new AndonDetailsViewModel(dialogService, credHandler);
