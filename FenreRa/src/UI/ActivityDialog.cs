@@ -29,8 +29,8 @@ namespace FenreRa.UI
 			// RequestFeature must be called before SetContentView, otherwise Android throws.
 			Window.RequestFeature(Android.Views.WindowFeatures.NoTitle);
 			SetContentView(Resource.Layout.activity_dialog);
-			// -1 is MATCH_PARENT for both width and height, so the dialog fills the screen.
-			Window.SetLayout(-1,-1);
+			// MATCH_PARENT for both width and height, so the dialog fills the screen.
+			Window.SetLayout(Android.Views.WindowManagerLayoutParams.MatchParent,Android.Views.WindowManagerLayoutParams.MatchParent);
 			Window.SetBackgroundDrawable(new Android.Graphics.Drawables.ColorDrawable(new Android.Graphics.Color(0,0,0,0)));
 			_viewModel = new DialogViewModel(new DialogCreator(this));
 		}
@@ -38,7 +38,7 @@ namespace FenreRa.UI
 		protected override void OnResume()
 		{
 			base.OnResume();
-			((MaintNavigatorAndroid)(object)MaintNavigator.Navigator()).SetCurrentActivity(this);
+			((MaintNavigatorAndroid)MaintNavigator.Navigator()).SetCurrentActivity(this);
 			string andon_call_id = this.Intent.GetStringExtra("andon_call_id");
 			string message = this.Intent.GetStringExtra("message");
 			// The message extra must be present; a null message throws here. Its text decides the
