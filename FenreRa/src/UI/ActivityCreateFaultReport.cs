@@ -87,7 +87,7 @@ namespace FenreRa.UI
 
             // Runs after base.OnCreate but before SetContentView, so the layout is inflated with
             // this theme instead of the manifest one.
-            if ((int)Build.VERSION.SdkInt > 16)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.JellyBean)
             {
                 SetTheme(Android.Resource.Style.ThemeDeviceDefaultLightDarkActionBar);
             }

@@ -25,7 +25,7 @@ namespace FenreRa.UI
 
             // The day/night theme is applied only above API level 16; older devices keep the theme
             // from the manifest.
-            if ((int)Build.VERSION.SdkInt > 16)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.JellyBean)
             {
                 this.SetTheme(Resource.Style.Theme_AppCompat_DayNight_DarkActionBar);
             }
