@@ -72,11 +72,6 @@ namespace FenreRa.UI
         /// </summary>
         const int ResultAlbum = 0;
         const int ResultPhoto = 1;
-        /// <summary>
-        /// Matches Result.Ok, the value Android returns when the picker or camera finished
-        /// successfully.
-        /// </summary>
-        const int ResultOk = -1;
 
         /// <summary>
         /// Static holder so the camera target file and the pictures directory are still reachable
@@ -173,7 +168,7 @@ namespace FenreRa.UI
         {   
             // TimePicker.Hour and Minute only exist from API 23; older versions need CurrentHour
             // and CurrentMinute.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 // Start date
                 DateTime start = StartDatePicker.DateTime;
@@ -274,7 +269,7 @@ namespace FenreRa.UI
 
             // Cancelled pickers return another result code, which leaves the previous file name
             // and path unchanged.
-            if (resultCode == (Result)ResultOk) // if everything was ok
+            if (resultCode == Result.Ok) // if everything was ok
             {  
                 global::Android.Net.Uri uri = null;
                 Intent mediaScanIntent = new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE");
@@ -352,7 +347,7 @@ namespace FenreRa.UI
             }
             _imageView.SetImageBitmap(null);
             Intent intent = new Intent(Intent.ActionPick, MediaStore.Images.Media.ExternalContentUri);
-            SetResult(unchecked((Result)(-1)), intent);
+            SetResult(Result.Ok, intent);
             StartActivityForResult(Intent.CreateChooser(intent, ""), ResultAlbum);
         }
 
@@ -369,7 +364,7 @@ namespace FenreRa.UI
             // The camera app writes the full picture to this URI instead of returning a thumbnail
             // in the result intent.
             intent.PutExtra(MediaStore.ExtraOutput, global::Android.Net.Uri.FromFile(App.File));
-            SetResult(unchecked((Result)(-1)), intent);
+            SetResult(Result.Ok, intent);
             StartActivityForResult(intent, ResultPhoto);
         }
 
