@@ -46,7 +46,7 @@ namespace FenreRa.UI
             
             // Each tab is added only when its module parameter is active. Tab order is the order
             // of these checks.
-            if (jalriRel.dataproxy.DataStorage.Storage.CurrentUser.GetModuleActiveByParam("69"))
+            if (jalriRel.dataproxy.DataStorage.Storage.CurrentUser.GetModuleActiveByParam(jalriRel.datamodel.GaltaZoUser.ModuleParamEquipment))
             {
                 _eqFragment = new MainMenuEquipmentFragment();
                 _eqFragment.SetTitle(_viewModel.AssetsString);
@@ -54,7 +54,7 @@ namespace FenreRa.UI
                 Pager.Visibility = ViewStates.Visible;
             }
 
-            if (jalriRel.dataproxy.DataStorage.Storage.CurrentUser.GetModuleActiveByParam("68"))
+            if (jalriRel.dataproxy.DataStorage.Storage.CurrentUser.GetModuleActiveByParam(jalriRel.datamodel.GaltaZoUser.ModuleParamJobs))
             {
                 MainMenuJobFragment jobFragment = new MainMenuJobFragment();
                 jobFragment.SetTitle(_viewModel.JobsString);
@@ -62,7 +62,7 @@ namespace FenreRa.UI
                 Pager.Visibility = ViewStates.Visible;
             }
 
-            if (jalriRel.dataproxy.DataStorage.Storage.CurrentUser.GetModuleActiveByParam("67"))
+            if (jalriRel.dataproxy.DataStorage.Storage.CurrentUser.GetModuleActiveByParam(jalriRel.datamodel.GaltaZoUser.ModuleParamAndon))
             {
                 MainMenuAndonFragment andonFragment = new MainMenuAndonFragment();
                 andonFragment.SetTitle(_viewModel.AndonString);
