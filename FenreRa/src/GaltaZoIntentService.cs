@@ -160,7 +160,7 @@ namespace FenreRa
 
 			//this wrapper is needed to create a unique pendingintent, otherwise all notifications
 			//will open the same activity. Accessed by the .Notify() last parameter later
-			int pendingIntentId = (int)(System.DateTime.Now.Ticks / 10000L);
+			int pendingIntentId = (int)(System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond);
 			resultIntent.PutExtra("id", pendingIntentId);
 
 			PendingIntent pendingIntent =
