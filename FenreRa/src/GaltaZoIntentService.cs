@@ -160,7 +160,7 @@ namespace FenreRa
 
 			//this wrapper is needed to create a unique pendingintent, otherwise all notifications
 			//will open the same activity. Accessed by the .Notify() last parameter later
-			int pendingIntentId = (int)(System.DateTime.Now.Ticks / 10000L);
+			int pendingIntentId = (int)(System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond);
 			resultIntent.PutExtra("id", pendingIntentId);
 
 			PendingIntent pendingIntent =
@@ -220,10 +220,10 @@ namespace FenreRa
 
 			// Send gcm registration id to the server
 			CredentialsHandlerAndroid credentialsHandler = new CredentialsHandlerAndroid(context);
-			GaltaZoBackendCalls mbbc = new GaltaZoBackendCalls(credentialsHandler);
+			GaltaZoBackendCalls backendCalls = new GaltaZoBackendCalls(credentialsHandler);
 			// The token is sent to the backend on every REGISTRATION intent, tagged with the
 			// platform "android".
-			mbbc.UpdateUserParams(registration, "android");
+			backendCalls.UpdateUserParams(registration, "android");
 
 			return;
 		}
