@@ -125,8 +125,8 @@ namespace FenreRa.UI.Components
             var descriptionEditText = dialogView.FindViewById<EditText>(Resource.Id.description_edittext);
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
                 hintText;
-            ((TextView) dialogView.FindViewById<Button>(Resource.Id.dialog_Button2)).Text = okButtonText;
-            ((TextView) dialogView.FindViewById<Button>(Resource.Id.dialog_Button3)).Text = cancelButtonText;
+            dialogView.FindViewById<Button>(Resource.Id.dialog_Button2).Text = okButtonText;
+            dialogView.FindViewById<Button>(Resource.Id.dialog_Button3).Text = cancelButtonText;
 
             dialogView.FindViewById<Button>(Resource.Id.dialog_Button2).Click += (sender, args) =>
             {
@@ -168,10 +168,10 @@ namespace FenreRa.UI.Components
             
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
                 hintString;
-            ((TextView)okButton).Text = okButtonString;
-            ((TextView)cancelButton).Text = cancelButtonString;
-            ((TextView)usersButton).Text = selectUserString;
-            ((TextView)teamsButton).Text = selectTeamString;
+            okButton.Text = okButtonString;
+            cancelButton.Text = cancelButtonString;
+            usersButton.Text = selectUserString;
+            teamsButton.Text = selectTeamString;
             title2.Text = title;
 
             var dis = new DisplayMetrics();
@@ -301,7 +301,7 @@ namespace FenreRa.UI.Components
             popupView.FindViewById<TextView>(Resource.Id.date_content_textview).Text =
                 fromDateTime.ToString("yyyy-MM-dd");
             popupView.FindViewById<TextView>(Resource.Id.time_content_textview).Text = fromDateTime.ToString("HH:mm");
-            ((TextView)nextStateButton).Text = item.NextState;
+            nextStateButton.Text = item.NextState;
 
             // The last state has no next one: empty in a list row, null when read by id.
             if (string.IsNullOrEmpty(item.NextState))
@@ -356,7 +356,7 @@ namespace FenreRa.UI.Components
                         respondButton.Visibility = ViewStates.Gone;
                     }
 
-                    ((TextView)nextStateButton).Text = item.NextState;
+                    nextStateButton.Text = item.NextState;
                 }
                 catch (Exception)
                 {
@@ -519,10 +519,10 @@ namespace FenreRa.UI.Components
 
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
                 messageHint;
-            ((TextView)okButton).Text = okButtonString;
-            ((TextView)cancelButton).Text = cancelButtonString;
-            ((TextView)usersButton).Text = userString;
-            ((TextView)teamsButton).Text = teamString;
+            okButton.Text = okButtonString;
+            cancelButton.Text = cancelButtonString;
+            usersButton.Text = userString;
+            teamsButton.Text = teamString;
             title2.Text = title;
 
             var dis = new DisplayMetrics();
