@@ -176,13 +176,13 @@ namespace FenreRa.UI.Components
 
             var dis = new DisplayMetrics();
             _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay.GetMetrics(dis);
-            var widthOfScreenTocked = dis.WidthPixels;
+            var screenWidth = dis.WidthPixels;
 
             var layoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, 5);
             layoutParams.LeftMargin = 10;
             layoutParams.RightMargin = 10;
             layoutParams.Gravity = GravityFlags.Center;
-            layoutParams.Width = widthOfScreenTocked - layoutParams.LeftMargin - layoutParams.RightMargin;
+            layoutParams.Width = screenWidth - layoutParams.LeftMargin - layoutParams.RightMargin;
             var view = new View(_context) {LayoutParameters = layoutParams};
 
             var teamsDropDown = new ListPopupWindow(_context);
@@ -198,7 +198,7 @@ namespace FenreRa.UI.Components
                 teamsDropDown.Dismiss();
             };
             teamsDropDown.SetAdapter(new ArrayAdapter(_context, Resource.Layout.drop_down_list_item, teamNames));
-            teamsDropDown.Width = widthOfScreenTocked;
+            teamsDropDown.Width = screenWidth;
             teamsDropDown.Modal = true;
             teamsButton.Click += (a, b) =>
             {
@@ -214,7 +214,7 @@ namespace FenreRa.UI.Components
             var users = new ListPopupWindow(_context);
 
             users.AnchorView = usersButton;
-            users.Width = widthOfScreenTocked;
+            users.Width = screenWidth;
             users.Modal = true;
             
             users.ItemClick += (sender, e) =>
@@ -527,13 +527,13 @@ namespace FenreRa.UI.Components
 
             var dis = new DisplayMetrics();
             _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay.GetMetrics(dis);
-            var widthOfScreenTocked = dis.WidthPixels;
+            var screenWidth = dis.WidthPixels;
 
             var layoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, 5);
             layoutParams.LeftMargin = 10;
             layoutParams.RightMargin = 10;
             layoutParams.Gravity = GravityFlags.Center;
-            layoutParams.Width = widthOfScreenTocked - layoutParams.LeftMargin - layoutParams.RightMargin;
+            layoutParams.Width = screenWidth - layoutParams.LeftMargin - layoutParams.RightMargin;
             var view = new View(_context) { LayoutParameters = layoutParams };
 
             var teamsDropDown = new ListPopupWindow(_context);
@@ -551,7 +551,7 @@ namespace FenreRa.UI.Components
 
             teamsDropDown.SetAdapter(new ArrayAdapter(_context, Resource.Layout.drop_down_list_item,
                 teams.Select(x => x.Name).ToList()));
-            teamsDropDown.Width = widthOfScreenTocked;
+            teamsDropDown.Width = screenWidth;
             teamsDropDown.Modal = true;
             teamsButton.Click += (a, b) =>
             {
@@ -568,7 +568,7 @@ namespace FenreRa.UI.Components
             var usersDropDown = new ListPopupWindow(_context);
 
             usersDropDown.AnchorView = usersButton;
-            usersDropDown.Width = widthOfScreenTocked;
+            usersDropDown.Width = screenWidth;
             usersDropDown.Modal = true;
             usersDropDown.ItemClick += (sender, e) =>
             {
