@@ -164,7 +164,7 @@ namespace FenreRa.UI.Components
             var usersButton = dialogView.FindViewById<Button>(Resource.Id.users_spinner);
             var teamsButton = dialogView.FindViewById<Button>(Resource.Id.teams_spinner);
             var messageEditText = dialogView.FindViewById<EditText>(Resource.Id.message_edittext);
-            var title2 = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
+            var titleView = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
             
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
                 hintString;
@@ -172,7 +172,7 @@ namespace FenreRa.UI.Components
             cancelButton.Text = cancelButtonString;
             usersButton.Text = selectUserString;
             teamsButton.Text = selectTeamString;
-            title2.Text = title;
+            titleView.Text = title;
 
             var dis = new DisplayMetrics();
             _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay.GetMetrics(dis);
@@ -514,7 +514,7 @@ namespace FenreRa.UI.Components
             var usersButton = dialogView.FindViewById<Button>(Resource.Id.users_spinner);
             var teamsButton = dialogView.FindViewById<Button>(Resource.Id.teams_spinner);
             var messageEditText = dialogView.FindViewById<EditText>(Resource.Id.message_edittext);
-            var title2 = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
+            var titleView = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
             var typeSpinner = dialogView.FindViewById<Spinner>(Resource.Id.spinner_Type);
 
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
@@ -523,7 +523,7 @@ namespace FenreRa.UI.Components
             cancelButton.Text = cancelButtonString;
             usersButton.Text = userString;
             teamsButton.Text = teamString;
-            title2.Text = title;
+            titleView.Text = title;
 
             var dis = new DisplayMetrics();
             _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay.GetMetrics(dis);
