@@ -586,9 +586,8 @@ namespace FenreRa.UI.Components
 
             typeSpinner.SetBackgroundDrawable(_context.Resources.GetDrawable(Resource.Drawable.spinner_background));
             typeSpinner.SetPadding(0, 5, 0, 0);
-            var typesString = types.Values.ToList();
             typeSpinner.Adapter = new ArrayAdapter(_context, Resource.Layout.drop_down_list_item,
-                typesString);
+                types.Values.ToList());
 
             usersButton.Click += (a, b) =>
             {
