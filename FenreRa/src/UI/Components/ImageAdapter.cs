@@ -10,17 +10,17 @@ namespace FenreRa.UI.Components
 	public class ImageAdapter : BaseAdapter
 	{
 	    private readonly Context _context;
-        private readonly List<Bitmap> _thumbIds;
+        private readonly List<Bitmap> _thumbnails;
 
-	    public ImageAdapter(Context c, List<Bitmap> ids)
+	    public ImageAdapter(Context context, List<Bitmap> thumbnails)
 		{
-			_context = c;
-		    _thumbIds = ids;
+			_context = context;
+		    _thumbnails = thumbnails;
 		}
 
 		public override int Count
 		{
-			get { return _thumbIds.Count; }
+			get { return _thumbnails.Count; }
 		}
 
 		public override Object GetItem (int position)
@@ -46,9 +46,9 @@ namespace FenreRa.UI.Components
 				imageView = (ImageView)convertView;
 			}
 
-            if (!_thumbIds[position].IsRecycled)
+            if (!_thumbnails[position].IsRecycled)
             {
-                imageView.SetImageBitmap(_thumbIds[position]);
+                imageView.SetImageBitmap(_thumbnails[position]);
             }
 		    
 			return imageView;
