@@ -129,17 +129,17 @@ namespace FenreRa.UI.Components
             }
             catch (Java.Lang.Exception) { }
 
-            View workOrderSofNumberView = convertView ?? _inflater.Inflate(Resource.Layout.joblistitemlayout, parent, false);
+            View itemView = convertView ?? _inflater.Inflate(Resource.Layout.joblistitemlayout, parent, false);
 
             // Returns before binding when the group has no jobs, so a recycled view keeps its
             // previous text.
-            if (_groups.Count <= 0 || _groups[groupPosition].Jobs.Count <= 0) return workOrderSofNumberView;
+            if (_groups.Count <= 0 || _groups[groupPosition].Jobs.Count <= 0) return itemView;
 
-            workOrderSofNumberView.SetBackgroundColor(new Android.Graphics.Color(_colors[childPosition % _colors.Length]));
+            itemView.SetBackgroundColor(new Android.Graphics.Color(_colors[childPosition % _colors.Length]));
 
-            InflateJobLayout(job, workOrderSofNumberView);
+            InflateJobLayout(job, itemView);
 
-            return workOrderSofNumberView;
+            return itemView;
         }
 
         private void InflateJobLayout(GaltaZoJob item, View view)
