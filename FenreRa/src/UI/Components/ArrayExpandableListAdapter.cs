@@ -119,12 +119,12 @@ namespace FenreRa.UI.Components
 
         public override View GetChildView(int groupPosition, int childPosition, bool isLastChild, View convertView, ViewGroup parent)
         {
-            GaltaZoEquipment assetOrganisation = null;
+            GaltaZoEquipment equipment = null;
             try
             {
                 // An out-of-range index raises a .NET exception that this Java catch does not
                 // handle.
-                assetOrganisation = _groups[groupPosition].Assets[childPosition];
+                equipment = _groups[groupPosition].Assets[childPosition];
             }
             catch (Java.Lang.Exception) { }
             View itemView = convertView ?? _inflater.Inflate(Resource.Layout.equipmenttitlelayoutitem, parent, false);
@@ -135,7 +135,7 @@ namespace FenreRa.UI.Components
 
             itemView.SetBackgroundColor(new Color(_colors[childPosition % _colors.Length]));
 
-            InflateEquipmentLayout(assetOrganisation, itemView);
+            InflateEquipmentLayout(equipment, itemView);
 
             return itemView;
         }
