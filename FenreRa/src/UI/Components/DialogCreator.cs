@@ -125,8 +125,8 @@ namespace FenreRa.UI.Components
             var descriptionEditText = dialogView.FindViewById<EditText>(Resource.Id.description_edittext);
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
                 hintText;
-            ((TextView) dialogView.FindViewById<Button>(Resource.Id.dialog_Button2)).Text = okButtonText;
-            ((TextView) dialogView.FindViewById<Button>(Resource.Id.dialog_Button3)).Text = cancelButtonText;
+            dialogView.FindViewById<Button>(Resource.Id.dialog_Button2).Text = okButtonText;
+            dialogView.FindViewById<Button>(Resource.Id.dialog_Button3).Text = cancelButtonText;
 
             dialogView.FindViewById<Button>(Resource.Id.dialog_Button2).Click += (sender, args) =>
             {
@@ -164,25 +164,25 @@ namespace FenreRa.UI.Components
             var usersButton = dialogView.FindViewById<Button>(Resource.Id.users_spinner);
             var teamsButton = dialogView.FindViewById<Button>(Resource.Id.teams_spinner);
             var messageEditText = dialogView.FindViewById<EditText>(Resource.Id.message_edittext);
-            var title2 = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
+            var titleView = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
             
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
                 hintString;
-            ((TextView)okButton).Text = okButtonString;
-            ((TextView)cancelButton).Text = cancelButtonString;
-            ((TextView)usersButton).Text = selectUserString;
-            ((TextView)teamsButton).Text = selectTeamString;
-            title2.Text = title;
+            okButton.Text = okButtonString;
+            cancelButton.Text = cancelButtonString;
+            usersButton.Text = selectUserString;
+            teamsButton.Text = selectTeamString;
+            titleView.Text = title;
 
             var dis = new DisplayMetrics();
             _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay.GetMetrics(dis);
-            var widthOfScreenTocked = dis.WidthPixels;
+            var screenWidth = dis.WidthPixels;
 
             var layoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, 5);
             layoutParams.LeftMargin = 10;
             layoutParams.RightMargin = 10;
             layoutParams.Gravity = GravityFlags.Center;
-            layoutParams.Width = widthOfScreenTocked - layoutParams.LeftMargin - layoutParams.RightMargin;
+            layoutParams.Width = screenWidth - layoutParams.LeftMargin - layoutParams.RightMargin;
             var view = new View(_context) {LayoutParameters = layoutParams};
 
             var teamsDropDown = new ListPopupWindow(_context);
@@ -198,7 +198,7 @@ namespace FenreRa.UI.Components
                 teamsDropDown.Dismiss();
             };
             teamsDropDown.SetAdapter(new ArrayAdapter(_context, Resource.Layout.drop_down_list_item, teamNames));
-            teamsDropDown.Width = widthOfScreenTocked;
+            teamsDropDown.Width = screenWidth;
             teamsDropDown.Modal = true;
             teamsButton.Click += (a, b) =>
             {
@@ -214,7 +214,7 @@ namespace FenreRa.UI.Components
             var users = new ListPopupWindow(_context);
 
             users.AnchorView = usersButton;
-            users.Width = widthOfScreenTocked;
+            users.Width = screenWidth;
             users.Modal = true;
             
             users.ItemClick += (sender, e) =>
@@ -301,7 +301,7 @@ namespace FenreRa.UI.Components
             popupView.FindViewById<TextView>(Resource.Id.date_content_textview).Text =
                 fromDateTime.ToString("yyyy-MM-dd");
             popupView.FindViewById<TextView>(Resource.Id.time_content_textview).Text = fromDateTime.ToString("HH:mm");
-            ((TextView)nextStateButton).Text = item.NextState;
+            nextStateButton.Text = item.NextState;
 
             // The last state has no next one: empty in a list row, null when read by id.
             if (string.IsNullOrEmpty(item.NextState))
@@ -356,7 +356,7 @@ namespace FenreRa.UI.Components
                         respondButton.Visibility = ViewStates.Gone;
                     }
 
-                    ((TextView)nextStateButton).Text = item.NextState;
+                    nextStateButton.Text = item.NextState;
                 }
                 catch (Exception)
                 {
@@ -514,26 +514,26 @@ namespace FenreRa.UI.Components
             var usersButton = dialogView.FindViewById<Button>(Resource.Id.users_spinner);
             var teamsButton = dialogView.FindViewById<Button>(Resource.Id.teams_spinner);
             var messageEditText = dialogView.FindViewById<EditText>(Resource.Id.message_edittext);
-            var title2 = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
+            var titleView = dialogView.FindViewById<TextView>(Resource.Id.errorTextView);
             var typeSpinner = dialogView.FindViewById<Spinner>(Resource.Id.spinner_Type);
 
             dialogView.FindViewById<Android.Support.Design.Widget.TextInputLayout>(Resource.Id.inputLayout).Hint =
                 messageHint;
-            ((TextView)okButton).Text = okButtonString;
-            ((TextView)cancelButton).Text = cancelButtonString;
-            ((TextView)usersButton).Text = userString;
-            ((TextView)teamsButton).Text = teamString;
-            title2.Text = title;
+            okButton.Text = okButtonString;
+            cancelButton.Text = cancelButtonString;
+            usersButton.Text = userString;
+            teamsButton.Text = teamString;
+            titleView.Text = title;
 
             var dis = new DisplayMetrics();
             _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay.GetMetrics(dis);
-            var widthOfScreenTocked = dis.WidthPixels;
+            var screenWidth = dis.WidthPixels;
 
             var layoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, 5);
             layoutParams.LeftMargin = 10;
             layoutParams.RightMargin = 10;
             layoutParams.Gravity = GravityFlags.Center;
-            layoutParams.Width = widthOfScreenTocked - layoutParams.LeftMargin - layoutParams.RightMargin;
+            layoutParams.Width = screenWidth - layoutParams.LeftMargin - layoutParams.RightMargin;
             var view = new View(_context) { LayoutParameters = layoutParams };
 
             var teamsDropDown = new ListPopupWindow(_context);
@@ -551,7 +551,7 @@ namespace FenreRa.UI.Components
 
             teamsDropDown.SetAdapter(new ArrayAdapter(_context, Resource.Layout.drop_down_list_item,
                 teams.Select(x => x.Name).ToList()));
-            teamsDropDown.Width = widthOfScreenTocked;
+            teamsDropDown.Width = screenWidth;
             teamsDropDown.Modal = true;
             teamsButton.Click += (a, b) =>
             {
@@ -568,7 +568,7 @@ namespace FenreRa.UI.Components
             var usersDropDown = new ListPopupWindow(_context);
 
             usersDropDown.AnchorView = usersButton;
-            usersDropDown.Width = widthOfScreenTocked;
+            usersDropDown.Width = screenWidth;
             usersDropDown.Modal = true;
             usersDropDown.ItemClick += (sender, e) =>
             {
@@ -586,9 +586,8 @@ namespace FenreRa.UI.Components
 
             typeSpinner.SetBackgroundDrawable(_context.Resources.GetDrawable(Resource.Drawable.spinner_background));
             typeSpinner.SetPadding(0, 5, 0, 0);
-            var typesString = types.Values.ToList();
             typeSpinner.Adapter = new ArrayAdapter(_context, Resource.Layout.drop_down_list_item,
-                typesString);
+                types.Values.ToList());
 
             usersButton.Click += (a, b) =>
             {
