@@ -79,8 +79,8 @@ namespace FenreRa.UI.Fragments
 
         ProgressBar _progressIndicator;
 
-        private const int ResultAlbum = 0;
-        private const int ResultPhoto = 1;
+        private const int RequestCodeAlbum = 0;
+        private const int RequestCodePhoto = 1;
         /// <summary>
         /// Matches the platform value of Result.Ok, which is -1; the request codes 0 and 1 are
         /// separate from it and only tell album from camera.
@@ -304,7 +304,7 @@ namespace FenreRa.UI.Fragments
                 byte[] imgData = null;
                 Bitmap thumbnail = null;
 
-                if (requestCode == ResultAlbum)
+                if (requestCode == RequestCodeAlbum)
                 {
                     uri = data.Data;
 
@@ -341,7 +341,7 @@ namespace FenreRa.UI.Fragments
                     _fileName = file.Name;
                 }
                 
-                if (requestCode == ResultPhoto)
+                if (requestCode == RequestCodePhoto)
                 {
                     // This is the file whose URI was given to the camera as its output in
                     // TakeAPicture.
@@ -395,7 +395,7 @@ namespace FenreRa.UI.Fragments
             var intent = new Intent(Intent.ActionPick, MediaStore.Images.Media.ExternalContentUri);
             Activity.SetResult(Result.Ok, intent);
 
-            StartActivityForResult(Intent.CreateChooser(intent, ""), ResultAlbum);
+            StartActivityForResult(Intent.CreateChooser(intent, ""), RequestCodeAlbum);
         }
 
         void TakeAPicture(object sender, EventArgs eventArgs)
@@ -409,7 +409,7 @@ namespace FenreRa.UI.Fragments
             intent.PutExtra(MediaStore.ExtraOutput, Uri.FromFile(FileData.File));
             Activity.SetResult(Result.Ok, intent);
 
-            StartActivityForResult(intent, ResultPhoto);
+            StartActivityForResult(intent, RequestCodePhoto);
         }
 
         void CreateDirectoryForPictures()
