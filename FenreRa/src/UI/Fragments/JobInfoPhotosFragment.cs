@@ -81,11 +81,6 @@ namespace FenreRa.UI.Fragments
 
         private const int RequestCodeAlbum = 0;
         private const int RequestCodePhoto = 1;
-        /// <summary>
-        /// Matches the platform value of Result.Ok, which is -1; the request codes 0 and 1 are
-        /// separate from it and only tell album from camera.
-        /// </summary>
-        private const int ResultOk = -1;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -296,7 +291,7 @@ namespace FenreRa.UI.Fragments
 
             // A cancelled or failed picker or camera result is ignored completely: nothing is
             // scanned, saved or uploaded.
-            if (resultCode == (Result)ResultOk)
+            if (resultCode == Result.Ok)
             {
                 Uri uri = null;
                 Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
