@@ -233,7 +233,7 @@ namespace FenreRa.UI.Fragments
             base.OnActivityResult(requestCode, resultCode, data);
             // A resultCode of -1 is Android's RESULT_OK; a cancelled chooser or a missing data
             // intent is ignored.
-            if (resultCode == -1 && data != null && requestCode == RequestCodeChooseFile)
+            if (resultCode == (int)Android.App.Result.Ok && data != null && requestCode == RequestCodeChooseFile)
             {
                 string description = await _viewModel.DisplayDescriptionDialog();
                 // A null description means the dialog was dismissed, and no upload is made.
