@@ -303,7 +303,7 @@ namespace FenreRa.UI.Fragments
         {
             ICursor cursor = null;
             string name = "";
-            string[] projection = { "_display_name" };
+            string[] projection = { Android.Provider.MediaStore.MediaColumns.DisplayName };
             cursor = context.ContentResolver.Query(uri, projection, null, null, null);
 
             int nameIndex = cursor.GetColumnIndex(projection[0]);
