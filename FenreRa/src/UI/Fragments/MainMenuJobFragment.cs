@@ -42,7 +42,7 @@ namespace FenreRa.UI.Fragments
         private INavigation _navigationService;
         private MainMenuJobFragmentViewModel _viewModel;
         
-        private Binding _allJobsProgressBinding, _myJobsProgressBinding, _organisationsBinding, _allJobsBinding;
+        private Binding _allJobsProgressBinding, _myJobsProgressBinding, _organisationsBinding, _myJobsBinding;
 
         private ProgressBar ProgressIndicator { get; set; }
 
@@ -116,7 +116,7 @@ namespace FenreRa.UI.Fragments
             // When either collection in the view model is replaced, the view is redrawn. Every
             // binding is detached in OnDestroyView, so these callbacks stop with the view.
             _organisationsBinding = this.SetBinding(()=> _viewModel.ExpandableItems).WhenSourceChanges(UpdateView);
-            _allJobsBinding = this.SetBinding(() => _viewModel.Items).WhenSourceChanges(UpdateView);
+            _myJobsBinding = this.SetBinding(() => _viewModel.Items).WhenSourceChanges(UpdateView);
             
             // Starts the first load without waiting for it; the view is returned while jobs are
             // still loading.
@@ -205,7 +205,7 @@ namespace FenreRa.UI.Fragments
             _allJobsProgressBinding.Detach();
             _myJobsProgressBinding.Detach();
             _organisationsBinding.Detach();
-            _allJobsBinding.Detach();
+            _myJobsBinding.Detach();
         }
 
         //opens the search textbox and closes it again
