@@ -217,7 +217,7 @@ namespace FenreRa.UI.Fragments
                 _searchButton.Selected = true;
                 _searchEditText.RequestFocus();
 
-                ((Android.Views.InputMethods.InputMethodManager) Activity.GetSystemService("input_method")).ShowSoftInput(_searchEditText, Android.Views.InputMethods.ShowFlags.Implicit);
+                ((Android.Views.InputMethods.InputMethodManager) Activity.GetSystemService(Context.InputMethodService)).ShowSoftInput(_searchEditText, Android.Views.InputMethods.ShowFlags.Implicit);
             }
             else
             {
@@ -227,7 +227,7 @@ namespace FenreRa.UI.Fragments
                 _searchEditText.Visibility = ViewStates.Gone;
                 _searchButton.Selected = false;
 
-                ((Android.Views.InputMethods.InputMethodManager) Activity.GetSystemService("input_method")).HideSoftInputFromWindow(_searchEditText.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.ImplicitOnly);
+                ((Android.Views.InputMethods.InputMethodManager) Activity.GetSystemService(Context.InputMethodService)).HideSoftInputFromWindow(_searchEditText.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.ImplicitOnly);
             }
         }
 
