@@ -489,7 +489,7 @@ namespace FenreRa.UI.Fragments
 
             // This one params object is shared by every legend row, every label and the total text
             // view.
-            var rightMargin = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent) { LeftMargin = 8 };
+            var leftMarginParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent) { LeftMargin = 8 };
             // Assumes the first series of JobPlotModel is a PieSeries; the legend gets one row per
             // slice.
             if (((PieSeries)_viewModel.JobPlotModel.Series[0]).Slices.Count > 0)
@@ -499,7 +499,7 @@ namespace FenreRa.UI.Fragments
                     var textContainer = new LinearLayout(Activity)
                     {
                         Orientation = Orientation.Horizontal,
-                        LayoutParameters = rightMargin
+                        LayoutParameters = leftMarginParams
                     };
 
                     var color = slice.Fill.ToColor();
@@ -522,7 +522,7 @@ namespace FenreRa.UI.Fragments
                     // value 3 shows "Open (3)".
                     textView.Text = string.Join(" ", $"{slice.Label} ({slice.Value})");
 
-                    textView.LayoutParameters = rightMargin;
+                    textView.LayoutParameters = leftMarginParams;
                     textContainer.AddView(colorView);
                     textContainer.AddView(textView);
 
@@ -530,7 +530,7 @@ namespace FenreRa.UI.Fragments
                 }
 
                 tvTotal.Text = _viewModel.TotalString + ": " + _viewModel.TotalJobs;
-                tvTotal.LayoutParameters = rightMargin;
+                tvTotal.LayoutParameters = leftMarginParams;
 
                 _jobPlotView.Model = _viewModel.JobPlotModel;
                 _jobPlotView.SetBackgroundColor(Color.Transparent);
