@@ -330,9 +330,9 @@ namespace FenreRa.UI.Fragments
         private async Task CreateDocsBox()
         {
             // The count comes back already as text and is shown without any conversion.
-            var output = await _eqController.GetNoOfFilesAsync(_viewModel.SelectedEquipment.Id);
+            var fileCount = await _eqController.GetNoOfFilesAsync(_viewModel.SelectedEquipment.Id);
 
-            _viewRef.FindViewById<TextView>(Resource.Id.overview_tv_doc_count).Text = output;
+            _viewRef.FindViewById<TextView>(Resource.Id.overview_tv_doc_count).Text = fileCount;
             _viewRef.FindViewById<TextView>(Resource.Id.overview_tv_doc_headline).Text = _viewModel.DocumentsString;
             _documentsBox.Visibility = ViewStates.Visible;
         }
