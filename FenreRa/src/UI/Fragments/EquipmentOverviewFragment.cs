@@ -611,7 +611,6 @@ namespace FenreRa.UI.Fragments
         {
 
             var logController = new LogisticsController(_credentialsHandler);
-            var item = lastLogisticReq;
 
             // The result of this call is not used; the box is filled only from lastLogisticReq.
             await logController.GetLogisticsAsync(_viewModel.SelectedEquipment.Id, "1", "15");
@@ -620,19 +619,19 @@ namespace FenreRa.UI.Fragments
 
             // State "11" overrides priority: such a request is shown as "no active requests".
             // Priority "2" uses the red badge and "0" the grey one.
-            if (item.PriorityId == "2" && item.StateId != "11")
+            if (lastLogisticReq.PriorityId == "2" && lastLogisticReq.StateId != "11")
                 {
                     _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).SetBackgroundResource(Resource.Drawable.rounded_button_red);
-                    _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).Text = " " + item.Type + " - " +
-                                                                                                            logController.GetPriorityById(item.PriorityId) + " ";
+                    _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).Text = " " + lastLogisticReq.Type + " - " +
+                                                                                                            logController.GetPriorityById(lastLogisticReq.PriorityId) + " ";
                 }
-                else if (item.PriorityId == "0" && item.StateId != "11")
+                else if (lastLogisticReq.PriorityId == "0" && lastLogisticReq.StateId != "11")
                 {
                     _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).SetBackgroundResource(Resource.Drawable.rounded_button_grey);
-                    _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).Text = " " + item.Type + " - " +
-                                                                                                            logController.GetPriorityById(item.PriorityId) + " ";
+                    _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).Text = " " + lastLogisticReq.Type + " - " +
+                                                                                                            logController.GetPriorityById(lastLogisticReq.PriorityId) + " ";
                 }
-                else if (item.StateId == "11")
+                else if (lastLogisticReq.StateId == "11")
                 {
                     _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).SetBackgroundResource(Resource.Drawable.rounded_button_blue);
                     _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_priority).Text = _viewModel.NoActiveRequestsString;
@@ -651,32 +650,32 @@ namespace FenreRa.UI.Fragments
 
                 // The message text is set in every case, but it stays hidden wherever an earlier
                 // branch set its visibility to Gone.
-                _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_msg).Text = item.Message;
+                _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_msg).Text = lastLogisticReq.Message;
 
                 // The response lines are shown only for priority "2" or "0". With ResponsesCount
                 // "0" a "no responses" note is shown; otherwise the first response's message is
                 // shown.
-                if (item.PriorityId != "2" && item.PriorityId != "0")
+                if (lastLogisticReq.PriorityId != "2" && lastLogisticReq.PriorityId != "0")
                 {
                     _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response).Visibility = ViewStates.Gone;
                     _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response_detail).Visibility = ViewStates.Gone;
                 }
-                else if (item.Responses != null && item.StateId != "11")
+                else if (lastLogisticReq.Responses != null && lastLogisticReq.StateId != "11")
                 {
                     // Only the count string is checked here; a Responses list with no entries
                     // would fail at index 0 below.
-                    if (item.ResponsesCount == "0")
+                    if (lastLogisticReq.ResponsesCount == "0")
                     {
                         _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response).Typeface = Typeface.DefaultBold;
                         _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response).SetTextColor(Color.White);
                         _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response).Text = _viewModel.NoResponsesString;
                         _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response_detail).Visibility = ViewStates.Gone;
                     }
-                    else if (item.Responses != null)
+                    else if (lastLogisticReq.Responses != null)
                     {
                         _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_msg).Visibility = ViewStates.Visible;
                         _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response).Text = _viewModel.ResponseString + ":";
-                        _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response_detail).Text = item.Responses[0].Message;
+                        _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response_detail).Text = lastLogisticReq.Responses[0].Message;
                         _viewRef.FindViewById<TextView>(Resource.Id.overview_log_tv_response_detail).Visibility = ViewStates.Visible;
                     }
 
