@@ -41,8 +41,7 @@ namespace FenreRa.UI.Fragments
             (Activity as BaseActivity)?.SetProgressBarVisibility(true);
             await _viewModel.ResumeAsync();
 
-            var items = _viewModel.AndonHistory;
-            var adapter = new ArrayAndonHistoryAdapter(_viewModel, Activity, items);
+            var adapter = new ArrayAndonHistoryAdapter(_viewModel, Activity, _viewModel.AndonHistory);
             _andonListView.Adapter = adapter;
             adapter.NotifyDataSetChanged();
 
