@@ -119,8 +119,7 @@ namespace FenreRa.UI.Fragments
         {
             try
             {
-                int lastVisibleItemPosition = _list.LastVisiblePosition;
-                if (await _viewModel.ListScrollEvent(lastVisibleItemPosition))
+                if (await _viewModel.ListScrollEvent(_list.LastVisiblePosition))
                 {
                     UpdateView();
                 }
