@@ -196,8 +196,7 @@ namespace FenreRa.UI.Fragments
             intent.SetDataAndType(Uri.FromFile(file), mimeType);
             // Checked before starting the intent, because StartActivity throws when no app can
             // handle it.
-            var list = Activity.PackageManager.QueryIntentActivities(intent, PackageInfoFlags.MatchDefaultOnly);
-            if (list.Count == 0)
+            if (Activity.PackageManager.QueryIntentActivities(intent, PackageInfoFlags.MatchDefaultOnly).Count == 0)
             {
                 Toast.MakeText(Activity, _viewModel.NoAppFoundString, ToastLength.Short).Show();
                 return;
