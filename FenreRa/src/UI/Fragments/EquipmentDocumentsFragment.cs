@@ -233,7 +233,7 @@ namespace FenreRa.UI.Fragments
             base.OnActivityResult(requestCode, resultCode, data);
             // A resultCode of -1 is Android's RESULT_OK; a cancelled chooser or a missing data
             // intent is ignored.
-            if (resultCode == -1 && data != null && requestCode == RequestCodeChooseFile)
+            if (resultCode == (int)Android.App.Result.Ok && data != null && requestCode == RequestCodeChooseFile)
             {
                 string description = await _viewModel.DisplayDescriptionDialog();
                 // A null description means the dialog was dismissed, and no upload is made.
@@ -303,7 +303,7 @@ namespace FenreRa.UI.Fragments
         {
             ICursor cursor = null;
             string name = "";
-            string[] projection = { "_display_name" };
+            string[] projection = { Android.Provider.MediaStore.MediaColumns.DisplayName };
             cursor = context.ContentResolver.Query(uri, projection, null, null, null);
 
             int nameIndex = cursor.GetColumnIndex(projection[0]);
