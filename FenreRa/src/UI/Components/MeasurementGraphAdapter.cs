@@ -238,7 +238,7 @@ namespace FenreRa.UI.Components
                         return;
                     }
 
-                    await _viewModel.LoaPreviousPageAsync(_viewModel.Measurements[footerHolder.MeasurementTypeSpinner.SelectedItemPosition].TypeId);
+                    await _viewModel.LoadPreviousPageAsync(_viewModel.Measurements[footerHolder.MeasurementTypeSpinner.SelectedItemPosition].TypeId);
 
                     _measurementValues.Clear();
                     _measurementValues.AddRange(_viewModel.Values);

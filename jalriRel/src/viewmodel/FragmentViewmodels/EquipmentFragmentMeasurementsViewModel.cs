@@ -377,7 +377,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
                     _page.ToString(), ItemsPerPage.ToString());
         }
 
-        public async Task LoaPreviousPageAsync(string measurementId)
+        public async Task LoadPreviousPageAsync(string measurementId)
         {
             // Page 1 is the lowest; nothing is reloaded there.
             if (_page == 1)
