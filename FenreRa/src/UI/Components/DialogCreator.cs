@@ -375,7 +375,7 @@ namespace FenreRa.UI.Components
             return tcs.Task;
         }
 
-        public void CreateFaultReportDialogAsync(GaltaZoFaultReport item, string titleString, string projectNoString, string faultGroupString,
+        public void CreateFaultReportDialog(GaltaZoFaultReport item, string titleString, string projectNoString, string faultGroupString,
             string faultTypeString, string faultLocationString, string faultReasonString, string faultConsequenceString,
             string dateString, string timeString, string createdByString, string durationString, string notesString, string closeButtonString)
         {

@@ -35,7 +35,7 @@ namespace jalriRel.Controller.view
         /// as parameters so the dialog stays language-neutral.
         /// </summary>
         Task<bool> CreateLogisticDialogAsync(GaltaZoLogistic item, Action nextStateButtonClick, string titleString, string priorityString, string recipientString, string senderString, string statusString, string dateString, string timeString, string messageString, string respondString, string sendResponseString, string responseSent, string okButtonString, string cancelButtonString, string closeButtonString);
-        void CreateFaultReportDialogAsync(GaltaZoFaultReport item, String titleString, string projectNoString, string faultGroupString, string faultTypeString, string faultLocationString, string faultReasonString, string faultConsequenceString, string dateString, string timeString, string createdByString, string durationString, string notesString, string closeButtonString);
+        void CreateFaultReportDialog(GaltaZoFaultReport item, String titleString, string projectNoString, string faultGroupString, string faultTypeString, string faultLocationString, string faultReasonString, string faultConsequenceString, string dateString, string timeString, string createdByString, string durationString, string notesString, string closeButtonString);
         /// <summary>
         /// Returns the language picked from the list given.
         /// </summary>

@@ -226,7 +226,7 @@ namespace jalriRel.Viewmodel.FragmentViewmodels
                     return;
                 }
                 var fault = await _dataController.GetFaultReportAsync(Andons[position].FaultReportId);
-                _dialogService.CreateFaultReportDialogAsync(fault, AppResources.FaultReport, AppResources.ProjectNumber,
+                _dialogService.CreateFaultReportDialog(fault, AppResources.FaultReport, AppResources.ProjectNumber,
                     AppResources.FaultGroup, AppResources.FaultType, AppResources.FaultLocation,
                     AppResources.FaultReason, AppResources.Consequence,
                     AppResources.Date, AppResources.Time, AppResources.CreatedBy, AppResources.Duration,
