@@ -55,7 +55,7 @@ namespace FenreRa.UI.Components
             return convertView;
         }
 
-        private void GetGraphDataAsync(GaltaZoMeasurement measurement)
+        private void GetGraphData(GaltaZoMeasurement measurement)
         {
         }
 
