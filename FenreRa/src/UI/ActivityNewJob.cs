@@ -70,8 +70,8 @@ namespace FenreRa.UI
         /// Request codes passed to StartActivityForResult; OnActivityResult tells gallery picks
         /// from camera shots by these values.
         /// </summary>
-        const int ResultAlbum = 0;
-        const int ResultPhoto = 1;
+        const int RequestCodeAlbum = 0;
+        const int RequestCodePhoto = 1;
 
         /// <summary>
         /// Static holder so the camera target file and the pictures directory are still reachable
@@ -276,7 +276,7 @@ namespace FenreRa.UI
                 File f = null;
 
                 // If we chose the picture from galery
-                if (requestCode == ResultAlbum)
+                if (requestCode == RequestCodeAlbum)
                 {
                     // Resolves the content URI to a file path through the media store Data column;
                     // the cursor is assumed to return one row.
@@ -299,7 +299,7 @@ namespace FenreRa.UI
                 { 
                     // The camera writes to App.File set in TakeAPicture, so the bitmap is decoded
                     // from that path below.
-                    if (ResultPhoto == requestCode) // if we chose the camera
+                    if (RequestCodePhoto == requestCode) // if we chose the camera
                     {
                         f = new File(App.File.AbsolutePath);
                         uri = global::Android.Net.Uri.FromFile(f);
@@ -348,7 +348,7 @@ namespace FenreRa.UI
             _imageView.SetImageBitmap(null);
             Intent intent = new Intent(Intent.ActionPick, MediaStore.Images.Media.ExternalContentUri);
             SetResult(Result.Ok, intent);
-            StartActivityForResult(Intent.CreateChooser(intent, ""), ResultAlbum);
+            StartActivityForResult(Intent.CreateChooser(intent, ""), RequestCodeAlbum);
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace FenreRa.UI
             // in the result intent.
             intent.PutExtra(MediaStore.ExtraOutput, global::Android.Net.Uri.FromFile(App.File));
             SetResult(Result.Ok, intent);
-            StartActivityForResult(intent, ResultPhoto);
+            StartActivityForResult(intent, RequestCodePhoto);
         }
 
         private void CreateDirectoryForPictures()
