@@ -1514,16 +1514,16 @@ namespace jalriRel.dataproxy
             return measurementList;
         }
 
-        public class Leveled<GaltaZoTreeViewItem>
+        public class Leveled<T>
         {
-            public GaltaZoTreeViewItem Item { get; set; }
+            public T Item { get; set; }
             public int Level { get; set; }
         }
 
 
-        public IEnumerable<Leveled<GaltaZoTreeViewItem>> ToLeveled<GaltaZoTreeViewItem>(IEnumerable<GaltaZoTreeViewItem> sequence, int level)
+        public IEnumerable<Leveled<T>> ToLeveled<T>(IEnumerable<T> sequence, int level)
         {
-            return sequence.Select(item => new Leveled<GaltaZoTreeViewItem> { Item = item, Level = level });
+            return sequence.Select(item => new Leveled<T> { Item = item, Level = level });
         }
 
         public IEnumerable<Leveled<GaltaZoTreeViewItem>> FlattenLeveled<T>(
