@@ -49,9 +49,9 @@ namespace FenreRa.UI.Components
 
 		public void AddAll(List<GaltaZoFault> list)
 		{
-			foreach (GaltaZoFault mbf in list)
+			foreach (GaltaZoFault fault in list)
 			{
-				_list.Add(mbf);
+				_list.Add(fault);
 			}
 		}
 

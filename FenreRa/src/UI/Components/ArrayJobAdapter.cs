@@ -61,9 +61,9 @@ namespace FenreRa.UI.Components
 		public void AddAll(ObservableCollection<GaltaZoJob> list)
 		{
 			_originalItems = new List<GaltaZoJob>(list);
-			foreach (GaltaZoJob mbj in list)
+			foreach (GaltaZoJob job in list)
 			{
-				_items.Add(mbj);
+				_items.Add(job);
 			}
 		}
 		public override long GetItemId(int position)

@@ -61,9 +61,9 @@ namespace FenreRa.UI.Components
 
 		public void AddAll(List<GaltaZoMeasurementValue> list)
 		{
-			foreach (GaltaZoMeasurementValue mbmv in list)
+			foreach (GaltaZoMeasurementValue measurementValue in list)
 			{
-				_list.Add(mbmv);
+				_list.Add(measurementValue);
 			}
 		}
 
