@@ -65,7 +65,7 @@ namespace jalriRel.dataproxy
 
                         // A pair with a null key or value still adds its ampersand, so
                         // ("a","1"),(null,"x"),("b","2") yields "a=1&&b=2".
-                        foreach (KeyValuePair<string, string> var in pairs)
+                        foreach (KeyValuePair<string, string> pair in pairs)
                         {
                             // iterate through all post key-value pairs
                             if (builder.Length > 0)
@@ -75,10 +75,10 @@ namespace jalriRel.dataproxy
                             }
 
                             //if both key and value are null do nothing
-                            if (var.Key != null && var.Value != null)
+                            if (pair.Key != null && pair.Value != null)
                             {
                                 // add key as value, escape strings
-                                builder.AppendFormat("{0}={1}", Uri.EscapeDataString(var.Key), Uri.EscapeDataString(var.Value));
+                                builder.AppendFormat("{0}={1}", Uri.EscapeDataString(pair.Key), Uri.EscapeDataString(pair.Value));
                             }
                         }
 
@@ -139,7 +139,7 @@ namespace jalriRel.dataproxy
                     {
                         StringBuilder builder = new StringBuilder();
 
-                        foreach (KeyValuePair<string, string> var in pairs)
+                        foreach (KeyValuePair<string, string> pair in pairs)
                         {
                             // iterate through all post key-value pairs
                             if (builder.Length > 0)
@@ -149,10 +149,10 @@ namespace jalriRel.dataproxy
                             }
 
                             //if both key and value are null do nothing
-                            if (var.Key != null && var.Value != null)
+                            if (pair.Key != null && pair.Value != null)
                             {
                                 // add key as value, escape strings
-                                builder.AppendFormat("{0}={1}", Uri.EscapeDataString(var.Key), Uri.EscapeDataString(var.Value));
+                                builder.AppendFormat("{0}={1}", Uri.EscapeDataString(pair.Key), Uri.EscapeDataString(pair.Value));
                             }
                         }
 
