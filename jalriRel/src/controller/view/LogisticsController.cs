@@ -163,18 +163,11 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("request_type", reqType)
                 };
 
-                try
+                String response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + MakeLogsRequestUrl, parameters, true, true, true);
+                // DoRequest answers null when the server could not be reached.
+                if (response == null)
                 {
-                    String response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + MakeLogsRequestUrl, parameters, true, true, true);
-                    // DoRequest answers null when the server could not be reached.
-                    if (response == null)
-                    {
-                        throw new Exception("No answer to " + MakeLogsRequestUrl);
-                    }
-                }
-                catch (Exception e)
-                {
-                    throw;
+                    throw new Exception("No answer to " + MakeLogsRequestUrl);
                 }
             });
         }
@@ -194,17 +187,10 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("logreq_id", callId)
                 };
 
-                try
+                String response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + UpdateLogisticsUrl, parameters, true, true, true);
+                if (response == null)
                 {
-                    String response = BackendManager.DoRequest(_credentialsHandler.GetUrl() + Url + UpdateLogisticsUrl, parameters, true, true, true);
-                    if (response == null)
-                    {
-                        throw new Exception("No answer to " + UpdateLogisticsUrl);
-                    }
-                }
-                catch (Exception e)
-                {
-                    throw;
+                    throw new Exception("No answer to " + UpdateLogisticsUrl);
                 }
 
             });
@@ -226,15 +212,7 @@ namespace jalriRel.controller.view
                     new KeyValuePair<string, string>("message", message)
                 };
 
-                try
-                {
-                    BackendManager.DoPostMessage(_credentialsHandler.GetUrl() + Url + RespondToLogisticsReqUrl, parameters);
-
-                }
-                catch (Exception e)
-                {
-                    throw;
-                }
+                BackendManager.DoPostMessage(_credentialsHandler.GetUrl() + Url + RespondToLogisticsReqUrl, parameters);
 
             });
         }
